@@ -3,21 +3,10 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 
-using FireCovers;
 namespace Mobile_Socket.UretimGiris
 {
     public static partial class ProductTreeClass
     {
-        /// <summary>
-        /// Doubles single quotes so a value can sit inside a quoted SQL literal, for example O'Neil
-        /// becomes O''Neil. Null passes through unchanged, which leaves an empty literal in the
-        /// concatenated query.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         /// <summary>
         /// Returns the material cost of a cutting model. Components with a price are costed at
         /// their latest approved bid, converted at the rate for d1. Semi-finished products (type 2)

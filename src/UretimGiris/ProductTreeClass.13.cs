@@ -410,15 +410,6 @@ namespace Mobile_Socket.UretimGiris {
 
             return totalAVGPrice;
         }
-
-        /// <summary>
-        /// Doubles each single quote so a value can sit inside a quoted SQL literal, e.g. O'Brien
-        /// becomes O''Brien. A null input returns null, which concatenates as an empty string.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
    
 }
 }

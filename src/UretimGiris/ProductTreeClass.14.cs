@@ -10,15 +10,6 @@ namespace Mobile_Socket.UretimGiris
     public static partial class ProductTreeClass
     {
         /// <summary>
-        /// Doubles each single quote so the value can sit inside a quoted SQL literal, e.g. O'Neil
-        /// becomes O''Neil. A null value stays null and joins the query as empty text.
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            return value?.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Adds up the material cost of one cutting model as of day d1, then adds
         /// GetCoastAdamxCuttingModulProductTree for the same model. The material cost comes from
         /// four unioned sources: package product trees, piece product trees, products placed

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Mobile_Socket.UretimGiris
 {
-    public static class ProductTreeClass
+    public static partial class ProductTreeClass
     {
 
         public static double GetCoastProductPriceCuttingModulProductTree(string Provider,string ModulOid, DateTime d1, string VariantOid = "")
@@ -661,15 +661,6 @@ namespace Mobile_Socket.UretimGiris
             DataRow dr=s.Satir(PriveSt, Provider);
             value = Convert.ToDouble(dr["TOTAL"]);
             return value;
-        }
-
-        /// <summary>
-        /// This doubles single quotes so that ids embedded in the SQL literals cannot end the
-        /// string early. A null input stays null and concatenates as empty.
-        /// </summary>
-        private static string EscapeSql(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
     }
 }

@@ -1,16 +1,10 @@
-using Mobile_Socket.TableClass;
 using System;
 using System.Linq;
 
 namespace Mobile_Socket.UretimGiris
 {
-    public static class ProductTreeClass
+    public static partial class ProductTreeClass
     {
-        private static string EscapeSql(string value)
-        {
-            return (value ?? "").Replace("'", "''");
-        }
-
         public static double GetCoastBiddingDiscountCuttingCuttingPackageProductTree(string Provider, string PaketOids, DateTime d1,string VariantOid="")
         {
             sqlFirebird fb = new sqlFirebird();

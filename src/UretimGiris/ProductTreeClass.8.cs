@@ -8,18 +8,8 @@ namespace Mobile_Socket.UretimGiris
     /// Static cost helpers for a cutting package. Each method builds one Firebird query and returns
     /// a single total as a double.
     /// </summary>
-    public static class ProductTreeClass
+    public static partial class ProductTreeClass
     {
-        /// <summary>
-        /// Doubles every single quote so the value can sit inside a quoted SQL literal without
-        /// ending it. For example, O'Neil becomes O''Neil. A null input gives back null, and
-        /// concatenating it then produces an empty literal.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value?.Replace("'", "''");
-        }
-
         /// <summary>
         /// Material cost of a package from average purchase prices. The result is the sum, over all
         /// material rows, of base-unit consumption times the average discounted invoice price for

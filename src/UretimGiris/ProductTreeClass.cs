@@ -9,7 +9,7 @@ namespace Mobile_Socket.UretimGiris
     /// list holds one row per distinct product and unit-set pairing, with quantity and weight
     /// summed.
     /// </summary>
-    public static class ProductTreeClass
+    public static partial class ProductTreeClass
     {
         static DataTable GetDayTableCurrencyLine;
 
