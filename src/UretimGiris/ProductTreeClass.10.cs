@@ -434,7 +434,7 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
             }
             if (Type == 2)
             {
-                product = GetCuttingCuttingPackageProductTree(Provider, Oid, "");
+                product = GetCuttingModulProductTree(Provider, Oid, "");
             }
             for (int i = 0; i < product.Rows.Count; i++)
             {

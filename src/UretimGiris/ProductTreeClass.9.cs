@@ -348,8 +348,8 @@ var liste = dt.AsEnumerable()
               ProcessTobeReserved = grp.Key.ProcessTobeReserved,
               ProcessNameTobeReserved = grp.Key.ProcessNameTobeReserved,
               ProcessConsumablesActive = grp.Key.ProcessConsumablesActive,
-              QUANTITY = grp.Sum(r => r.Field<double>("ANABIRIMSARFIYAT")),
-              HOMEQUANTITY = grp.Sum(r => r.Field<double>("SARFIYAT")),
+              HOMEQUANTITY = grp.Sum(r => r.Field<double>("ANABIRIMSARFIYAT")),
+              QUANTITY = grp.Sum(r => r.Field<double>("SARFIYAT")),
               TOTALPRODUCTWEIGHT = grp.Sum(r => r.Field<double>("TOTALPRODUCTWEIGHT"))
           })
           .ToList();

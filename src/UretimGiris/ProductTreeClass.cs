@@ -307,8 +307,8 @@ namespace Mobile_Socket.UretimGiris
                      ProcessTobeReserved = grp.Key.ProcessTobeReserved,
                      ProcessNameTobeReserved = grp.Key.ProcessNameTobeReserved,
                      ProcessConsumablesActive = grp.Key.ProcessConsumablesActive,
-                     ANABIRIMSARFIYAT = grp.Sum(r => r.Field<double>("ANABIRIMSARFIYAT")),
-                     SARFIYAT = grp.Sum(r=> r.Field<double>("SARFIYAT")),
+                     HOMEQUANTITY = grp.Sum(r => r.Field<double>("ANABIRIMSARFIYAT")),
+                     QUANTITY = grp.Sum(r=> r.Field<double>("SARFIYAT")),
                      TOTALPRODUCTWEIGHT = grp.Sum(r => r.Field<double>("TOTALPRODUCTWEIGHT"))
                  });
             // Returns a fresh table; the raw query table is not returned.
