@@ -352,8 +352,8 @@ namespace Mobile_Socket.UretimGiris
                                         bomLinex.FicheNo = ddoc.FicheNo;
                                         bomLinex.Doc = newDocxC.Doc;
                                         bomLinex.Date = DateTime.Now;
-                                        bomLinex.Product = productDataModul["PRODUCTBARCODE"].ToString();
-                                        bomLinex.Barcode = productDataModul["PRODUCTOID"].ToString();
+                                        bomLinex.Product = productDataModul["PRODUCTOID"].ToString();
+                                        bomLinex.Barcode = productDataModul["PRODUCTBARCODE"].ToString();
                                         bomLinex.PrdoductType = Convert.ToInt32(productDataModul["PTYPE"].ToString());
                                         bomLinex.UnitSet = productDataModul["HOMEUNITSETOID"].ToString();
                                         bomLinex.UnitSet2 = productDataModul["HOMEUNITSETOID"].ToString();
