@@ -1,7 +1,19 @@
 #!/usr/bin/env bash
-# Programı başlatır: bash scripts/start.sh
+# Programı başlatır: bash scripts/start.sh [görev dosyası]
+# Firebird'de src/Database/schema.sql'den bir veritabanı (çalıştırmalar arasında kalır), soket servis yer
+# tutucusu (stubs/SocketService, hesap: demo / 1234567890 / demo) ve servise yönlendirilmiş program.
 set -e
 cd "$(dirname "$0")/.."
 source scripts/setup.sh
-dotnet build src -v q -nologo
-exec mono src/bin/Debug/net48/Mobile_Socket.exe
+export MOBILE_SOCKET_DB="$FB_DIR/mobile_socket.fdb"
+if [ ! -f "$MOBILE_SOCKET_DB" ]; then
+  echo "create database 'localhost:$MOBILE_SOCKET_DB' user '$FB_USER' password '$FB_PASSWORD' default character set UTF8;" | isql-fb -q
+  isql-fb -q -i src/Database/schema.sql -user "$FB_USER" -password "$FB_PASSWORD" "localhost:$MOBILE_SOCKET_DB"
+fi
+dotnet build stubs/SocketService -v q -nologo >/dev/null
+dotnet build src -v q -nologo >/dev/null
+port=${SOCKET_PORT:-5080}
+mono stubs/SocketService/bin/Debug/net48/SocketService.exe "$port" demo demo 1234567890 1 \
+  "${1:-stubs/SocketService/tasks.example.json}" &
+trap 'kill $!' EXIT
+SOCKET_SERVICE_URL="http://127.0.0.1:$port/socket/" mono src/bin/Debug/net48/Mobile_Socket.exe

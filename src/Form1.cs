@@ -14,6 +14,8 @@ namespace Mobile_Socket
     {
         private static readonly HttpClient client = new HttpClient();
         private int company_id = 0;
+        // Soket servisinin adresi: SOCKET_SERVICE_URL ortam değişkeni, yoksa asıl servis.
+        private static string ServiceUrl => Environment.GetEnvironmentVariable("SOCKET_SERVICE_URL") ?? "https://socket-service.example/socket/";
         public Form1()
         {
             InitializeComponent();
@@ -80,7 +82,7 @@ namespace Mobile_Socket
 
             try
             {
-                string url = "https://socket-service.example/socket/Client/SocketLogin";
+                string url = ServiceUrl + "Client/SocketLogin";
                 var content = new
                 {
                     username = textBox1.Text,
@@ -124,7 +126,7 @@ namespace Mobile_Socket
             {
 
 
-                string url = "https://socket-service.example/socket/Service/Get";
+                string url = ServiceUrl + "Service/Get";
                 var content = new
                 {
                     company_id = xCompanyİd
@@ -201,7 +203,7 @@ namespace Mobile_Socket
         {
             try
             {
-                string url = "https://socket-service.example/socket/Service/Set";
+                string url = ServiceUrl + "Service/Set";
                 var content = new
                 {
                     post_guid = xpost_guid,
