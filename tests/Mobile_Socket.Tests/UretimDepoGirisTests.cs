@@ -188,11 +188,12 @@ namespace Mobile_Socket.Tests
             var a = Product(cs, "PA", package: pa, balance: 4);
             Product(cs, "PB", package: pb, balance: 3);
             Product(cs, "MP", model: model, barcode: "MOD1");
-            WorkOrder(cs, "W5", a);
+            var wo = WorkOrder(cs, "W5", a);
 
             Assert.Equal((true, ""), Run(cs, "W5"));
             // Module exit line and one component line per package product, each with MIN(Balance) = 3.
             Eventually("19,MP,MOD1,3,0;20,PA,,3,1;20,PB,,3,1", cs, "select pd.\"FicheType\", p.\"Code\", pl.\"Barcode\", pl.\"Quantity\", pl.\"InputAndOutput\" from \"ProductLine\" pl join \"ProductDocument\" pd on pd.\"Oid\" = pl.\"ProductDocument\" join \"Product\" p on p.\"Oid\" = pl.\"Product\" where pd.\"DocNo\" = @p0", "MOD1");
+            Eventually("20", cs, Fiche20Docs, wo);
         }
     }
 }
