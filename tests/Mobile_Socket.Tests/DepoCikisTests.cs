@@ -63,7 +63,7 @@ namespace Mobile_Socket.Tests
             var form = Form(cs, 1);
             var p = Product(cs, "Masa");
             var detail = Detail(cs, form, p, 2);
-            Line(cs, "MS100", p, null, 0, 3);
+            Line(cs, "MS100", p, null, 0, 4);
             Line(cs, "MS100", p, null, 1, 1);
 
             // A three-part label with '*' separators reads as its first segment.
@@ -72,8 +72,8 @@ namespace Mobile_Socket.Tests
             Assert.Equal(1.0, Convert.ToDouble(Pack(cs, form, p, "YUKLENENMIKTAR")));
             Assert.Equal(1, Convert.ToInt32(TestDb.Scalar(cs, "select \"LoadingFormStatus\" from \"LoadingForm\" where \"Oid\" = @p0", form)));
             Assert.Equal(1.0, Convert.ToDouble(TestDb.Scalar(cs,
-                "select \"Quantity\" from \"LoadingFormProduct\" where \"LoadingForm\" = @p0 and \"LoadingFormDetail\" = @p1 and \"Barcode\" = 'MS100' and \"Product\" = @p2 and \"Variant\" is null and \"Date\" is not null",
-                form, detail, p)));
+                "select \"Quantity\" from \"LoadingFormProduct\" where \"LoadingForm\" = @p0 and \"LoadingFormDetail\" = @p1 and \"Barcode\" = 'MS100' and \"Product\" = @p2 and \"Variant\" is null and cast(\"Date\" as date) = @p3",
+                form, detail, p, DateTime.Today)));
 
             // The second scan reuses the pack rows and, with nothing left to load, closes the order.
             Assert.Equal(Answer(true, "İşlendi"), Scan(cs, "MS100", form));
@@ -81,6 +81,10 @@ namespace Mobile_Socket.Tests
             Assert.Equal(2.0, Convert.ToDouble(Pack(cs, form, p, "YUKLENENMIKTAR")));
             Assert.Equal(2, Count(cs, "LoadingFormProduct", "LoadingForm", form));
             Assert.Equal(2, Convert.ToInt32(TestDb.Scalar(cs, "select \"LoadingFormStatus\" from \"LoadingForm\" where \"Oid\" = @p0", form)));
+
+            // Stock is left, but no pack row is open any more: nothing is written.
+            Assert.Equal(Answer(false, ""), Scan(cs, "MS100", form));
+            Assert.Equal(2, Count(cs, "LoadingFormProduct", "LoadingForm", form));
         }
 
         [Fact]
