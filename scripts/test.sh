@@ -3,5 +3,5 @@
 set -e
 cd "$(dirname "$0")/.."
 source scripts/setup.sh
-rm -f "$FB_DIR"/test_*.fdb
+find "$FB_DIR" -name "test_*.fdb" -mmin +60 -delete
 dotnet test tests/Mobile_Socket.Tests "$@"

@@ -3,6 +3,7 @@ using Xunit;
 
 namespace Mobile_Socket.Tests
 {
+    [Collection("Form1")]
     public class DepoCikisTests
     {
         static string Id() => Guid.NewGuid().ToString();
@@ -55,6 +56,22 @@ namespace Mobile_Socket.Tests
 
         static int Count(string cs, string table, string column, string value) =>
             Convert.ToInt32(TestDb.Scalar(cs, "select count(*) from \"" + table + "\" where \"" + column + "\" = @p0", value));
+
+        [Fact]
+        public void DepoCikisTaskPostsItsAnswerThroughTheService()
+        {
+            var cs = TestDb.Create();
+            var form = Form(cs, 1);
+            var p = Product(cs, "Masa");
+            Detail(cs, form, p, 1);
+            Line(cs, "MS200", p, null, 0, 1);
+            using (var run = new ServiceRun(new { postguid = "cikis", type = 5, dataclass = "DepoCikis", datavalue = "MS200", sqlconnection = cs, sqlstring = form }))
+            using (ServiceRun.LoggedIn())
+            {
+                Assert.Equal(Answer(true, "İşlendi"), run.Answer("cikis"));
+                Assert.Equal(1, Count(cs, "LoadingFormProduct", "LoadingForm", form));
+            }
+        }
 
         [Fact]
         public void ScanOfStockedProductLoadsItAndClosesTheOrder()
