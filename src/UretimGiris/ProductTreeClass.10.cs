@@ -516,7 +516,7 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
                                             // QUANTITY 2 and 4 floors give 5. Any conversion
                                             // failure is swallowed and BaseUnitQuantity keeps its
                                             // earlier value.
-                                            productLineAdd.BaseUnitQuantity = (Convert.ToDouble(Quantity) * Convert.ToDouble(product.Rows[i]["QUANTITY"])) / ((Convert.ToDouble(rowproduct["NumberOfFloors"]) == 0) ? 1 : Convert.ToDouble(rowproduct["NumberOfFloors"]));
+                                            productLineAdd.BaseUnitQuantity = (Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"])) / ((Convert.ToDouble(rowproduct["NumberOfFloors"]) == 0) ? 1 : Convert.ToDouble(rowproduct["NumberOfFloors"]));
                                         }
                                         catch (Exception)
                                         {
