@@ -10,6 +10,7 @@ namespace Mobile_Socket.Tests
     /// Production-to-warehouse entry (task type 5): ClassUretimDepoGiris.SetUretimdenGiris on a fresh
     /// database. The work it starts on background threads is waited for by polling the database.
     /// </summary>
+    [Collection("Form1")]
     public class UretimDepoGirisTests
     {
         const string Lines = "select pl.\"FicheType\", pl.\"Barcode\", pl.\"Scope2\", pl.\"GetOrderLine\", pl.\"Quantity\", pl.\"Doc\" from \"ProductLine\" pl join \"ProductDocument\" pd on pd.\"Oid\" = pl.\"ProductDocument\" where pd.\"FicheType\" = 19 and pd.\"WorkOrder\" = @p0";
@@ -65,6 +66,22 @@ namespace Mobile_Socket.Tests
             var until = DateTime.Now.AddSeconds(20);
             while (Rows(cs, sql, v) != expected && DateTime.Now < until) Thread.Sleep(200);
             Assert.Equal(expected, Rows(cs, sql, v));
+        }
+
+        [Fact]
+        public void UretimdenDepoGirisTaskPostsItsAnswerThroughTheService()
+        {
+            var cs = TestDb.Create();
+            var package = Id();
+            Ins(cs, "CuttingPackage", "Oid", package);
+            var wo = WorkOrder(cs, "W1", Product(cs, "P1", package: package));
+            Ins(cs, "WorkPackage", "Oid,Barcode,WorkBarcode,WorkOrder", Id(), "A1-W1-001", "W1", wo);
+            using (var run = new ServiceRun(new { postguid = "giris", type = 5, dataclass = "UretimdenDepoGiris", datavalue = "A1-W1-001", sqlconnection = cs, sqlstring = "LOT" }))
+            using (ServiceRun.LoggedIn())
+            {
+                Assert.Equal("{\"Item1\":true,\"Item2\":\"\"}", run.Answer("giris"));
+                Assert.Equal("19,A1,A1-W1-001,,1,LOT", Rows(cs, Lines, wo));
+            }
         }
 
         [Fact]
