@@ -6,6 +6,7 @@ need=()
 command -v mono >/dev/null 2>&1 || need+=(mono-complete)
 command -v Xvfb >/dev/null 2>&1 || need+=(xvfb)
 command -v openbox >/dev/null 2>&1 || need+=(openbox)
+command -v xprop >/dev/null 2>&1 || need+=(x11-utils)
 command -v isql-fb >/dev/null 2>&1 || need+=(firebird3.0-server)
 if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
@@ -13,14 +14,19 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 
 export DISPLAY=${DISPLAY:-:99}
-if ! xdpyinfo >/dev/null 2>&1 && ! [ -e "/tmp/.X11-unix/X${DISPLAY#:}" ]; then
+if ! xdpyinfo >/dev/null 2>&1; then
+  rm -f "/tmp/.X${DISPLAY#:}-lock" "/tmp/.X11-unix/X${DISPLAY#:}"
   (Xvfb "$DISPLAY" -screen 0 1024x768x24 >/dev/null 2>&1 &)
-  for _ in $(seq 50); do [ -e "/tmp/.X11-unix/X${DISPLAY#:}" ] && break; sleep 0.1; done
+  for _ in $(seq 50); do xdpyinfo >/dev/null 2>&1 && break; sleep 0.1; done
 fi
 # Pencere yöneticisi: simge durumuna küçültme (tepsi) onsuz çalışmaz.
-if ! pgrep -x openbox >/dev/null; then
+wm_running() {
+  local id; id=$(xprop -root _NET_SUPPORTING_WM_CHECK 2>/dev/null | grep -o '0x[0-9a-f]*')
+  [ -n "$id" ] && xprop -id "$id" >/dev/null 2>&1
+}
+if ! wm_running; then
   (openbox >/dev/null 2>&1 &)
-  for _ in $(seq 50); do xprop -root _NET_SUPPORTING_WM_CHECK 2>/dev/null | grep -q window && break; sleep 0.1; done
+  for _ in $(seq 50); do wm_running && break; sleep 0.1; done
 fi
 
 ss -ltn 2>/dev/null | grep -q ':3050 ' || service firebird3.0 start >/dev/null
