@@ -30,7 +30,7 @@ namespace Mobile_Socket.UretimGiris
 
                 // A package already flagged as stored (IntputSTore = 1) is rejected here, before
                 // any stock is booked. This flag is what stops the same label from entering twice.
-                if (GetInputControlStore(gelenS,GelenConnectionString)==false)
+                if (GetInputControlStore(WorkBarcode,GelenConnectionString)==false)
                 {
 
                     // Branch choice: if the label's first segment already exists as a live

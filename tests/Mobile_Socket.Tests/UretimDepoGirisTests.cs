@@ -112,6 +112,7 @@ namespace Mobile_Socket.Tests
             Assert.Equal("19,A1,A1-W1-001," + order + ",1,LOT;19,B1,B1-W1-002,,1,LOT", Rows(cs, Lines, wo));
             Assert.Equal("1;1", Rows(cs, "select \"IntputSTore\" from \"WorkPackage\""));
             Assert.Equal((false, "Daha Önceden Depo Girişi Yapılmıştır."), Run(cs, "A1-W1-001"));
+            Assert.Equal((false, "Daha Önceden Depo Girişi Yapılmıştır."), Run(cs, "a1*w1*001"));
             Assert.Equal(2, Rows(cs, Lines, wo).Split(';').Length);
             Eventually("20;20", cs, Fiche20Docs, wo);
         }
