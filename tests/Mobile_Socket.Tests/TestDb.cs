@@ -44,19 +44,7 @@ namespace Mobile_Socket.Tests
         }
 
         /// <summary>Runs one statement with parameters @p0, @p1 … on the database.</summary>
-        public static void Exec(string cs, string sql, params object[] values)
-        {
-            using (var con = new FbConnection(cs))
-            {
-                con.Open();
-                using (var cmd = new FbCommand(sql, con))
-                {
-                    for (int i = 0; i < values.Length; i++)
-                        cmd.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
-                    cmd.ExecuteNonQuery();
-                }
-            }
-        }
+        public static void Exec(string cs, string sql, params object[] values) => Scalar(cs, sql, values);
 
         /// <summary>Reads the first column of the first row, or null.</summary>
         public static object Scalar(string cs, string sql, params object[] values)
