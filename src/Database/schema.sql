@@ -18,7 +18,7 @@ CREATE TABLE "BiddingLine" (
     "Quantity"         DOUBLE PRECISION,
     "BaseUnitQuantity" DOUBLE PRECISION,
     "Price"            DOUBLE PRECISION,
-    "DisCount"         DOUBLE PRECISION,
+    "DisCount"         DOUBLE PRECISION DEFAULT 0 NOT NULL,
     "GCRecord"         INTEGER
 );
 
@@ -173,7 +173,7 @@ CREATE TABLE "InvoiceLine" (
     "Quantity"         DOUBLE PRECISION,
     "BaseUnitQuantity" DOUBLE PRECISION,
     "Price"            DOUBLE PRECISION,
-    "Discount"         DOUBLE PRECISION,
+    "Discount"         DOUBLE PRECISION DEFAULT 0 NOT NULL,
     "GCRecord"         INTEGER
 );
 

@@ -603,8 +603,8 @@ namespace Mobile_Socket.UretimGiris
                                   ProcessTobeReserved = grp.Key.ProcessTobeReserved,
                                   ProcessNameTobeReserved = grp.Key.ProcessNameTobeReserved,
                                   ProcessConsumablesActive = grp.Key.ProcessConsumablesActive,
-                                  ANABIRIMSARFIYAT = grp.Sum(r => r.Field<double>("ANABIRIMSARFIYAT")),
-                                  SARFIYAT = grp.Sum(r => r.Field<double>("SARFIYAT")),
+                                  HOMEQUANTITY = grp.Sum(r => r.Field<double>("ANABIRIMSARFIYAT")),
+                                  QUANTITY = grp.Sum(r => r.Field<double>("SARFIYAT")),
                                   TOTALPRODUCTWEIGHT = grp.Sum(r => r.Field<double>("TOTALPRODUCTWEIGHT"))
                               });
             // The converter receives the combined, grouped sequence and produces the series-wide

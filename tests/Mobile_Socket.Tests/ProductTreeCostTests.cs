@@ -129,6 +129,13 @@ namespace Mobile_Socket.Tests
             Assert.Equal(Package(17), ProductTreeClass.GetCoastBiddingDiscountCuttingCuttingPackageProductTree(t.Cs, t.Package, D1), 6);
             // An explicit variant replaces the default one: D counts 4 × 2 instead of 1 × 2.
             Assert.Equal(Model(20) + 6 * 20, ProductTreeClass.GetCoastBiddingCuttingModulProductTree(t.Cs, t.Model, D1, t.Variant2), 6);
+            // A newer bid without customer whose line is stored without a discount: A (6.6 in the
+            // package) is costed at its full 10 × 2 instead of 17.
+            var bid = Guid.NewGuid().ToString();
+            TestDb.Exec(t.Cs, "insert into \"Bidding\" (\"Oid\",\"Date\",\"BiddingStatus\",\"BiddingType\") values (@p0,@p1,2,0)", bid, D1.AddDays(-2));
+            TestDb.Exec(t.Cs, "insert into \"BiddingLine\" (\"Oid\",\"Bidding\",\"Product\",\"Currency\",\"Quantity\",\"BaseUnitQuantity\",\"Price\") values (@p0,@p1,@p2,@p3,2,1,5)",
+                Guid.NewGuid().ToString(), bid, t.A, t.Usd);
+            Assert.Equal(Package(17) + 6.6 * 3, ProductTreeClass.GetCoastBiddingDiscountCuttingCuttingPackageProductTree(t.Cs, t.Package, D1), 6);
         }
 
         [Fact]

@@ -101,10 +101,10 @@ namespace Mobile_Socket.Tests
         static DataRow One(DataTable t, string poid, string unit = null) => Assert.Single(t.AsEnumerable(),
             r => r["POID"].ToString() == poid && (unit == null || r["UNITSET"].ToString() == unit));
 
-        static void Amounts(DataRow r, double home, double qty, string homeCol = "HOMEQUANTITY", string qtyCol = "QUANTITY")
+        static void Amounts(DataRow r, double home, double qty)
         {
-            Assert.Equal(home, Convert.ToDouble(r[homeCol]), 6);
-            Assert.Equal(qty, Convert.ToDouble(r[qtyCol]), 6);
+            Assert.Equal(home, Convert.ToDouble(r["HOMEQUANTITY"]), 6);
+            Assert.Equal(qty, Convert.ToDouble(r["QUANTITY"]), 6);
         }
 
         [Fact]
@@ -134,10 +134,10 @@ namespace Mobile_Socket.Tests
         {
             var w = Seed();
             var t = ProductTreeClass.GetSeriCuttingModulProductTree(w.Cs, w.S);
-            Amounts(One(t, w.A), 11, 22, "ANABIRIMSARFIYAT", "SARFIYAT");
-            Amounts(One(t, w.C), 7, 11, "ANABIRIMSARFIYAT", "SARFIYAT");   // M 4 + M2 3, M3 not standard
-            Amounts(One(t, w.D, w.U1), 2, 2, "ANABIRIMSARFIYAT", "SARFIYAT");
-            Amounts(One(t, w.D, w.U2), 5, 5, "ANABIRIMSARFIYAT", "SARFIYAT");
+            Amounts(One(t, w.A), 11, 22);
+            Amounts(One(t, w.C), 7, 11);   // M 4 + M2 3, M3 not standard
+            Amounts(One(t, w.D, w.U1), 2, 2);
+            Amounts(One(t, w.D, w.U2), 5, 5);
             Assert.Equal(6, t.Rows.Count);
         }
 
