@@ -31,20 +31,7 @@ namespace Mobile_Socket.Tests
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             var t = new Tree { Cs = TestDb.Create() };
-            string Row(string table, params object[] kv)
-            {
-                var id = Guid.NewGuid().ToString();
-                var cols = "\"Oid\"";
-                var args = new List<object> { id };
-                for (int i = 0; i < kv.Length; i += 2)
-                {
-                    cols += ",\"" + kv[i] + "\"";
-                    args.Add(kv[i + 1]);
-                }
-                var ps = string.Join(",", args.Select((_, i) => "@p" + i));
-                TestDb.Exec(t.Cs, $"insert into \"{table}\" ({cols}) values ({ps})", args.ToArray());
-                return id;
-            }
+            string Row(string table, params object[] kv) => TestDb.Insert(t.Cs, table, kv);
 
             t.Usd = Row("Currency", "Code", "USD");
             t.Eur = Row("Currency", "Code", "EUR");
@@ -131,10 +118,8 @@ namespace Mobile_Socket.Tests
             Assert.Equal(Model(20) + 6 * 20, ProductTreeClass.GetCoastBiddingCuttingModulProductTree(t.Cs, t.Model, D1, t.Variant2), 6);
             // A newer bid without customer whose line is stored without a discount: A (6.6 in the
             // package) is costed at its full 10 × 2 instead of 17.
-            var bid = Guid.NewGuid().ToString();
-            TestDb.Exec(t.Cs, "insert into \"Bidding\" (\"Oid\",\"Date\",\"BiddingStatus\",\"BiddingType\") values (@p0,@p1,2,0)", bid, D1.AddDays(-2));
-            TestDb.Exec(t.Cs, "insert into \"BiddingLine\" (\"Oid\",\"Bidding\",\"Product\",\"Currency\",\"Quantity\",\"BaseUnitQuantity\",\"Price\") values (@p0,@p1,@p2,@p3,2,1,5)",
-                Guid.NewGuid().ToString(), bid, t.A, t.Usd);
+            var bid = TestDb.Insert(t.Cs, "Bidding", "Date", D1.AddDays(-2), "BiddingStatus", 2, "BiddingType", 0);
+            TestDb.Insert(t.Cs, "BiddingLine", "Bidding", bid, "Product", t.A, "Currency", t.Usd, "Quantity", 2.0, "BaseUnitQuantity", 1.0, "Price", 5.0);
             Assert.Equal(Package(17) + 6.6 * 3, ProductTreeClass.GetCoastBiddingDiscountCuttingCuttingPackageProductTree(t.Cs, t.Package, D1), 6);
         }
 

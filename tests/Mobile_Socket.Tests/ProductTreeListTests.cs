@@ -15,16 +15,6 @@ namespace Mobile_Socket.Tests
     {
         static string Id() => Guid.NewGuid().ToString();
 
-        /// <summary>Inserts a row with a new Oid and the given column/value pairs; returns the Oid.</summary>
-        static string Ins(string cs, string table, params object[] kv)
-        {
-            var cols = new List<string> { "\"Oid\"" }; var vals = new List<object> { Id() };
-            for (int i = 0; i < kv.Length; i += 2) { cols.Add("\"" + kv[i] + "\""); vals.Add(kv[i + 1]); }
-            TestDb.Exec(cs, "insert into \"" + table + "\" (" + string.Join(",", cols) + ") values ("
-                + string.Join(",", cols.Select((c, i) => "@p" + i)) + ")", vals.ToArray());
-            return (string)vals[0];
-        }
-
         class World
         {
             public string Cs, U1, U2, A, B, C, D, V1, V2, Vdef, Vother, S, M, K, P, Pr1, Pr2;
@@ -34,16 +24,16 @@ namespace Mobile_Socket.Tests
         {
             var w = new World { Cs = TestDb.Create() };
             var cs = w.Cs;
-            w.U1 = Ins(cs, "UnitSet", "Code", "AD");
-            w.U2 = Ins(cs, "UnitSet", "Code", "KG");
-            var g = Ins(cs, "ProductGroup", "Name", "Grup");
-            w.Pr1 = Ins(cs, "Process", "Code", "P1", "Name", "Kesim", "Operations", Ins(cs, "Operations", "Code", "O1", "Name", "Op1"), "UserCount", 2);
-            w.Pr2 = Ins(cs, "Process", "Code", "P2", "Name", "Dikim", "UserCount", 1);
+            w.U1 = TestDb.Insert(cs, "UnitSet", "Code", "AD");
+            w.U2 = TestDb.Insert(cs, "UnitSet", "Code", "KG");
+            var g = TestDb.Insert(cs, "ProductGroup", "Name", "Grup");
+            w.Pr1 = TestDb.Insert(cs, "Process", "Code", "P1", "Name", "Kesim", "Operations", TestDb.Insert(cs, "Operations", "Code", "O1", "Name", "Op1"), "UserCount", 2);
+            w.Pr2 = TestDb.Insert(cs, "Process", "Code", "P2", "Name", "Dikim", "UserCount", 1);
             // Sub-groups: SGR reserves Pr1 with consumables, SGN reserves Pr1 without, SG reserves nothing.
-            string Sub(string name, string reserve, string consumables) => Ins(cs, "ProductSubGroup", "Name", name,
+            string Sub(string name, string reserve, string consumables) => TestDb.Insert(cs, "ProductSubGroup", "Name", name,
                 "ProcessTobeReserved", reserve, "ProcessNameTobeReserved", w.Pr1, "ProcessConsumablesActive", consumables);
             string sgr = Sub("SGR", "1", "1"), sgn = Sub("SGN", "1", "0"), sg = Sub("SG", "0", "0");
-            string Prod(string name, double sarf, double weight, string sub) => Ins(cs, "Product", "Name", name, "PrdoductType", 1,
+            string Prod(string name, double sarf, double weight, string sub) => TestDb.Insert(cs, "Product", "Name", name, "PrdoductType", 1,
                 "SarfOrani", sarf, "NetWeight", weight, "ProductGroup", g, "ProductSubGroup", sub, "UnitSet", w.U1);
             w.A = Prod("A", 10, 0.5, sgr);
             TestDb.Exec(cs, "update \"Product\" set \"NumberOfFloors\"=2, \"ConsumptionWarehouse\"='W1' where \"Oid\"=@p0", w.A);
@@ -52,43 +42,43 @@ namespace Mobile_Socket.Tests
             w.D = Prod("D", 0, 1, sg);
             w.V1 = Prod("V1", 0, 1, sg);
             w.V2 = Prod("V2", 0, 1, sg);
-            w.Vdef = Ins(cs, "Variant", "Default", 1, "IsActive", 1);
-            w.Vother = Ins(cs, "Variant", "Default", 0, "IsActive", 1);
-            Ins(cs, "VariantVariant_ProductProduct", "Product", w.V1, "Variant", w.Vdef);
-            Ins(cs, "VariantVariant_ProductProduct", "Product", w.B, "Variant", Ins(cs, "Variant", "IsActive", 0));
-            Ins(cs, "VariantVariant_ProductProduct", "Product", w.B, "Variant", Ins(cs, "Variant", "IsActive", 1, "GCRecord", 1));
+            w.Vdef = TestDb.Insert(cs, "Variant", "Default", 1, "IsActive", 1);
+            w.Vother = TestDb.Insert(cs, "Variant", "Default", 0, "IsActive", 1);
+            TestDb.Insert(cs, "VariantVariant_ProductProduct", "Product", w.V1, "Variant", w.Vdef);
+            TestDb.Insert(cs, "VariantVariant_ProductProduct", "Product", w.B, "Variant", TestDb.Insert(cs, "Variant", "IsActive", 0));
+            TestDb.Insert(cs, "VariantVariant_ProductProduct", "Product", w.B, "Variant", TestDb.Insert(cs, "Variant", "IsActive", 1, "GCRecord", 1));
 
-            w.S = Ins(cs, "CuttingSeri");
-            string Model(int standart) => Ins(cs, "CuttingModel", "CuttingSeri", w.S, "Standart", standart, "SubProduct", 0);
+            w.S = TestDb.Insert(cs, "CuttingSeri");
+            string Model(int standart) => TestDb.Insert(cs, "CuttingModel", "CuttingSeri", w.S, "Standart", standart, "SubProduct", 0);
             w.M = Model(1);
             string m2 = Model(1), m3 = Model(0);
-            w.K = Ins(cs, "CuttingPackage", "CuttingModel", w.M, "PackageQuantity", 2.0, "InpackQuantity", 3.0);
-            w.P = Ins(cs, "CuttingPieces", "CuttingModel", w.M, "CuttingPackage", w.K, "Quantity", 4.0);
+            w.K = TestDb.Insert(cs, "CuttingPackage", "CuttingModel", w.M, "PackageQuantity", 2.0, "InpackQuantity", 3.0);
+            w.P = TestDb.Insert(cs, "CuttingPieces", "CuttingModel", w.M, "CuttingPackage", w.K, "Quantity", 4.0);
             var t1 = Id(); var t2 = Id();
-            Ins(cs, "ProductTreeDetail", "ProductTree", t1, "Product", w.A, "UnitSet", w.U1, "UnitSet2", w.U2, "Quantity", 2.0, "BaseUnitQuantity", 1.0);
-            Ins(cs, "ProductTreeDetail", "ProductTree", t2, "Product", w.B, "UnitSet", w.U1, "UnitSet2", w.U1, "Quantity", 3.0, "BaseUnitQuantity", 3.0);
-            Ins(cs, "CuttingProductTree", "ProductTree", t1, "CuttingPackage", w.K, "Carpan", 1.0, "Quantity", 5.0);
-            Ins(cs, "CuttingProductTree", "ProductTree", t1, "CuttingPieces", w.P, "Carpan", 1.0, "Quantity", 5.0);
-            Ins(cs, "CuttingProductTree", "ProductTree", t2, "CuttingPieces", w.P, "Carpan", 2.0, "Quantity", 1.0);
-            Ins(cs, "CuttingProductTree", "ProductTree", t2, "CuttingPieces", w.P, "Carpan", 9.0, "Quantity", 9.0, "GCRecord", 1);
-            Ins(cs, "CuttingProductTree", "ProductTree", t1, "CuttingSeri", w.S, "Carpan", 2.0, "Quantity", 1.0);
+            TestDb.Insert(cs, "ProductTreeDetail", "ProductTree", t1, "Product", w.A, "UnitSet", w.U1, "UnitSet2", w.U2, "Quantity", 2.0, "BaseUnitQuantity", 1.0);
+            TestDb.Insert(cs, "ProductTreeDetail", "ProductTree", t2, "Product", w.B, "UnitSet", w.U1, "UnitSet2", w.U1, "Quantity", 3.0, "BaseUnitQuantity", 3.0);
+            TestDb.Insert(cs, "CuttingProductTree", "ProductTree", t1, "CuttingPackage", w.K, "Carpan", 1.0, "Quantity", 5.0);
+            TestDb.Insert(cs, "CuttingProductTree", "ProductTree", t1, "CuttingPieces", w.P, "Carpan", 1.0, "Quantity", 5.0);
+            TestDb.Insert(cs, "CuttingProductTree", "ProductTree", t2, "CuttingPieces", w.P, "Carpan", 2.0, "Quantity", 1.0);
+            TestDb.Insert(cs, "CuttingProductTree", "ProductTree", t2, "CuttingPieces", w.P, "Carpan", 9.0, "Quantity", 9.0, "GCRecord", 1);
+            TestDb.Insert(cs, "CuttingProductTree", "ProductTree", t1, "CuttingSeri", w.S, "Carpan", 2.0, "Quantity", 1.0);
             void Direct(string product, string model, string package, string piece, string unit, double qty, double baseQty) =>
-                Ins(cs, "CuttingProduct", "Product", product, "CuttingModel", model, "CuttingPackage", package, "CuttingPieces", piece,
+                TestDb.Insert(cs, "CuttingProduct", "Product", product, "CuttingModel", model, "CuttingPackage", package, "CuttingPieces", piece,
                     "UnitSet", unit, "UnitSet2", unit, "Quantity", qty, "BaseUnitQuantity", baseQty);
             Direct(w.C, w.M, null, w.P, w.U1, 2, 1);
             Direct(w.D, w.M, w.K, null, w.U1, 1, 1);
             Direct(w.C, m2, null, null, w.U1, 3, 3);
             Direct(w.D, m2, null, null, w.U2, 5, 5);
             Direct(w.C, m3, null, null, w.U1, 100, 100);
-            Ins(cs, "CuttingProduct", "Product", w.B, "CuttingSeri", w.S, "Quantity", 3.0, "BaseUnitQuantity", 1.5);
+            TestDb.Insert(cs, "CuttingProduct", "Product", w.B, "CuttingSeri", w.S, "Quantity", 3.0, "BaseUnitQuantity", 1.5);
             foreach (var (v, p) in new[] { (w.Vdef, w.V1), (w.Vother, w.V2) })
-                Ins(cs, "CuttingProductVaryant", "Product", p, "Variant", v, "CuttingModel", w.M, "CuttingPackage", w.K, "Quantity", 1.0, "BaseUnitQuantity", 1.0);
+                TestDb.Insert(cs, "CuttingProductVaryant", "Product", p, "Variant", v, "CuttingModel", w.M, "CuttingPackage", w.K, "Quantity", 1.0, "BaseUnitQuantity", 1.0);
 
-            Ins(cs, "ProcessMachines", "Process", w.Pr1);
-            Ins(cs, "ProcessMachines", "Process", w.Pr1);
-            Ins(cs, "ProcessMachines", "Process", w.Pr1, "GCRecord", 1);
+            TestDb.Insert(cs, "ProcessMachines", "Process", w.Pr1);
+            TestDb.Insert(cs, "ProcessMachines", "Process", w.Pr1);
+            TestDb.Insert(cs, "ProcessMachines", "Process", w.Pr1, "GCRecord", 1);
             void Line(string process, string col, string owner, double minutes, double manMinutes, int? gc = null) =>
-                Ins(cs, "CuttingPiecesProses", "Process", process, "CuttingModel", col == "CuttingSeri" ? null : w.M, col, owner,
+                TestDb.Insert(cs, "CuttingPiecesProses", "Process", process, "CuttingModel", col == "CuttingSeri" ? null : w.M, col, owner,
                     "ProsesSuresi", minutes, "AdamDakika", manMinutes, "GCRecord", gc);
             Line(w.Pr1, "CuttingPackage", w.K, 30, 60);
             Line(w.Pr1, "CuttingPieces", w.P, 60, 120);
@@ -271,7 +261,7 @@ namespace Mobile_Socket.Tests
         {
             var w = Seed();
             var cs = w.Cs;
-            Ins(cs, "Currency", "Code", "TL", "Default", 1);
+            TestDb.Insert(cs, "Currency", "Code", "TL", "Default", 1);
             string plan0 = Id(), plan1 = Id(), plan2 = Id();
             // Piece: tree amounts as they are (direct products scaled in the query); base = line quantity / NumberOfFloors 2.
             ProductTreeClass.SetRezerve(cs, w.Pr1, 0, w.P, plan0, 2);
@@ -283,8 +273,8 @@ namespace Mobile_Socket.Tests
             ProductTreeClass.SetRezerve(cs, w.Pr2, 1, w.K, Id(), 2);
             Assert.Equal(2, Convert.ToInt32(TestDb.Scalar(cs, "select count(*) from \"ProductDocument\"")));
             // Work-order detail of a product with a cutting model: the model tree x 3.
-            var wo = Ins(cs, "WorkOrder", "PlaningForm", plan2, "Product", Ins(cs, "Product", "Name", "Model", "CuttingModel", w.M));
-            ProductTreeClass.SetWorkRezerveProcess(cs, Ins(cs, "WorkOrderDetail", "WorkOrder", wo, "Process", w.Pr1), 3);
+            var wo = TestDb.Insert(cs, "WorkOrder", "PlaningForm", plan2, "Product", TestDb.Insert(cs, "Product", "Name", "Model", "CuttingModel", w.M));
+            ProductTreeClass.SetWorkRezerveProcess(cs, TestDb.Insert(cs, "WorkOrderDetail", "WorkOrder", wo, "Process", w.Pr1), 3);
             Reserved(w, plan2, 66, 33, 18, 3, 66, 33);
         }
     }

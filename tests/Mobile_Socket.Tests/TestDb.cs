@@ -46,6 +46,16 @@ namespace Mobile_Socket.Tests
         /// <summary>Runs one statement with parameters @p0, @p1 … on the database.</summary>
         public static void Exec(string cs, string sql, params object[] values) => Scalar(cs, sql, values);
 
+        /// <summary>Inserts a row with a new Oid and the given column/value pairs; returns the Oid.</summary>
+        public static string Insert(string cs, string table, params object[] kv)
+        {
+            var cols = new List<string> { "\"Oid\"" }; var vals = new List<object> { Guid.NewGuid().ToString() };
+            for (int i = 0; i < kv.Length; i += 2) { cols.Add("\"" + kv[i] + "\""); vals.Add(kv[i + 1]); }
+            Exec(cs, "insert into \"" + table + "\" (" + string.Join(",", cols) + ") values ("
+                + string.Join(",", cols.Select((c, i) => "@p" + i)) + ")", vals.ToArray());
+            return (string)vals[0];
+        }
+
         /// <summary>Reads the first column of the first row, or null.</summary>
         public static object Scalar(string cs, string sql, params object[] values)
         {
