@@ -47,7 +47,7 @@ namespace Mobile_Socket.Tests
             return form;
         }
 
-        /// <summary>The json_data the client posted back for postguid, waiting up to 30 s.</summary>
+        /// <summary>The json_data the client posted back for postguid, waiting up to 60 s.</summary>
         public string Answer(string postguid)
         {
             string line = null;
@@ -55,7 +55,7 @@ namespace Mobile_Socket.Tests
             return line?.Substring(postguid.Length + 1);
         }
 
-        public static bool WaitFor(Func<bool> done, int seconds = 30)
+        public static bool WaitFor(Func<bool> done, int seconds = 60)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (!done())

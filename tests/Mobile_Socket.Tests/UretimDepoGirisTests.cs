@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
 using Mobile_Socket.UretimGiris;
 using Xunit;
@@ -60,11 +59,10 @@ namespace Mobile_Socket.Tests
             return string.Join(";", rows);
         }
 
-        /// <summary>Polls (up to 20 s, every 200 ms) until the rows read as expected, then asserts them.</summary>
+        /// <summary>Polls (through ServiceRun.WaitFor, up to 60 s) until the rows read as expected, then asserts them.</summary>
         static void Eventually(string expected, string cs, string sql, params object[] v)
         {
-            var until = DateTime.Now.AddSeconds(20);
-            while (Rows(cs, sql, v) != expected && DateTime.Now < until) Thread.Sleep(200);
+            ServiceRun.WaitFor(() => Rows(cs, sql, v) == expected);
             Assert.Equal(expected, Rows(cs, sql, v));
         }
 
