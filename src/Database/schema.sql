@@ -318,7 +318,7 @@ CREATE TABLE "Product" (
     "ExpenseCenter"                  VARCHAR(38),
     "ProductPartsBool"               SMALLINT DEFAULT 0 NOT NULL,
     "ProductPuan"                    DOUBLE PRECISION,
-    "SarfOrani"                      DOUBLE PRECISION DEFAULT 0 NOT NULL,
+    "SarfOrani"                      DOUBLE PRECISION DEFAULT 0,
     "SatinalmaIskontoOrani"          DOUBLE PRECISION,
     "CardId"                         VARCHAR(100),
     "OcId"                           VARCHAR(100),

@@ -71,7 +71,7 @@ namespace Mobile_Socket.UretimGiris
                   " where \"Oid\" = ptd.\"UnitSet2\" " +
                   ") as UNITSETNAME2 " +
                   ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( " +
-                  "	case p.\"SarfOrani\"" +
+                  "	case COALESCE(p.\"SarfOrani\", 0)" +
                   "          when 0" +
                   "              then 1" +
                   "          when null" +
@@ -80,7 +80,7 @@ namespace Mobile_Socket.UretimGiris
                   "          end " +
                   ") as ANABIRIMSARFIYAT " +
                   ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( " +
-                  "	case p.\"SarfOrani\" " +
+                  "	case COALESCE(p.\"SarfOrani\", 0) " +
                   "          when 0" +
                   "              then 1" +
                   "          when null" +
@@ -115,7 +115,7 @@ namespace Mobile_Socket.UretimGiris
                 "          where \"Oid\" = ptd.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
                 ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( " +
-                "			case p.\"SarfOrani\"" +
+                "			case COALESCE(p.\"SarfOrani\", 0)" +
                 "                when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -124,7 +124,7 @@ namespace Mobile_Socket.UretimGiris
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
                 ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( " +
-                "			case p.\"SarfOrani\" " +
+                "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -158,7 +158,7 @@ namespace Mobile_Socket.UretimGiris
                 " ) as UNITSETNAME2 " +
                 " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" " +
                 "* COALESCE(c.\"Quantity\" , 1) * (" +
-                " case p.\"SarfOrani\" " +
+                " case COALESCE(p.\"SarfOrani\", 0) " +
                 " when 0 " +
                 " then 1 " +
                 " when null " +
@@ -168,7 +168,7 @@ namespace Mobile_Socket.UretimGiris
                 ") as ANABIRIMSARFIYAT " +
                 " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" " +
                 " * COALESCE(c.\"Quantity\" , 1) * ( " +
-                " case p.\"SarfOrani\" " +
+                " case COALESCE(p.\"SarfOrani\", 0) " +
                 "    when 0 " +
                 "    then 1 " +
                 " when null " +
@@ -204,7 +204,7 @@ namespace Mobile_Socket.UretimGiris
                 "            where \"Oid\" = cp.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
                 "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
-                "			case p.\"SarfOrani\"" +
+                "			case COALESCE(p.\"SarfOrani\", 0)" +
                 "                when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -213,7 +213,7 @@ namespace Mobile_Socket.UretimGiris
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
                 "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
-                "			case p.\"SarfOrani\" " +
+                "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                 when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -263,7 +263,7 @@ namespace Mobile_Socket.UretimGiris
                 " ,MALZEMELER.\"UNITSETNAME2\"  " +
                 " ) as t" +
                 "  left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\"" +
-                "  left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToShortDateString()+"' as timestamp) " +
+                "  left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToString("yyyy-MM-dd")+"' as timestamp) " +
                 "GROUP BY T.\"POID\",T.\"PrdoductType\"" +
                 " ";
 
@@ -385,7 +385,7 @@ namespace Mobile_Socket.UretimGiris
                   " where \"Oid\" = ptd.\"UnitSet2\" " +
                   ") as UNITSETNAME2 " +
                   ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( " +
-                  "	case p.\"SarfOrani\"" +
+                  "	case COALESCE(p.\"SarfOrani\", 0)" +
                   "          when 0" +
                   "              then 1" +
                   "          when null" +
@@ -394,7 +394,7 @@ namespace Mobile_Socket.UretimGiris
                   "          end " +
                   ") as ANABIRIMSARFIYAT " +
                   ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( " +
-                  "	case p.\"SarfOrani\" " +
+                  "	case COALESCE(p.\"SarfOrani\", 0) " +
                   "          when 0" +
                   "              then 1" +
                   "          when null" +
@@ -427,7 +427,7 @@ namespace Mobile_Socket.UretimGiris
                 "          where \"Oid\" = ptd.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
                 ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( " +
-                "			case p.\"SarfOrani\"" +
+                "			case COALESCE(p.\"SarfOrani\", 0)" +
                 "                when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -436,7 +436,7 @@ namespace Mobile_Socket.UretimGiris
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
                 ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( " +
-                "			case p.\"SarfOrani\" " +
+                "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -470,7 +470,7 @@ namespace Mobile_Socket.UretimGiris
                 " ) as UNITSETNAME2 " +
                 " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" " +
                 "* COALESCE(c.\"Quantity\" , 1) * (" +
-                " case p.\"SarfOrani\" " +
+                " case COALESCE(p.\"SarfOrani\", 0) " +
                 " when 0 " +
                 " then 1 " +
                 " when null " +
@@ -480,7 +480,7 @@ namespace Mobile_Socket.UretimGiris
                 ") as ANABIRIMSARFIYAT " +
                 " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" " +
                 " * COALESCE(c.\"Quantity\" , 1) * ( " +
-                " case p.\"SarfOrani\" " +
+                " case COALESCE(p.\"SarfOrani\", 0) " +
                 "    when 0 " +
                 "    then 1 " +
                 " when null " +
@@ -513,7 +513,7 @@ namespace Mobile_Socket.UretimGiris
                 "            where \"Oid\" = cp.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
                 "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
-                "			case p.\"SarfOrani\"" +
+                "			case COALESCE(p.\"SarfOrani\", 0)" +
                 "                when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -522,7 +522,7 @@ namespace Mobile_Socket.UretimGiris
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
                 "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
-                "			case p.\"SarfOrani\" " +
+                "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                 when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -567,7 +567,7 @@ namespace Mobile_Socket.UretimGiris
                 " ,MALZEMELER.\"UNITSETNAME2\"  " +
                 " ) as t" +
                 "  left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\"" +
-                "  left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToShortDateString() + "' as timestamp) " +
+                "  left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp) " +
                 "GROUP BY T.\"POID\",T.\"PrdoductType\"" +
                 " ";
 

@@ -39,7 +39,7 @@ namespace Mobile_Socket.UretimGiris
                 "                where bl.\"GCRecord\" is null" +
                 "                    and bl.\"FicheType\" = 16" +
                 "                    and bl.\"Product\" = MALZEMELER.\"Oid\"" +
-                "                    and bl.\"Date\" < cast('"+d1.ToShortDateString()+ "' as timestamp)" +
+                "                    and bl.\"Date\" < cast('"+d1.ToString("yyyy-MM-dd")+ "' as timestamp)" +
                 "                order by bl.\"Date\" desc" +
                 "			), 0) AS PRICE " +
                 "       ,( " +
@@ -48,7 +48,7 @@ namespace Mobile_Socket.UretimGiris
                 "            where bl.\"GCRecord\" is null" +
                 "                and bl.\"FicheType\" = 16" +
                 "                and bl.\"Product\" = MALZEMELER.\"Oid\"" +
-                "                and bl.\"Date\" < cast('" + d1.ToShortDateString() + "' as timestamp)" +
+                "                and bl.\"Date\" < cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)" +
                 "            order by bl.\"Date\" desc" +
                 "			) AS CURRENCY " +
                  " from " +
@@ -61,9 +61,9 @@ namespace Mobile_Socket.UretimGiris
                 ",( " +
                 "select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2" +
                 ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * " +
-                "( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT" +
+                "( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT" +
                 ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * " +
-                "( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT" +
+                "( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT" +
                 " from \"CuttingProductTree\" as cpt" +
                 " RIGHT JOIN \"CuttingPackage\" as cp" +
                 " on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
@@ -81,9 +81,9 @@ namespace Mobile_Socket.UretimGiris
                 " as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 " +
                 ",( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) " +
                 "as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" *" +
-                " ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) " +
+                " ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) " +
                 "as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * " +
-                "( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) " +
+                "( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) " +
                 "as SARFIYAT from \"CuttingProductTree\" as cpt " +
                 "RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\" " +
                 "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
@@ -93,8 +93,8 @@ namespace Mobile_Socket.UretimGiris
                 " ,cp.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet\" ) as UNITSETNAME " +
                 ",cp.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet2\" ) as UNITSETNAME2 ," +
                 " COALESCE(cpt.\"PackageQuantity\" , 1) " +
-                "*  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT , " +
-                "COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 " +
+                "*  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT , " +
+                "COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 " +
                 "then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) AS SARFIYAT from \"CuttingProduct\" as cp " +
                 "LEFT JOIN \"Product\" as p on p.\"Oid\" = cp.\"Product\" LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                 "LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
@@ -119,7 +119,7 @@ namespace Mobile_Socket.UretimGiris
                 "            where \"Oid\" = cp.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
                 "	,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
-                "			case p.\"SarfOrani\" " +
+                "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -128,7 +128,7 @@ namespace Mobile_Socket.UretimGiris
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
                 "	,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
-                "			case p.\"SarfOrani\" " +
+                "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                 when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -165,7 +165,7 @@ namespace Mobile_Socket.UretimGiris
                 ",pgs.\"ProcessTobeReserved\",pgs.\"ProcessNameTobeReserved\" ,pgs.\"ProcessConsumablesActive\" " +
                 " ,MALZEMELER.\"UNITSET\" ,MALZEMELER.\"UNITSETNAME\" ,MALZEMELER.\"UNITSET2\" ,MALZEMELER.\"UNITSETNAME2\" ) as t" +
                 "     left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\" " +
-                "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToShortDateString() + "' as timestamp)  GROUP BY T.\"POID\",T.\"PrdoductType\"";
+                "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)  GROUP BY T.\"POID\",T.\"PrdoductType\"";
 
             // If the query yields no table, only the model's labour is returned.
             DataTable dtMalzemeler = sqlFirebird.TabloCek(sqlCommand, Provider);
@@ -252,7 +252,7 @@ namespace Mobile_Socket.UretimGiris
                 "                where bl.\"GCRecord\" is null" +
                  "               and bl.\"FicheType\" = 16" +
                   "              and bl.\"Product\" = MALZEMELER.\"Oid\"" +
-                   "             and bl.\"Date\" < cast('" + d1.ToShortDateString() + "' as timestamp)" +
+                   "             and bl.\"Date\" < cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)" +
                     "        order by bl.\"Date\" desc" +
                 "			), 0) AS PRICE " +
                 "       ,( " +
@@ -261,7 +261,7 @@ namespace Mobile_Socket.UretimGiris
                 "            where bl.\"GCRecord\" is null" +
                 "                and bl.\"FicheType\" = 16" +
                 "                and bl.\"Product\" = MALZEMELER.\"Oid\"" +
-                "                and bl.\"Date\" < cast('" + d1.ToShortDateString() + "' as timestamp)" +
+                "                and bl.\"Date\" < cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)" +
                 "            order by bl.\"Date\" desc" +
                 "		) AS CURRENCY " +
                 " from " +
@@ -274,9 +274,9 @@ namespace Mobile_Socket.UretimGiris
                 ",( " +
                 "select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2" +
                 ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * " +
-                "( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT" +
+                "( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT" +
                 ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * " +
-                "( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT" +
+                "( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT" +
                 " from \"CuttingProductTree\" as cpt" +
                 " RIGHT JOIN \"CuttingPackage\" as cp" +
                 " on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
@@ -291,9 +291,9 @@ namespace Mobile_Socket.UretimGiris
                 " as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 " +
                 ",( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) " +
                 "as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" *" +
-                " ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) " +
+                " ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) " +
                 "as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * " +
-                "( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) " +
+                "( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) " +
                 "as SARFIYAT from \"CuttingProductTree\" as cpt " +
                 "RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\" " +
                 "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
@@ -303,8 +303,8 @@ namespace Mobile_Socket.UretimGiris
                 " ,cp.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet\" ) as UNITSETNAME " +
                 ",cp.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet2\" ) as UNITSETNAME2 ," +
                 " COALESCE(cpt.\"PackageQuantity\" , 1) " +
-                "*  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT , " +
-                "COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 " +
+                "*  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT , " +
+                "COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 " +
                 "then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) AS SARFIYAT from \"CuttingProduct\" as cp " +
                 "LEFT JOIN \"Product\" as p on p.\"Oid\" = cp.\"Product\" LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                 "LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
@@ -327,7 +327,7 @@ namespace Mobile_Socket.UretimGiris
                 "            where \"Oid\" = cp.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
                 "	,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
-                "			case p.\"SarfOrani\" " +
+                "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -336,7 +336,7 @@ namespace Mobile_Socket.UretimGiris
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
                 "	,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
-                "			case p.\"SarfOrani\" " +
+                "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                 when 0" +
                 "                    then 1" +
                 "                when null" +
@@ -369,7 +369,7 @@ namespace Mobile_Socket.UretimGiris
                 ",pgs.\"ProcessTobeReserved\",pgs.\"ProcessNameTobeReserved\" ,pgs.\"ProcessConsumablesActive\" " +
                 " ,MALZEMELER.\"UNITSET\" ,MALZEMELER.\"UNITSETNAME\" ,MALZEMELER.\"UNITSET2\" ,MALZEMELER.\"UNITSETNAME2\" ) as t" +
                 "     left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\" " +
-                "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToShortDateString() + "' as timestamp)  GROUP BY T.\"POID\",T.\"PrdoductType\"";
+                "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)  GROUP BY T.\"POID\",T.\"PrdoductType\"";
 
             DataTable dtMalzemeler = sqlFirebird.TabloCek(sqlCommand, Provider);
             if (dtMalzemeler is not null)

@@ -12,8 +12,8 @@ namespace Mobile_Socket.UretimGiris {
   public static  double GetCoastAvgPriceCuttingModulProductTreeAmount(string Provider,string ModulOid,DateTime d1,string VariantOid="")
         {
             // The price window covers the year ending on d1; both ends are inclusive in the
-            // BETWEEN filter. The dates are written with the current culture's short format, so
-            // the strings must be readable by the server as timestamps.
+            // BETWEEN filter. The dates are written as yyyy-MM-dd, which the server reads as
+            // timestamps in any culture.
             DateTime d2 = d1.AddYears(-1);
             sqlFirebird mySqlFirebird = new sqlFirebird();
             double totalAVGPrice = 0.0;
@@ -44,16 +44,16 @@ namespace Mobile_Socket.UretimGiris {
  "                 where bl.\"GCRecord\" is null" +
  "                     and bl.\"FicheType\" = 16" +
  "                     and bl.\"Product\" = MALZEMELER.\"Oid\"" +
- "                     and bl.\"Date\" between cast('" + d2.ToShortDateString() + "' as timestamp) and cast('" + d1.ToShortDateString()+ "' as timestamp)" + 
+ "                     and bl.\"Date\" between cast('" + d2.ToString("yyyy-MM-dd") + "' as timestamp) and cast('" + d1.ToString("yyyy-MM-dd")+ "' as timestamp)" + 
  "	), 0) AS PRICE " +
- " from ( select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
+ " from ( select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
  " RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\"" +
  " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
  " where cpt.\"GCRecord\" is null" +
  " and cp.\"CuttingModel\" = '"+ EscapeSqlLiteral(ModulOid) + "' " +
  " UNION ALL" +
- " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
+ " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
  " RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"" +
  " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
@@ -65,8 +65,8 @@ namespace Mobile_Socket.UretimGiris {
  " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet\" ) as UNITSETNAME " +
  " ,cp.\"UnitSet2\" AS UNITSET2 " +
  " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet2\" ) as UNITSETNAME2 " +
- "  , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT " +
- " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) AS SARFIYAT from \"CuttingProduct\" as cp" +
+ "  , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT " +
+ " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) AS SARFIYAT from \"CuttingProduct\" as cp" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = cp.\"Product\"" +
  " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\"" +
  " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\"" +
@@ -94,7 +94,7 @@ namespace Mobile_Socket.UretimGiris {
             Sql = Sql + "			where \"Oid\" = cp.\"UnitSet2\"	";
             Sql = Sql + "			) as UNITSETNAME2 ";
             Sql = Sql + "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
-            Sql = Sql + "			case p.\"SarfOrani\" ";
+            Sql = Sql + "			case COALESCE(p.\"SarfOrani\", 0) ";
             Sql = Sql + "                when 0";
             Sql = Sql + "                    then 1";
             Sql = Sql + "                when null";
@@ -103,7 +103,7 @@ namespace Mobile_Socket.UretimGiris {
             Sql = Sql + "                end";
             Sql = Sql + "			) as ANABIRIMSARFIYAT ";
             Sql = Sql + "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
-            Sql = Sql + "			case p.\"SarfOrani\" ";
+            Sql = Sql + "			case COALESCE(p.\"SarfOrani\", 0) ";
             Sql = Sql + "             when 0";
             Sql = Sql + "                    then 1";
             Sql = Sql + "                when null";
@@ -255,16 +255,16 @@ namespace Mobile_Socket.UretimGiris {
  "                 where bl.\"GCRecord\" is null" +
  "                     and bl.\"FicheType\" = 16" +
  "                     and bl.\"Product\" = MALZEMELER.\"Oid\"" +
- "                     and bl.\"Date\" between cast('" + d2.ToShortDateString() + "' as timestamp) and cast('" + d1.ToShortDateString() + "' as timestamp)" +
+ "                     and bl.\"Date\" between cast('" + d2.ToString("yyyy-MM-dd") + "' as timestamp) and cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)" +
  "	), 0) AS PRICE " +
- " from ( select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
+ " from ( select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
  " RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\"" +
  " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
  " where cpt.\"GCRecord\" is null" +
  " and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' " +
  " UNION ALL" +
- " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
+ " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
  " RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"" +
  " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
@@ -276,8 +276,8 @@ namespace Mobile_Socket.UretimGiris {
  " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet\" ) as UNITSETNAME " +
  " ,cp.\"UnitSet2\" AS UNITSET2 " +
  " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet2\" ) as UNITSETNAME2 " +
- "  , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT " +
- " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) AS SARFIYAT from \"CuttingProduct\" as cp" +
+ "  , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT " +
+ " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) AS SARFIYAT from \"CuttingProduct\" as cp" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = cp.\"Product\"" +
  " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\"" +
  " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\"" +
@@ -302,7 +302,7 @@ namespace Mobile_Socket.UretimGiris {
             Sql = Sql + "			where \"Oid\" = cp.\"UnitSet2\"	";
             Sql = Sql + "			) as UNITSETNAME2 ";
             Sql = Sql + "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
-            Sql = Sql + "			case p.\"SarfOrani\" ";
+            Sql = Sql + "			case COALESCE(p.\"SarfOrani\", 0) ";
             Sql = Sql + "                when 0";
             Sql = Sql + "                    then 1";
             Sql = Sql + "                when null";
@@ -311,7 +311,7 @@ namespace Mobile_Socket.UretimGiris {
             Sql = Sql + "                end";
             Sql = Sql + "			) as ANABIRIMSARFIYAT ";
             Sql = Sql + "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
-            Sql = Sql + "			case p.\"SarfOrani\" ";
+            Sql = Sql + "			case COALESCE(p.\"SarfOrani\", 0) ";
             Sql = Sql + "             when 0";
             Sql = Sql + "                    then 1";
             Sql = Sql + "                when null";

@@ -36,8 +36,8 @@ namespace Mobile_Socket.UretimGiris
                                             " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME " +
                                             " ,ptd.\"UnitSet2\" AS UNITSET2 " +
                                             " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 " +
-                                            " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT" +
-                                            " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT" +
+                                            " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT" +
+                                            " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT" +
                                             " from \"CuttingProductTree\" as cpt " +
                                             " RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
                                             " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
@@ -50,8 +50,8 @@ namespace Mobile_Socket.UretimGiris
                                             " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME " +
                                             " ,ptd.\"UnitSet2\" AS UNITSET2 " +
                                             " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 " +
-                                            " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT " +
-                                            " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT" +
+                                            " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT " +
+                                            " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT" +
                                             " from \"CuttingProductTree\" as cpt " +
                                             " RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\" " +
                                             " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
@@ -63,8 +63,8 @@ namespace Mobile_Socket.UretimGiris
                                             " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet\" ) as UNITSETNAME " +
                                             " ,cp.\"UnitSet2\" AS UNITSET2 " +
                                             " ,( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet2\" ) as UNITSETNAME2 " +
-                                            " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT" +
-                                            " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end )  AS SARFIYAT" +
+                                            " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT" +
+                                            " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end )  AS SARFIYAT" +
                                             " from \"CuttingProduct\" as cp " +
                                             " LEFT JOIN \"Product\" as p on p.\"Oid\" = cp.\"Product\" " +
                                             " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
@@ -92,7 +92,7 @@ namespace Mobile_Socket.UretimGiris
             "			where \"Oid\" = cp.\"UnitSet2\"" +
             "		) as UNITSETNAME2 " +
             "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * (" +
-            "			case p.\"SarfOrani\"" +
+            "			case COALESCE(p.\"SarfOrani\", 0)" +
             "                when 0" +
             "                    then 1" +
             "                when null" +
@@ -101,7 +101,7 @@ namespace Mobile_Socket.UretimGiris
             "                end" +
             "		) as ANABIRIMSARFIYAT " +
             "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * (" +
-            "			case p.\"SarfOrani\" " +
+            "			case COALESCE(p.\"SarfOrani\", 0) " +
             "                when 0" +
             "                    then 1" +
             "                when null" +
@@ -145,7 +145,7 @@ namespace Mobile_Socket.UretimGiris
             "		,p.\"BuyPriceCurrency\" " +
                                             " ) as t " +
                                             "	    left join \"Currency\" as cur on cur.\"Oid\"=t.\"BuyPriceCurrency\"" +
-            "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToShortDateString() + "' as timestamp)" +
+            "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)" +
             " group by t.\"POID\" ,t.\"PrdoductType\"";
 
             System.Data.DataTable dt = gb.TabloCek(ssSQL, Provider);
@@ -214,7 +214,7 @@ namespace Mobile_Socket.UretimGiris
                 string ssSQL = "select first 1 \"Currency\",(  (COALESCE(iif(\"Quantity\"=0,1,\"Quantity\") ,1) /  COALESCE(iif(\"BaseUnitQuantity\"=0,1,\"BaseUnitQuantity\") ,1)) * COALESCE(iif(\"Price\"=0,0,\"Price\") ,0)  )  as LASTPRICE" +
                                     ",((COALESCE(iif(\"Quantity\" = 0, 1, \"Quantity\"), 1) / COALESCE(iif(\"BaseUnitQuantity\" = 0, 1, \"BaseUnitQuantity\"), 1)) * COALESCE(iif(\"Price\" = 0, 0, \"Price\"), 0)) * \"Rate\" as PRICE " +
                                    "   from \"InvoiceLine\" where \"GCRecord\" is null and \"FicheType\"=16 and \"Product\"='" + SqlText(StokOid)
-                                     + "' and \"Date\" < '" + valDate.ToString() + "' order by \"Date\" desc  ";
+                                     + "' and \"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by \"Date\" desc  ";
 
                 System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -241,7 +241,7 @@ namespace Mobile_Socket.UretimGiris
             {
                 string ssSQL = "select AVG( ((COALESCE(iif(\"Quantity\" = 0, 1, \"Quantity\"), 1) / COALESCE(iif(\"BaseUnitQuantity\" = 0, 1, \"BaseUnitQuantity\"), 1)) * COALESCE(iif(\"Price\" = 0, 0, \"Price\"), 0)) * \"Rate\" ) as PRICE " +
                                    " from \"InvoiceLine\" where \"GCRecord\" is null and \"FicheType\"=16 and \"Product\"='" + SqlText(StokOid)
-                                   + "' and \"Date\" < '" + valDate.ToString() + "' ";
+                                   + "' and \"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
                 System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
                 if (dr != null)
                 {
@@ -273,7 +273,7 @@ namespace Mobile_Socket.UretimGiris
                 string ssSQL = "select first 1 bl.\"Currency\",  (  (COALESCE(iif(bl.\"Quantity\"=0,1,bl.\"Quantity\") ,1) /  COALESCE(iif(bl.\"BaseUnitQuantity\"=0,1,bl.\"BaseUnitQuantity\") ,1)) * COALESCE(iif(bl.\"Price\"=0,0,bl.\"Price\") ,0)  )  as LASTPRICE" +
                     ",  (  (COALESCE(iif(bl.\"Quantity\"=0,1,bl.\"Quantity\") ,1) /  COALESCE(iif(bl.\"BaseUnitQuantity\"=0,1,bl.\"BaseUnitQuantity\") ,1)) * COALESCE(iif(bl.\"Price\"=0,0,bl.\"Price\") ,0)  ) * b.\"Rate\"  as PRICE " +
                                     " from \"BiddingLine\" as bl left join \"Bidding\" as b on bl.\"Bidding\" = b.\"Oid\" where bl.\"GCRecord\" is null and b.\"BiddingStatus\"=2 and b.\"BiddingType\"= 0 " +
-                                    " and bl.\"Product\"='" + SqlText(StokOid) + "' and b.\"Date\" < '" + valDate.ToString() + "' order by b.\"Date\" desc";
+                                    " and bl.\"Product\"='" + SqlText(StokOid) + "' and b.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by b.\"Date\" desc";
 
                 System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -358,7 +358,7 @@ namespace Mobile_Socket.UretimGiris
                 string ssSQL = "select first 1 bl.\"Currency\" " +
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif((bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100)) = 0, 0, (bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100))), 0)) as LASTPRICE " +
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif((bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100)) = 0, 0, (bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100))), 0)) * bl.\"Rate\" as PRICE " +
-                       " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + SqlText(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString() + "' order by bl.\"Date\" desc";
+                       " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + SqlText(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by bl.\"Date\" desc";
 
                 System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -388,7 +388,7 @@ namespace Mobile_Socket.UretimGiris
             try
             {
                 string ssSQL = "select ((COALESCE(AVG(((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif((bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100)) = 0, 0, (bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100))), 0)) * bl.\"Rate\"), 0))) as PRICE " +
-                       " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + SqlText(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString() + "'";
+                       " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + SqlText(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "'";
 
                 System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -421,7 +421,7 @@ namespace Mobile_Socket.UretimGiris
                 string ssSQL = "select first 1 bl.\"Currency\" " +
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif(bl.\"Price\" = 0, 0, bl.\"Price\" - bl.\"Price\" * (COALESCE(bl.\"DisCount\",0) +COALESCE(c.\"Discount\",0)) / 100 ), 0)) as LASTPRICE " +
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif(bl.\"Price\" = 0, 0, bl.\"Price\" - bl.\"Price\" * (COALESCE(bl.\"DisCount\",0) +COALESCE(c.\"Discount\",0)) / 100 ), 0)) * b.\"Rate\" as PRICE " +
-                       " from \"BiddingLine\" as bl LEFT JOIN \"Bidding\" as b on bl.\"Bidding\" = b.\"Oid\" left join \"Customer\" as c on c.\"Oid\"=b.\"Customer\"  where bl.\"GCRecord\" is null and b.\"BiddingStatus\" = 2 and b.\"BiddingType\" = 0 and bl.\"Product\" = '" + SqlText(StokOid) + "' and b.\"Date\" < '" + valDate.ToString() + "'order by b.\"Date\" desc";
+                       " from \"BiddingLine\" as bl LEFT JOIN \"Bidding\" as b on bl.\"Bidding\" = b.\"Oid\" left join \"Customer\" as c on c.\"Oid\"=b.\"Customer\"  where bl.\"GCRecord\" is null and b.\"BiddingStatus\" = 2 and b.\"BiddingType\" = 0 and bl.\"Product\" = '" + SqlText(StokOid) + "' and b.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "'order by b.\"Date\" desc";
 
                 System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -459,7 +459,7 @@ namespace Mobile_Socket.UretimGiris
                      "\t,\"Date\" " +
                      "\t,\"Rate\" " +
                      "\t,\"CurrencyStatu\"\t" +
-                     "FROM \"CurrencyLine\" where Extract(DAY FROM cast(\"Date\" as date)) = Extract(DAY FROM cast('" + valDate.ToShortDateString() + "' as date)) and Extract(month FROM cast(\"Date\" as date)) = Extract(month FROM cast('" + valDate.ToShortDateString() + "' as date)) and  Extract(year FROM cast(\"Date\" as date)) = Extract(year FROM cast('" + valDate.ToShortDateString() + "' as date))";
+                     "FROM \"CurrencyLine\" where Extract(DAY FROM cast(\"Date\" as date)) = Extract(DAY FROM cast('" + valDate.ToString("yyyy-MM-dd") + "' as date)) and Extract(month FROM cast(\"Date\" as date)) = Extract(month FROM cast('" + valDate.ToString("yyyy-MM-dd") + "' as date)) and  Extract(year FROM cast(\"Date\" as date)) = Extract(year FROM cast('" + valDate.ToString("yyyy-MM-dd") + "' as date))";
 
             System.Data.DataTable dt = gb.TabloCek(ssSQL, Provider);
             // Rates are stored as double, so the lookup in GetDayCurrencyRate needs no further

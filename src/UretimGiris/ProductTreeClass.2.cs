@@ -88,7 +88,7 @@ namespace Mobile_Socket.UretimGiris
                                          " * cpt.\"Quantity\" " +
                                          " * ptd.\"BaseUnitQuantity\" " +
                                          " * ( " +
-                                         " case p.\"SarfOrani\" " +
+                                         " case COALESCE(p.\"SarfOrani\", 0) " +
                                          " when 0 " +
                                          "                         then 1 " +
                                          "                     when null " +
@@ -101,7 +101,7 @@ namespace Mobile_Socket.UretimGiris
                                          " * cpt.\"Quantity\" " +
                                          " * ptd.\"Quantity\" " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "     when 0 " +
                                          "         then 1 " +
                                          "     when null " +
@@ -136,7 +136,7 @@ namespace Mobile_Socket.UretimGiris
                                          " * cpt.\"Quantity\" " +
                                          " * ptd.\"BaseUnitQuantity\" " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "         when 0 " +
                                          "             then 1 " +
                                          "         when null " +
@@ -149,7 +149,7 @@ namespace Mobile_Socket.UretimGiris
                                          " * cpt.\"Quantity\" " +
                                          " * ptd.\"Quantity\" " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "         when 0 " +
                                          "             then 1 " +
                                          "         when null " +
@@ -185,7 +185,7 @@ namespace Mobile_Socket.UretimGiris
                                          " *  cp.\"BaseUnitQuantity\" " +
                                          " * COALESCE(c.\"Quantity\" , 1) " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "         when 0 " +
                                          "             then 1 " +
                                          "         when null " +
@@ -197,7 +197,7 @@ namespace Mobile_Socket.UretimGiris
                                          " *  cp.\"Quantity\" " +
                                          " * COALESCE(c.\"Quantity\" , 1) " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "         when 0 " +
                                          "             then 1 " +
                                          "         when null " +
@@ -235,7 +235,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "			) as UNITSETNAME2 " +
                  "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
-                 "			case p.\"SarfOrani\"" +
+                 "			case COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -244,7 +244,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "		) as ANABIRIMSARFIYAT " +
                  "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
-                 "			case p.\"SarfOrani\" " +
+                 "			case COALESCE(p.\"SarfOrani\", 0) " +
                  "                 when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -297,7 +297,7 @@ namespace Mobile_Socket.UretimGiris
 
                                     " ) as t" +
                                     "     left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\"" +
-                                    $"     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('{d1.ToShortDateString()}' as timestamp) GROUP BY T.\"POID\",T.\"PrdoductType\"";
+                                    $"     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('{d1.ToString("yyyy-MM-dd")}' as timestamp) GROUP BY T.\"POID\",T.\"PrdoductType\"";
 
 
             // A null table is treated like an empty model and the cost stays 0.
@@ -425,7 +425,7 @@ namespace Mobile_Socket.UretimGiris
                                          " * cpt.\"Quantity\" " +
                                          " * ptd.\"BaseUnitQuantity\" " +
                                          " * ( " +
-                                         " case p.\"SarfOrani\" " +
+                                         " case COALESCE(p.\"SarfOrani\", 0) " +
                                          " when 0 " +
                                          "                         then 1 " +
                                          "                     when null " +
@@ -438,7 +438,7 @@ namespace Mobile_Socket.UretimGiris
                                          " * cpt.\"Quantity\" " +
                                          " * ptd.\"Quantity\" " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "     when 0 " +
                                          "         then 1 " +
                                          "     when null " +
@@ -473,7 +473,7 @@ namespace Mobile_Socket.UretimGiris
                                          " * cpt.\"Quantity\" " +
                                          " * ptd.\"BaseUnitQuantity\" " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "         when 0 " +
                                          "             then 1 " +
                                          "         when null " +
@@ -486,7 +486,7 @@ namespace Mobile_Socket.UretimGiris
                                          " * cpt.\"Quantity\" " +
                                          " * ptd.\"Quantity\" " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "         when 0 " +
                                          "             then 1 " +
                                          "         when null " +
@@ -522,7 +522,7 @@ namespace Mobile_Socket.UretimGiris
                                          " *  cp.\"BaseUnitQuantity\" " +
                                          " * COALESCE(c.\"Quantity\" , 1) " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "         when 0 " +
                                          "             then 1 " +
                                          "         when null " +
@@ -534,7 +534,7 @@ namespace Mobile_Socket.UretimGiris
                                          " *  cp.\"Quantity\" " +
                                          " * COALESCE(c.\"Quantity\" , 1) " +
                                          " * ( " +
-                                         "     case p.\"SarfOrani\" " +
+                                         "     case COALESCE(p.\"SarfOrani\", 0) " +
                                          "         when 0 " +
                                          "             then 1 " +
                                          "         when null " +
@@ -571,7 +571,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "			) as UNITSETNAME2 " +
                  "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
-                 "			case p.\"SarfOrani\"" +
+                 "			case COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -580,7 +580,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "		) as ANABIRIMSARFIYAT " +
                  "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
-                 "			case p.\"SarfOrani\" " +
+                 "			case COALESCE(p.\"SarfOrani\", 0) " +
                  "                 when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -628,7 +628,7 @@ namespace Mobile_Socket.UretimGiris
 
                                     " ) as t" +
                                     "     left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\"" +
-                                    $"     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('{d1.ToShortDateString()}' as timestamp) GROUP BY T.\"POID\",T.\"PrdoductType\"";
+                                    $"     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('{d1.ToString("yyyy-MM-dd")}' as timestamp) GROUP BY T.\"POID\",T.\"PrdoductType\"";
 
 
             // A null result leaves the cost at 0.

@@ -64,9 +64,8 @@ namespace Mobile_Socket.UretimGiris
             WQ += "                where bl.\"GCRecord\" is null";
             WQ += "                    and bl.\"FicheType\" = 16";
             WQ += "                    and bl.\"Product\" = MALZEMELER.\"Oid\"";
-            // The date is written with ToShortDateString, so the literal follows the current
-            // culture's short date format and is then cast by the database.
-            WQ += "                    and bl.\"Date\" < cast('" + d1.ToShortDateString() + "' as timestamp)";
+            // The date is written as yyyy-MM-dd, which the database cast reads in any culture.
+            WQ += "                    and bl.\"Date\" < cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)";
             WQ += "                order by bl.\"Date\" desc ";
             WQ += "			), 0) AS PRICE ";
             // CURRENCY is taken from an invoice lookup with the same filter and ordering as PRICE,
@@ -78,7 +77,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "            where bl.\"GCRecord\" is null ";
             WQ += "                and bl.\"FicheType\" = 16 ";
             WQ += "                and bl.\"Product\" = MALZEMELER.\"Oid\" ";
-            WQ += "                and bl.\"Date\" < cast('" + d1.ToShortDateString() + "' as timestamp) ";
+            WQ += "                and bl.\"Date\" < cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp) ";
             WQ += "            order by bl.\"Date\" desc ";
             WQ += "			) AS CURRENCY ";
             WQ += " from ";
@@ -96,7 +95,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "( ";
             // Waste factor from SarfOrani as a percentage: 0 gives 1, and 5 gives 5 / 100 + 1 =
             // 1.05. The same factor is applied in every branch and in both quantity columns.
-            WQ += "case p.\"SarfOrani\" ";
+            WQ += "case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "when 0 then 1 ";
             WQ += "when null then 1 ";
             WQ += "else (p.\"SarfOrani\" / 100) + 1 ";
@@ -104,7 +103,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += ") as ANABIRIMSARFIYAT ";
             WQ += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ";
             WQ += "( ";
-            WQ += "case p.\"SarfOrani\"  ";
+            WQ += "case COALESCE(p.\"SarfOrani\", 0)  ";
             WQ += "when 0 then 1 ";
             WQ += "when null then 1 ";
             WQ += "else (p.\"SarfOrani\" / 100) + 1 ";
@@ -128,14 +127,14 @@ namespace Mobile_Socket.UretimGiris
             WQ += ",ptd.\"UnitSet2\" AS UNITSET2 ";
             WQ += ",( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2  ";
             WQ += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( ";
-            WQ += "case p.\"SarfOrani\" ";
+            WQ += "case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "when 0 then 1 ";
             WQ += "when null then 1 ";
             WQ += "else (p.\"SarfOrani\" / 100) + 1 ";
             WQ += "end ";
             WQ += ") as ANABIRIMSARFIYAT ";
             WQ += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( ";
-            WQ += "case p.\"SarfOrani\" ";
+            WQ += "case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "when 0 then 1 ";
             WQ += "when null then 1 ";
             WQ += "else (p.\"SarfOrani\" / 100) + 1 ";
@@ -159,12 +158,12 @@ namespace Mobile_Socket.UretimGiris
             WQ += ",cp.\"UnitSet2\" AS UNITSET2 ";
             WQ += ",( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet2\" ) as UNITSETNAME2  ";
             WQ += ", COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ";
-            WQ += "( case p.\"SarfOrani\" ";
+            WQ += "( case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 ";
             WQ += "end ";
             WQ += ") as ANABIRIMSARFIYAT , ";
             WQ += " COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ";
-            WQ += "( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 ";
+            WQ += "( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 ";
             WQ += "end ";
             WQ += ") AS SARFIYAT ";
             WQ += "from \"CuttingProduct\" as cp ";
@@ -194,7 +193,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "            where \"Oid\" = cp.\"UnitSet2\" ";
             WQ += "			) as UNITSETNAME2 ";
             WQ += "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
-            WQ += "			case p.\"SarfOrani\" ";
+            WQ += "			case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "                when 0 ";
             WQ += "                    then 1 ";
             WQ += "                when null ";
@@ -203,7 +202,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "                end ";
             WQ += "		) as ANABIRIMSARFIYAT ";
             WQ += "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
-            WQ += "			case p.\"SarfOrani\"  ";
+            WQ += "			case COALESCE(p.\"SarfOrani\", 0)  ";
             WQ += "                when 0 ";
             WQ += "                    then 1 ";
             WQ += "                when null ";
@@ -254,7 +253,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "    left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\"";
             // Only the rate line for the currency with CurrencyStatu 0 whose date equals d1
             // exactly is joined. A day without a rate costs that product at 0.
-            WQ += "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToShortDateString() + "' as timestamp) ";
+            WQ += "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp) ";
             // One row per product and type, so the loop below sees each material once.
             WQ += "GROUP BY T.\"POID\",T.\"PrdoductType\"";
             DataTable d = fb.TabloCek(WQ, Provider);
@@ -348,9 +347,9 @@ namespace Mobile_Socket.UretimGiris
             WQ += "                where bl.\"GCRecord\" is null ";
             WQ += "                    and bl.\"FicheType\" = 16 ";
             WQ += "                    and bl.\"Product\" = MALZEMELER.\"Oid\" ";
-            // The cutoff date is strictly before d1, using the same culture-formatted literal as
-            // the currency rate date.
-            WQ += "                    and bl.\"Date\" < cast('" + d1.ToShortDateString() + "' as timestamp) ";
+            // The cutoff date is strictly before d1, using the same yyyy-MM-dd literal as the
+            // currency rate date.
+            WQ += "                    and bl.\"Date\" < cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp) ";
             WQ += "                order by bl.\"Date\" desc ";
             WQ += "			), 0) AS PRICE ";
             WQ += "       ,( ";
@@ -359,7 +358,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "            where bl.\"GCRecord\" is null ";
             WQ += "                and bl.\"FicheType\" = 16 ";
             WQ += "                and bl.\"Product\" = MALZEMELER.\"Oid\" ";
-            WQ += "                and bl.\"Date\" < cast('" + d1.ToShortDateString() + "' as timestamp) ";
+            WQ += "                and bl.\"Date\" < cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp) ";
             WQ += "            order by bl.\"Date\" desc ";
             WQ += "		) AS CURRENCY ";
             WQ += " from ";
@@ -370,7 +369,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += ",( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2  ";
             WQ += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ";
             WQ += "( ";
-            WQ += "case p.\"SarfOrani\" ";
+            WQ += "case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "when 0 then 1 ";
             WQ += "when null then 1 ";
             WQ += "else (p.\"SarfOrani\" / 100) + 1 ";
@@ -378,7 +377,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += ") as ANABIRIMSARFIYAT ";
             WQ += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ";
             WQ += "( ";
-            WQ += "case p.\"SarfOrani\"  ";
+            WQ += "case COALESCE(p.\"SarfOrani\", 0)  ";
             WQ += "when 0 then 1 ";
             WQ += "when null then 1 ";
             WQ += "else (p.\"SarfOrani\" / 100) + 1 ";
@@ -400,14 +399,14 @@ namespace Mobile_Socket.UretimGiris
             WQ += ",ptd.\"UnitSet2\" AS UNITSET2 ";
             WQ += ",( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2  ";
             WQ += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( ";
-            WQ += "case p.\"SarfOrani\" ";
+            WQ += "case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "when 0 then 1 ";
             WQ += "when null then 1 ";
             WQ += "else (p.\"SarfOrani\" / 100) + 1 ";
             WQ += "end ";
             WQ += ") as ANABIRIMSARFIYAT ";
             WQ += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( ";
-            WQ += "case p.\"SarfOrani\" ";
+            WQ += "case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "when 0 then 1 ";
             WQ += "when null then 1 ";
             WQ += "else (p.\"SarfOrani\" / 100) + 1 ";
@@ -427,12 +426,12 @@ namespace Mobile_Socket.UretimGiris
             WQ += ",cp.\"UnitSet2\" AS UNITSET2 ";
             WQ += ",( select \"Code\" from \"UnitSet\" where \"Oid\" = cp.\"UnitSet2\" ) as UNITSETNAME2  ";
             WQ += ", COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ";
-            WQ += "( case p.\"SarfOrani\" ";
+            WQ += "( case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 ";
             WQ += "end ";
             WQ += ") as ANABIRIMSARFIYAT , ";
             WQ += " COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ";
-            WQ += "( case p.\"SarfOrani\" when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 ";
+            WQ += "( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 ";
             WQ += "end ";
             WQ += ") AS SARFIYAT ";
             WQ += "from \"CuttingProduct\" as cp ";
@@ -459,7 +458,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "            where \"Oid\" = cp.\"UnitSet2\" ";
             WQ += "			) as UNITSETNAME2 ";
             WQ += "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
-            WQ += "			case p.\"SarfOrani\" ";
+            WQ += "			case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "                when 0 ";
             WQ += "                    then 1 ";
             WQ += "                when null ";
@@ -468,7 +467,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "                end ";
             WQ += "		) as ANABIRIMSARFIYAT ";
             WQ += "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
-            WQ += "			case p.\"SarfOrani\"  ";
+            WQ += "			case COALESCE(p.\"SarfOrani\", 0)  ";
             WQ += "                when 0 ";
             WQ += "                    then 1 ";
             WQ += "                when null ";
@@ -514,7 +513,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "    left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\"";
             // Uses the rate on exactly d1, as in the undiscounted method. Without a rate line,
             // TOTAL is 0.
-            WQ += "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToShortDateString() + "' as timestamp) ";
+            WQ += "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp) ";
             WQ += "GROUP BY T.\"POID\",T.\"PrdoductType\"";
             DataTable d = fb.TabloCek(WQ, Provider);
             if (d != null)

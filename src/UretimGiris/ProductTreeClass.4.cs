@@ -70,7 +70,7 @@ namespace Mobile_Socket.UretimGiris
                 $"                where bl.\"GCRecord\" is null" +
                 $"                    and bl.\"FicheType\" = 16" +
                 $"                    and bl.\"Product\" = MALZEMELER.\"Oid\"" +
-                $"                    and bl.\"Date\" between cast('{d1_12.ToShortDateString()}' as timestamp) and cast('{d1.ToShortDateString()}' as timestamp)" +
+                $"                    and bl.\"Date\" between cast('{d1_12.ToString("yyyy-MM-dd")}' as timestamp) and cast('{d1.ToString("yyyy-MM-dd")}' as timestamp)" +
                 $"	), 0) AS PRICE " +
                 $" from (" +
                 $" select p.\"Oid\",p.\"PrdoductType\" " +
@@ -91,7 +91,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as UNITSETNAME2 " +
                 $" ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -101,7 +101,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as ANABIRIMSARFIYAT " +
                 $" ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -136,7 +136,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as UNITSETNAME2 " +
                 $" ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -146,7 +146,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as ANABIRIMSARFIYAT " +
                 $" ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -184,7 +184,7 @@ namespace Mobile_Socket.UretimGiris
                 $" cp.\"BaseUnitQuantity\" *" +
                 $" COALESCE(c.\"Quantity\" , 1) * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -197,7 +197,7 @@ namespace Mobile_Socket.UretimGiris
                 $" cp.\"Quantity\" * " +
                 $" COALESCE(c.\"Quantity\" , 1) * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -235,7 +235,7 @@ namespace Mobile_Socket.UretimGiris
                 $"            where \"Oid\" = cp.\"UnitSet2\" " +
                 $"			) as UNITSETNAME2 " +
                 $"		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" *  ( " +
-                $"			case p.\"SarfOrani\" " +
+                $"			case COALESCE(p.\"SarfOrani\", 0) " +
                 $"                when 0 " +
                 $"                    then 1 " +
                 $"                when null " +
@@ -244,7 +244,7 @@ namespace Mobile_Socket.UretimGiris
                 $"                end " +
                 $"		) as ANABIRIMSARFIYAT " +
                 $"		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
-                $"			case p.\"SarfOrani\" " +
+                $"			case COALESCE(p.\"SarfOrani\", 0) " +
                 $"                 when 0 " +
                 $"                    then 1 " +
                 $"                when null " +
@@ -303,8 +303,8 @@ namespace Mobile_Socket.UretimGiris
                 $" ,MALZEMELER.\"UNITSETNAME2\" " +
                 $" ) as t GROUP BY t.\"POID\",T.\"PrdoductType\" ";
 
-            // The date literals above use the current culture's short date format, so the database
-            // must read that format as a timestamp.
+            // The date literals above are written as yyyy-MM-dd, which the database reads as a
+            // timestamp in any culture.
             System.Data.DataTable dtMalzeme = fb.TabloCek(sorgu, Provider);
             // A null table leaves total at 0 instead of throwing.
             if (dtMalzeme != null)
@@ -395,7 +395,7 @@ namespace Mobile_Socket.UretimGiris
                 $"                where bl.\"GCRecord\" is null" +
                 $"                    and bl.\"FicheType\" = 16" +
                 $"                    and bl.\"Product\" = MALZEMELER.\"Oid\"" +
-                $"                    and bl.\"Date\" between cast('{d1_12.ToShortDateString()}' as timestamp) and cast('{d1.ToShortDateString()}' as timestamp)" +
+                $"                    and bl.\"Date\" between cast('{d1_12.ToString("yyyy-MM-dd")}' as timestamp) and cast('{d1.ToString("yyyy-MM-dd")}' as timestamp)" +
                 $"	), 0) AS PRICE " +
                 $" from (" +
                 $" select p.\"Oid\",p.\"PrdoductType\" " +
@@ -416,7 +416,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as UNITSETNAME2 " +
                 $" ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -426,7 +426,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as ANABIRIMSARFIYAT " +
                 $" ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -461,7 +461,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as UNITSETNAME2 " +
                 $" ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -471,7 +471,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as ANABIRIMSARFIYAT " +
                 $" ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -509,7 +509,7 @@ namespace Mobile_Socket.UretimGiris
                 $" cp.\"BaseUnitQuantity\" *" +
                 $" COALESCE(c.\"Quantity\" , 1) * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -522,7 +522,7 @@ namespace Mobile_Socket.UretimGiris
                 $" cp.\"Quantity\" * " +
                 $" COALESCE(c.\"Quantity\" , 1) * " +
                 $" ( " +
-                $"  case p.\"SarfOrani\" " +
+                $"  case COALESCE(p.\"SarfOrani\", 0) " +
                 $"   when 0 " +
                 $"    then 1 " +
                 $"   when null " +
@@ -560,7 +560,7 @@ namespace Mobile_Socket.UretimGiris
                 $"            where \"Oid\" = cp.\"UnitSet2\" " +
                 $"			) as UNITSETNAME2 " +
                 $"		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" *  ( " +
-                $"			case p.\"SarfOrani\" " +
+                $"			case COALESCE(p.\"SarfOrani\", 0) " +
                 $"                when 0 " +
                 $"                    then 1 " +
                 $"                when null " +
@@ -569,7 +569,7 @@ namespace Mobile_Socket.UretimGiris
                 $"                end " +
                 $"		) as ANABIRIMSARFIYAT " +
                 $"		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
-                $"			case p.\"SarfOrani\" " +
+                $"			case COALESCE(p.\"SarfOrani\", 0) " +
                 $"                 when 0 " +
                 $"                    then 1 " +
                 $"                when null " +

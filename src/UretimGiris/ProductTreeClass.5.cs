@@ -15,10 +15,8 @@ namespace Mobile_Socket.UretimGiris
             double value = 0;
 
             // Consumption is multiplied by the waste ratio SarfOrani. A value of 0 gives factor 1,
-            // and otherwise the factor is SarfOrani/100 + 1, so 5 gives 1.05. The "when null"
-            // branch of a simple CASE never matches, because NULL = NULL is not true. A NULL
-            // SarfOrani falls to else and makes the whole quantity NULL, so that row drops out of
-            // the sum.
+            // and otherwise the factor is SarfOrani/100 + 1, so 5 gives 1.05. A NULL SarfOrani is
+            // read as 0 and also gives factor 1.
             string stShet = "select t.\"POID\" ,t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL " +
                  "  from (select MALZEMELER.\"Oid\" as POID ,MALZEMELER.\"PrdoductType\", '' PRODUCTPRICE,0.0 AS PRODUCTTOTAL,'' as AVERAGEPRICE , 0.0 as AVERAGETOTAL,'' as THEBIDDINGPRICE  , '' as THEENDPURCHASEPRICE, 0.0 as LASTPURCHASETOTAL, 0.0 as BIDDINGTOTAL,  " +
 "  MALZEMELER.\"Name\" as PNAME ,MALZEMELER.\"ProductGroup\" AS GOID ,MALZEMELER.\"ProductSubGroup\" AS SGOID ,pg.\"Name\" AS GNAME ,pgs.\"Name\" AS SGNAME" +
@@ -44,7 +42,7 @@ namespace Mobile_Socket.UretimGiris
 "  where \"Oid\" = ptd.\"UnitSet2\"" +
 " ) as UNITSETNAME2 " +
 " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * (" +
-"  case p.\"SarfOrani\"" +
+"  case COALESCE(p.\"SarfOrani\", 0)" +
 "     when 0" +
 "         then 1" +
 "     when null" +
@@ -53,7 +51,7 @@ namespace Mobile_Socket.UretimGiris
 "     end" +
 " ) as ANABIRIMSARFIYAT" +
 " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * (" +
-"  case p.\"SarfOrani\"" +
+"  case COALESCE(p.\"SarfOrani\", 0)" +
 "     when 0" +
 "         then 1" +
 "     when null" +
@@ -88,7 +86,7 @@ namespace Mobile_Socket.UretimGiris
 "  where \"Oid\" = ptd.\"UnitSet2\"" +
 " ) as UNITSETNAME2 " +
 " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * (" +
-"  case p.\"SarfOrani\"" +
+"  case COALESCE(p.\"SarfOrani\", 0)" +
 "     when 0" +
 "         then 1" +
 "     when null" +
@@ -97,7 +95,7 @@ namespace Mobile_Socket.UretimGiris
 "     end" +
 " ) as ANABIRIMSARFIYAT" +
 " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * (" +
-"  case p.\"SarfOrani\"" +
+"  case COALESCE(p.\"SarfOrani\", 0)" +
 "     when 0" +
 "         then 1" +
 "     when null" +
@@ -132,7 +130,7 @@ namespace Mobile_Socket.UretimGiris
 "  where \"Oid\" = cp.\"UnitSet2\"" +
 " ) as UNITSETNAME2 " +
 " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * (" +
-"  case p.\"SarfOrani\"" +
+"  case COALESCE(p.\"SarfOrani\", 0)" +
 "     when 0" +
 "         then 1" +
 "     when null" +
@@ -141,7 +139,7 @@ namespace Mobile_Socket.UretimGiris
 "     end" +
 " ) as ANABIRIMSARFIYAT" +
 " , COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * (" +
-"  case p.\"SarfOrani\"" +
+"  case COALESCE(p.\"SarfOrani\", 0)" +
 "     when 0" +
 "         then 1" +
 "     when null" +
@@ -181,7 +179,7 @@ namespace Mobile_Socket.UretimGiris
 "			where \"Oid\" = cp.\"UnitSet2\" "+
 "		) as UNITSETNAME2 "+
 "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ("+
-"			case p.\"SarfOrani\""+
+"			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -190,7 +188,7 @@ namespace Mobile_Socket.UretimGiris
 "                end"+
 "		) as ANABIRIMSARFIYAT "+
 "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ("+
-"			case p.\"SarfOrani\" "+
+"			case COALESCE(p.\"SarfOrani\", 0) "+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -235,7 +233,7 @@ namespace Mobile_Socket.UretimGiris
 "		,p.\"BuyPriceCurrency\" "+
 ") as t " +
 "     left join \"Currency\" as cur on cur.\"Oid\"=t.\"BuyPriceCurrency\"" +
-"     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToShortDateString() +"' as timestamp)" +
+"     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToString("yyyy-MM-dd") +"' as timestamp)" +
 " group by t.\"POID\" ,t.\"PrdoductType\""; 
 
             DataTable r = s.TabloCek(stShet,Provider );
@@ -440,7 +438,7 @@ namespace Mobile_Socket.UretimGiris
 "            where \"Oid\" = ptd.\"UnitSet2\"    " +
 "            ) as UNITSETNAME2 " +
 "        , cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * (" +
-"			case p.\"SarfOrani\""+
+"			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -449,7 +447,7 @@ namespace Mobile_Socket.UretimGiris
 "                end"+
 "		) as ANABIRIMSARFIYAT"+
 "		,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * (" +
-"		case p.\"SarfOrani\""+
+"		case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -484,7 +482,7 @@ namespace Mobile_Socket.UretimGiris
 "            where \"Oid\" = ptd.\"UnitSet2\" " +
 "		) as UNITSETNAME2 " +
 "		,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * COALESCE(cps.\"InpackQuantity\",1) * (" +
-"			case p.\"SarfOrani\""+
+"			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -493,7 +491,7 @@ namespace Mobile_Socket.UretimGiris
 "                end"+
 "			) as ANABIRIMSARFIYAT" +
 "		,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * (" +
-"		case p.\"SarfOrani\""+
+"		case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -530,7 +528,7 @@ namespace Mobile_Socket.UretimGiris
 "            where \"Oid\" = cp.\"UnitSet2\" " +
 "			) as UNITSETNAME2 " +
 "		,c.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * cp.\"BaseUnitQuantity\" * (" +
-"			case p.\"SarfOrani\""+
+"			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -539,7 +537,7 @@ namespace Mobile_Socket.UretimGiris
 "                end"+
 "			) as ANABIRIMSARFIYAT" +
 "		,c.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * cp.\"Quantity\" * (" +
-"			case p.\"SarfOrani\""+
+"			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -574,7 +572,7 @@ namespace Mobile_Socket.UretimGiris
 "            where \"Oid\" = cp.\"UnitSet2\" " +
 "			) as UNITSETNAME2 " +
 "		,cp.\"BaseUnitQuantity\"  * (" +
-"			case p.\"SarfOrani\""+
+"			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -583,7 +581,7 @@ namespace Mobile_Socket.UretimGiris
 "                end"+
 "			) as ANABIRIMSARFIYAT" +
 "		,cp.\"Quantity\"  * (" +
-"			case p.\"SarfOrani\""+
+"			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -616,7 +614,7 @@ namespace Mobile_Socket.UretimGiris
 "            where \"Oid\" = cp.\"UnitSet2\" " +
 "			) as UNITSETNAME2 " +
 "		,cp.\"BaseUnitQuantity\"  * (" +
-"			case p.\"SarfOrani\""+
+"			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -625,7 +623,7 @@ namespace Mobile_Socket.UretimGiris
 "                end"+
 "			) as ANABIRIMSARFIYAT" +
 "		,cp.\"Quantity\"  * (" +
-"			case p.\"SarfOrani\""+
+"			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
 "                when null"+
@@ -657,7 +655,7 @@ namespace Mobile_Socket.UretimGiris
 ") as t " +
 
 "  left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\"" +
-"  left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToShortDateString() +"' as timestamp)";
+"  left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToString("yyyy-MM-dd") +"' as timestamp)";
             DataRow dr=s.Satir(PriveSt, Provider);
             value = Convert.ToDouble(dr["TOTAL"]);
             return value;

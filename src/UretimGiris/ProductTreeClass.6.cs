@@ -66,7 +66,7 @@ where bl.""GCRecord"" is null
              where ""Oid"" = ptd.""UnitSet2""
              ) as UNITSETNAME2
          , cpt.""Carpan"" * cpt.""Quantity"" * ptd.""BaseUnitQuantity"" * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -75,7 +75,7 @@ where bl.""GCRecord"" is null
                  end 
 		) as ANABIRIMSARFIYAT 
 		,cpt.""Carpan"" * cpt.""Quantity"" * ptd.""Quantity"" * ( 
-		case p.""SarfOrani""
+		case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -107,7 +107,7 @@ where bl.""GCRecord"" is null
              where ""Oid"" = ptd.""UnitSet2"" 
 		) as UNITSETNAME2 
 		,cpt.""Carpan"" * cpt.""Quantity"" * ptd.""BaseUnitQuantity"" * COALESCE(cps.""InpackQuantity"",1) * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -116,7 +116,7 @@ where bl.""GCRecord"" is null
                  end 
 			) as ANABIRIMSARFIYAT 
 		,cpt.""Carpan"" * cpt.""Quantity"" * ptd.""Quantity"" * COALESCE(cps.""InpackQuantity"",1) * ( 
-		case p.""SarfOrani""
+		case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -149,7 +149,7 @@ where bl.""GCRecord"" is null
              where ""Oid"" = cp.""UnitSet2"" 
 			) as UNITSETNAME2 
 		,c.""Quantity"" * COALESCE(cps.""InpackQuantity"",1) * cp.""BaseUnitQuantity"" * ( 
-		case p.""SarfOrani""
+		case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -158,7 +158,7 @@ where bl.""GCRecord"" is null
                  end 
 			) as ANABIRIMSARFIYAT 
 		,c.""Quantity"" * COALESCE(cps.""InpackQuantity"",1) * cp.""Quantity"" * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -190,7 +190,7 @@ where bl.""GCRecord"" is null
              where ""Oid"" = cp.""UnitSet2"" 
 			) as UNITSETNAME2 
 		,cp.""BaseUnitQuantity""  * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -199,7 +199,7 @@ where bl.""GCRecord"" is null
                  end 
 			) as ANABIRIMSARFIYAT 
 		,cp.""Quantity""  * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -230,7 +230,7 @@ where bl.""GCRecord"" is null
              where ""Oid"" = cp.""UnitSet2"" 
 			) as UNITSETNAME2 
 		,cp.""BaseUnitQuantity""  * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -239,7 +239,7 @@ where bl.""GCRecord"" is null
                  end 
 			) as ANABIRIMSARFIYAT 
 		,cp.""Quantity""  * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -268,7 +268,7 @@ LEFT JOIN ""ProductSubGroup"" as pgs on pgs.""Oid"" = MALZEMELER.""ProductSubGro
 ) as t 
 
 left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
- left join ""CurrencyLine"" as cl on cl.""Currency""=cur.""Oid"" and cl.""CurrencyStatu""=0 and cl.""Date""= cast('" + d1.ToShortDateString() + "' as timestamp)";
+ left join ""CurrencyLine"" as cl on cl.""Currency""=cur.""Oid"" and cl.""CurrencyStatu""=0 and cl.""Date""= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)";
       
 
             System.Data.DataRow dr = fb.Satir(sSQL, Provider);
@@ -319,7 +319,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
                  where bl.""GCRecord"" is null
                      and bl.""FicheType"" = 16
                      and bl.""Product"" = MALZEMELER.""Oid""
-                     and bl.""Date"" < cast('"+ d1.ToShortDateString()+ @"' as timestamp)
+                     and bl.""Date"" < cast('"+ d1.ToString("yyyy-MM-dd")+ @"' as timestamp)
                  order by bl.""Date"" desc 
 			), 0) AS PRICE
         ,( 
@@ -328,7 +328,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
             where bl.""GCRecord"" is null
                 and bl.""FicheType"" = 16
                 and bl.""Product"" = MALZEMELER.""Oid""
-                and bl.""Date"" < cast('" + d1.ToShortDateString() + @"' as timestamp)
+                and bl.""Date"" < cast('" + d1.ToString("yyyy-MM-dd") + @"' as timestamp)
             order by bl.""Date"" desc 
 			) AS CURRENCY
  from( 
@@ -349,7 +349,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
              where ""Oid"" = ptd.""UnitSet2""
              ) as UNITSETNAME2
          , cpt.""Carpan"" * cpt.""Quantity"" * ptd.""BaseUnitQuantity"" * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -358,7 +358,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
                  end 
 		) as ANABIRIMSARFIYAT 
 		,cpt.""Carpan"" * cpt.""Quantity"" * ptd.""Quantity"" * ( 
-		case p.""SarfOrani""
+		case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -390,7 +390,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
              where ""Oid"" = ptd.""UnitSet2"" 
 		) as UNITSETNAME2 
 		,cpt.""Carpan"" * cpt.""Quantity"" * ptd.""BaseUnitQuantity"" * COALESCE(cps.""InpackQuantity"",1) * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -399,7 +399,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
                  end 
 			) as ANABIRIMSARFIYAT 
 		,cpt.""Carpan"" * cpt.""Quantity"" * ptd.""Quantity"" * COALESCE(cps.""InpackQuantity"",1) * ( 
-		case p.""SarfOrani""
+		case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -432,7 +432,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
              where ""Oid"" = cp.""UnitSet2"" 
 			) as UNITSETNAME2 
 		,c.""Quantity"" * COALESCE(cps.""InpackQuantity"",1) * cp.""BaseUnitQuantity"" * ( 
-		case p.""SarfOrani""
+		case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -441,7 +441,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
                  end 
 			) as ANABIRIMSARFIYAT 
 		,c.""Quantity"" * COALESCE(cps.""InpackQuantity"",1) * cp.""Quantity"" * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -473,7 +473,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
              where ""Oid"" = cp.""UnitSet2"" 
 			) as UNITSETNAME2 
 		,cp.""BaseUnitQuantity""  * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -482,7 +482,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
                  end 
 			) as ANABIRIMSARFIYAT 
 		,cp.""Quantity""  * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -513,7 +513,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
              where ""Oid"" = cp.""UnitSet2"" 
 			) as UNITSETNAME2 
 		,cp.""BaseUnitQuantity""  * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -522,7 +522,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
                  end 
 			) as ANABIRIMSARFIYAT 
 		,cp.""Quantity""  * ( 
-			case p.""SarfOrani""
+			case COALESCE(p.""SarfOrani"", 0)
                  when 0
                      then 1
                  when null
@@ -551,7 +551,7 @@ LEFT JOIN ""ProductSubGroup"" as pgs on pgs.""Oid"" = MALZEMELER.""ProductSubGro
  where MALZEMELER.""Oid"" is not null
 ) as t
 left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
- left join ""CurrencyLine"" as cl on cl.""Currency""=cur.""Oid"" and cl.""CurrencyStatu""=0 and cl.""Date""= cast('" + d1.ToShortDateString() + "' as timestamp)";
+ left join ""CurrencyLine"" as cl on cl.""Currency""=cur.""Oid"" and cl.""CurrencyStatu""=0 and cl.""Date""= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)";
 
 
             System.Data.DataRow dr = fb.Satir(sSQL, Provider);

@@ -57,8 +57,8 @@ namespace Mobile_Socket.UretimGiris
                  "                 where bl.\"GCRecord\" is null" +
                  "                     and bl.\"FicheType\" = 16" +
                  "                     and bl.\"Product\" = MALZEMELER.\"Oid\"" +
-                 "                     and bl.\"Date\" between cast('" + d2.ToShortDateString() + "' as timestamp)" +
-                 "                     and cast('" + d1.ToShortDateString() + "' as timestamp)" +
+                 "                     and bl.\"Date\" between cast('" + d2.ToString("yyyy-MM-dd") + "' as timestamp)" +
+                 "                     and cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)" +
                  "\t), 0) AS PRICE" +
                  " from(" +
                  "     select p.\"Oid\"" +
@@ -78,7 +78,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = ptd.\"UnitSet2\"" +
                  "             ) as UNITSETNAME2" +
                  "         , cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -87,7 +87,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( " +
-                 "\t\tcase p.\"SarfOrani\"" +
+                 "\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -119,7 +119,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = ptd.\"UnitSet2\" " +
                  "\t\t) as UNITSETNAME2 " +
                  "\t\t,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * COALESCE(cps.\"InpackQuantity\",1) * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -128,7 +128,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * ( " +
-                 "\t\tcase p.\"SarfOrani\"" +
+                 "\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -161,7 +161,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "\t\t\t) as UNITSETNAME2 " +
                  "\t\t,c.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * cp.\"BaseUnitQuantity\" * ( " +
-                 "\t\tcase p.\"SarfOrani\"" +
+                 "\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -170,7 +170,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,c.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * cp.\"Quantity\" * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -202,7 +202,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "\t\t\t) as UNITSETNAME2 " +
                  "\t\t,cp.\"BaseUnitQuantity\"  * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -211,7 +211,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,cp.\"Quantity\"  * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -242,7 +242,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "\t\t\t) as UNITSETNAME2 " +
                  "\t\t,cp.\"BaseUnitQuantity\"  * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -251,7 +251,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,cp.\"Quantity\"  * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -355,7 +355,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = ptd.\"UnitSet2\"" +
                  "             ) as UNITSETNAME2" +
                  "         , cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -364,7 +364,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( " +
-                 "\t\tcase p.\"SarfOrani\"" +
+                 "\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -396,7 +396,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = ptd.\"UnitSet2\" " +
                  "\t\t) as UNITSETNAME2 " +
                  "\t\t,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * COALESCE(cps.\"InpackQuantity\",1) * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -405,7 +405,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * ( " +
-                 "\t\tcase p.\"SarfOrani\"" +
+                 "\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -438,7 +438,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "\t\t\t) as UNITSETNAME2 " +
                  "\t\t,c.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * cp.\"BaseUnitQuantity\" * ( " +
-                 "\t\tcase p.\"SarfOrani\"" +
+                 "\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -447,7 +447,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,c.\"Quantity\" *  COALESCE(cps.\"InpackQuantity\",1) * cp.\"Quantity\" * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -479,7 +479,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "\t\t\t) as UNITSETNAME2 " +
                  "\t\t,cp.\"BaseUnitQuantity\"  * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -488,7 +488,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,cp.\"Quantity\"  * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -519,7 +519,7 @@ namespace Mobile_Socket.UretimGiris
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "\t\t\t) as UNITSETNAME2 " +
                  "\t\t,cp.\"BaseUnitQuantity\"  * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -528,7 +528,7 @@ namespace Mobile_Socket.UretimGiris
                  "                end " +
                  "\t\t\t) as ANABIRIMSARFIYAT " +
                  "\t\t,cp.\"Quantity\"  * ( " +
-                 "\t\t\tcase p.\"SarfOrani\"" +
+                 "\t\t\tcase COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
                  "                when null" +
@@ -564,7 +564,7 @@ namespace Mobile_Socket.UretimGiris
                 " LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" " +
                 "LEFT JOIN \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\" " +
                 "where MALZEMELER.\"Oid\" is not null ) as t left join \"Currency\" as cur on cur.\"Oid\"=t.\"BuyPriceCurrency\" " +
-                "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToShortDateString() + "' as timestamp)";
+                "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)";
             // The query is a single aggregate row, read the same way as in the average-price
             // method.
             DataRow dr = sqlFirebird.Satir(sQuery, Provider);

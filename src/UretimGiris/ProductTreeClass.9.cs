@@ -67,7 +67,7 @@ namespace Mobile_Socket.UretimGiris
     "             where \"Oid\" = ptd.\"UnitSet2\" " +
 "         ) as UNITSETNAME2 " +
     "     , cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( \t\t\t" +
-    "case p.\"SarfOrani\" " +
+    "case COALESCE(p.\"SarfOrani\", 0) " +
                                                                          "                when 0 " +
                        "                    then 1 " +
                       "                when null " +
@@ -75,7 +75,7 @@ namespace Mobile_Socket.UretimGiris
     "                else (p.\"SarfOrani\" / 100) + 1 " +
 "                end \t\t\t) as ANABIRIMSARFIYAT \t\t" +
 ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( \t\t" +
-"case p.\"SarfOrani\" " +
+"case COALESCE(p.\"SarfOrani\", 0) " +
                    "                when 0 " +
   "                    then 1 " +
 "                when null " +
@@ -105,7 +105,7 @@ namespace Mobile_Socket.UretimGiris
 " \t\t" +
 ",(             select \"Code\"             from \"UnitSet\"             where \"Oid\" = ptd.\"UnitSet2\" " +
  "\t\t) as UNITSETNAME2 " +
-"\t\t,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * COALESCE(cps.\"InpackQuantity\",1) * ( \t\t\tcase p.\"SarfOrani\" " +
+"\t\t,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * COALESCE(cps.\"InpackQuantity\",1) * ( \t\t\tcase COALESCE(p.\"SarfOrani\", 0) " +
                                                                                               "                when 0 " +
                                                                    "                    then 1 " +
                 "                when null " +
@@ -113,7 +113,7 @@ namespace Mobile_Socket.UretimGiris
 "                else (p.\"SarfOrani\" / 100) + 1 " +
           "                end \t\t\t) as ANABIRIMSARFIYAT " +
                     " \t\t" +
-",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * ( \t\tcase p.\"SarfOrani\" " +
+",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * ( \t\tcase COALESCE(p.\"SarfOrani\", 0) " +
 " \t\t\twhen 0" +
                   " " +
                               "\t\t\t" +
@@ -154,7 +154,7 @@ namespace Mobile_Socket.UretimGiris
                            "\t\t" +
 ",c.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * cp.\"BaseUnitQuantity\" * ( " +
                                                                     "\t\t" +
-"\tcase p.\"SarfOrani\" " +
+"\tcase COALESCE(p.\"SarfOrani\", 0) " +
                                                 "                when 0 " +
 "                    then 1 " +
 "                when null " +
@@ -164,7 +164,7 @@ namespace Mobile_Socket.UretimGiris
 "\t\t\t) as ANABIRIMSARFIYAT " +
                                                         " \t\t" +
 ",c.\"Quantity\" * COALESCE(cps.\"InpackQuantity\",1) * cp.\"Quantity\" * ( " +
-    "\t\t\tcase p.\"SarfOrani\" " +
+    "\t\t\tcase COALESCE(p.\"SarfOrani\", 0) " +
                   "                when 0 " +
                              "                    then 1 " +
                  "                when null " +
@@ -199,7 +199,7 @@ namespace Mobile_Socket.UretimGiris
  "\t\t" +
 ",cp.\"BaseUnitQuantity\"  * ( " +
 " \t\t\t" +
-"case p.\"SarfOrani\" " +
+"case COALESCE(p.\"SarfOrani\", 0) " +
    "                when 0 " +
 "                    then 1 " +
                  "                when null " +
@@ -210,7 +210,7 @@ namespace Mobile_Socket.UretimGiris
                        " \t\t" +
 ",cp.\"Quantity\"  * ( " +
                     " \t\t\t" +
-"case p.\"SarfOrani\" " +
+"case COALESCE(p.\"SarfOrani\", 0) " +
         "                when 0 " +
        "                    then 1 " +
                 "                when null " +
@@ -244,7 +244,7 @@ namespace Mobile_Socket.UretimGiris
  "\t\t" +
 ",cp.\"BaseUnitQuantity\"  * ( " +
 " \t\t\t" +
-"case p.\"SarfOrani\" " +
+"case COALESCE(p.\"SarfOrani\", 0) " +
    "                when 0 " +
 "                    then 1 " +
                  "                when null " +
@@ -255,7 +255,7 @@ namespace Mobile_Socket.UretimGiris
                        " \t\t" +
 ",cp.\"Quantity\"  * ( " +
                     " \t\t\t" +
-"case p.\"SarfOrani\" " +
+"case COALESCE(p.\"SarfOrani\", 0) " +
         "                when 0 " +
        "                    then 1 " +
                 "                when null " +
@@ -402,8 +402,8 @@ var liste = dt.AsEnumerable()
                     " p.\"ProductSubGroup\", " +
                     " p.\"Name\", " +
                     " ptd.\"UnitSet\" AS UNITSET, (select \"Code\" from \"UnitSet\" where \"Oid\"=ptd.\"UnitSet\") as UNITSETNAME, ptd.\"UnitSet2\" AS UNITSET2, (select \"Code\" from \"UnitSet\" where \"Oid\"=ptd.\"UnitSet2\") as UNITSETNAME2, " +
-                    " cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * (case p.\"SarfOrani\" when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as ANABIRIMSARFIYAT " +
-                    ",   cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * (case p.\"SarfOrani\" when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as SARFIYAT  " +
+                    " cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as ANABIRIMSARFIYAT " +
+                    ",   cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as SARFIYAT  " +
                     "from \"CuttingProductTree\" as cpt   " +
                     "RIGHT join \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"  " +
                     "left join \"ProductTreeDetail\" as ptd on  ptd.\"ProductTree\" = cpt.\"ProductTree\"  " +
@@ -415,9 +415,9 @@ var liste = dt.AsEnumerable()
                     " p.\"ProductGroup\",  " +
                     " p.\"ProductSubGroup\",   " +
                     " p.\"Name\", cp.\"UnitSet\" AS UNITSET, (select \"Code\" from \"UnitSet\" where \"Oid\"=cp.\"UnitSet\") as UNITSETNAME, cp.\"UnitSet2\" AS UNITSET2, (select \"Code\" from \"UnitSet\" where \"Oid\"=cp.\"UnitSet2\") as UNITSETNAME2, " +
-                    " cp.\"BaseUnitQuantity\" * " + unit.ToString(CultureInfo.InvariantCulture) + " * (case p.\"SarfOrani\" when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as ANABIRIMSARFIYAT" +
+                    " cp.\"BaseUnitQuantity\" * " + unit.ToString(CultureInfo.InvariantCulture) + " * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as ANABIRIMSARFIYAT" +
                     ", " +
-                    " cp.\"Quantity\" * " + unit.ToString(CultureInfo.InvariantCulture) + " * (case p.\"SarfOrani\" when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) AS SARFIYAT " +
+                    " cp.\"Quantity\" * " + unit.ToString(CultureInfo.InvariantCulture) + " * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) AS SARFIYAT " +
                     " from " +
                     " \"CuttingProduct\" as cp  " +
                     "left join \"Product\" as p on p.\"Oid\" = cp.\"Product\"  " +
@@ -452,8 +452,8 @@ var liste = dt.AsEnumerable()
                     " p.\"ProductSubGroup\", " +
                     " p.\"Name\", " +
                     " ptd.\"UnitSet\" AS UNITSET, (select \"Code\" from \"UnitSet\" where \"Oid\"=ptd.\"UnitSet\") as UNITSETNAME, ptd.\"UnitSet2\" AS UNITSET2, (select \"Code\" from \"UnitSet\" where \"Oid\"=ptd.\"UnitSet2\") as UNITSETNAME2, " +
-                    " cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * (case p.\"SarfOrani\" when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as ANABIRIMSARFIYAT " +
-                    ",   cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * (case p.\"SarfOrani\" when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as SARFIYAT  " +
+                    " cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as ANABIRIMSARFIYAT " +
+                    ",   cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as SARFIYAT  " +
                     "from \"CuttingProductTree\" as cpt   " +
                     "RIGHT join \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"  " +
                     "left join \"ProductTreeDetail\" as ptd on  ptd.\"ProductTree\" = cpt.\"ProductTree\"  " +
@@ -465,9 +465,9 @@ var liste = dt.AsEnumerable()
                     " p.\"ProductGroup\",  " +
                     " p.\"ProductSubGroup\",   " +
                     " p.\"Name\", cp.\"UnitSet\" AS UNITSET, (select \"Code\" from \"UnitSet\" where \"Oid\"=cp.\"UnitSet\") as UNITSETNAME, cp.\"UnitSet2\" AS UNITSET2, (select \"Code\" from \"UnitSet\" where \"Oid\"=cp.\"UnitSet2\") as UNITSETNAME2, " +
-                    " cp.\"BaseUnitQuantity\" * c.\"Quantity\" * (case p.\"SarfOrani\" when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as ANABIRIMSARFIYAT" +
+                    " cp.\"BaseUnitQuantity\" * c.\"Quantity\" * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as ANABIRIMSARFIYAT" +
                     ", " +
-                    " cp.\"Quantity\" * c.\"Quantity\" * (case p.\"SarfOrani\" when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) AS SARFIYAT " +
+                    " cp.\"Quantity\" * c.\"Quantity\" * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) AS SARFIYAT " +
                     " from " +
                     " \"CuttingProduct\" as cp  " +
                     "left join \"Product\" as p on p.\"Oid\" = cp.\"Product\"  " +

@@ -71,7 +71,7 @@ namespace Mobile_Socket.UretimGiris
             // Carpan 2, Quantity 3, BaseUnitQuantity 1.5 and a rate of 5.0 give 2*3*1.5*1.05 =
             // 9.45. A rate of 0 leaves the factor at 1.
             select += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( ";
-            select += "case p.\"SarfOrani\" ";
+            select += "case COALESCE(p.\"SarfOrani\", 0) ";
             select += "when 0 ";
             select += "then 1 ";
             select += "when null ";
@@ -82,7 +82,7 @@ namespace Mobile_Socket.UretimGiris
             // Same formula as the base-unit quantity, but on the detail's Quantity in its own
             // unit. The two totals therefore differ only by the detail's unit ratio.
             select += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( ";
-            select += "case p.\"SarfOrani\" ";
+            select += "case COALESCE(p.\"SarfOrani\", 0) ";
             select += "when 0 ";
             select += "then 1 ";
             select += "when null ";
@@ -116,7 +116,7 @@ namespace Mobile_Socket.UretimGiris
             select += "where \"Oid\" = ptd.\"UnitSet2\" ";
             select += ") as UNITSETNAME2 ";
             select += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( ";
-            select += "case p.\"SarfOrani\" ";
+            select += "case COALESCE(p.\"SarfOrani\", 0) ";
             select += "when 0 ";
             select += "then 1 ";
             select += "when null ";
@@ -125,7 +125,7 @@ namespace Mobile_Socket.UretimGiris
             select += "end ";
             select += ") as ANABIRIMSARFIYAT ";
             select += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( ";
-            select += "case p.\"SarfOrani\" ";
+            select += "case COALESCE(p.\"SarfOrani\", 0) ";
             select += "when 0 ";
             select += "then 1 ";
             select += "when null ";
@@ -160,7 +160,7 @@ namespace Mobile_Socket.UretimGiris
             // own quantity is not nulled out. For example, BaseUnitQuantity 4 with no package and
             // a piece quantity of 2 gives 4*1*2 = 8 before waste.
             select += ", COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( ";
-            select += "case p.\"SarfOrani\" ";
+            select += "case COALESCE(p.\"SarfOrani\", 0) ";
             select += "when 0 ";
             select += "then 1 ";
             select += "when null ";
@@ -169,7 +169,7 @@ namespace Mobile_Socket.UretimGiris
             select += "end ";
             select += ") as ANABIRIMSARFIYAT ";
             select += ", COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( ";
-            select += "case p.\"SarfOrani\" ";
+            select += "case COALESCE(p.\"SarfOrani\", 0) ";
             select += "when 0 ";
             select += "then 1 ";
             select += "when null ";
@@ -203,7 +203,7 @@ namespace Mobile_Socket.UretimGiris
             // Variant-bound products are multiplied by their package's PackageQuantity, with no
             // COALESCE. A row whose package is missing therefore yields a null quantity.
             select += "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
-            select += "			case p.\"SarfOrani\" ";
+            select += "			case COALESCE(p.\"SarfOrani\", 0) ";
             select += "                when 0 ";
             select += "                    then 1 ";
             select += "                when null ";
@@ -212,7 +212,7 @@ namespace Mobile_Socket.UretimGiris
             select += "                end ";
             select += "		) as ANABIRIMSARFIYAT ";
             select += "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
-            select += "			case p.\"SarfOrani\" ";
+            select += "			case COALESCE(p.\"SarfOrani\", 0) ";
             select += "                 when 0 ";
             select += "                    then 1 ";
             select += "                when null ";
@@ -360,7 +360,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "where \"Oid\" = ptd.\"UnitSet2\" ";
                 select += ") as UNITSETNAME2 ";
                 select += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( ";
-                select += "case p.\"SarfOrani\" ";
+                select += "case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "when 0 ";
                 select += "then 1 ";
                 select += "when null ";
@@ -369,7 +369,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "end ";
                 select += ") as ANABIRIMSARFIYAT ";
                 select += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( ";
-                select += "case p.\"SarfOrani\" ";
+                select += "case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "when 0 ";
                 select += "then 1 ";
                 select += "when null ";
@@ -399,7 +399,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "where \"Oid\" = ptd.\"UnitSet2\" ";
                 select += ") as UNITSETNAME2 ";
                 select += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( ";
-                select += "case p.\"SarfOrani\" ";
+                select += "case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "when 0 ";
                 select += "then 1 ";
                 select += "when null ";
@@ -408,7 +408,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "end ";
                 select += ") as ANABIRIMSARFIYAT ";
                 select += ",cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( ";
-                select += "case p.\"SarfOrani\" ";
+                select += "case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "when 0 ";
                 select += "then 1 ";
                 select += "when null ";
@@ -437,7 +437,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "where \"Oid\" = cp.\"UnitSet2\" ";
                 select += ") as UNITSETNAME2 ";
                 select += ", COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"BaseUnitQuantity\" * COALESCE(c.\"Quantity\" , 1) * ( ";
-                select += "case p.\"SarfOrani\" ";
+                select += "case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "when 0 ";
                 select += "then 1 ";
                 select += "when null ";
@@ -446,7 +446,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "end ";
                 select += ") as ANABIRIMSARFIYAT ";
                 select += ", COALESCE(cpt.\"PackageQuantity\" , 1) *  cp.\"Quantity\" * COALESCE(c.\"Quantity\" , 1) * ( ";
-                select += "case p.\"SarfOrani\" ";
+                select += "case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "when 0 ";
                 select += "then 1 ";
                 select += "when null ";
@@ -478,7 +478,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "            where \"Oid\" = cp.\"UnitSet2\" ";
                 select += "			) as UNITSETNAME2 ";
                 select += "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
-                select += "			case p.\"SarfOrani\" ";
+                select += "			case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "                when 0 ";
                 select += "                    then 1 ";
                 select += "                when null ";
@@ -487,7 +487,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "                end ";
                 select += "		) as ANABIRIMSARFIYAT ";
                 select += "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
-                select += "			case p.\"SarfOrani\" ";
+                select += "			case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "                 when 0 ";
                 select += "                    then 1 ";
                 select += "                when null ";

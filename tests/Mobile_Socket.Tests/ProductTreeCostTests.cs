@@ -23,6 +23,7 @@ namespace Mobile_Socket.Tests
         ///   F  type 2 with a price, product on the piece, base 2             → model 8,   package 24
         ///   S  type 2 without a price, on M → costed through its active model Sub (E, base 1)
         ///   S2 type 2 without a price and inactive, on M → adds nothing
+        /// B, C, D and F have no SarfOrani (NULL), which counts as 0.
         /// Priced base quantity: model 29.6 (+1 in Sub), package 45.6. Every priced product has the
         /// same bids, invoices and BuyPrice, in USD: rate 2 on D1 (7 the day before, 9 with status 1).
         /// Labour at 0.5 a man-minute: M 30 + 10 + 8 = 48 → 24, Sub 6 → 3, package K 30 + 10 → 20.
@@ -51,7 +52,7 @@ namespace Mobile_Socket.Tests
             var bidNew = Row("Bidding", "Date", D1.AddDays(-3), "Customer", customer, "BiddingStatus", 2, "BiddingType", 0, "Rate", 1.5);
             var bidOld = Row("Bidding", "Date", D1.AddDays(-30), "Customer", customer, "BiddingStatus", 2, "BiddingType", 0, "Rate", 1.5);
             var bidOpen = Row("Bidding", "Date", D1.AddDays(-1), "Customer", customer, "BiddingStatus", 1, "BiddingType", 0, "Rate", 1.5);
-            string Item(int type, double sarf, string model = null)
+            string Item(int type, double? sarf, string model = null)
             {
                 var p = Row("Product", "PrdoductType", type, "IsActive", 1, "SarfOrani", sarf, "BuyPrice", 7.0, "BuyPriceCurrency", t.Usd, "CuttingModel", model);
                 // Bid per base unit (2 / 1) × 5 = 10; with 10 % line and 5 % customer discount 8.5.
@@ -68,7 +69,7 @@ namespace Mobile_Socket.Tests
                 return p;
             }
             t.A = Item(0, 10);
-            string b = Item(0, 0), c = Item(0, 0), d = Item(0, 0), e = Item(0, 0), f = Item(2, 0, t.Sub);
+            string b = Item(0, null), c = Item(0, null), d = Item(0, null), e = Item(0, 0), f = Item(2, null, t.Sub);
             t.S = Row("Product", "PrdoductType", 2, "IsActive", 1, "CuttingModel", t.Sub);
             var s2 = Row("Product", "PrdoductType", 2, "IsActive", 0, "CuttingModel", t.Sub);
 

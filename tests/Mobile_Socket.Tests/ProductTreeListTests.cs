@@ -9,7 +9,8 @@ namespace Mobile_Socket.Tests
     /// test seeds a fresh database: series S holds standard models M and M2 and the non-standard
     /// M3; M has package K (PackageQuantity 2, InpackQuantity 3) and piece P (Quantity 4) inside K.
     /// Tree T1 = product A (SarfOrani 10, NetWeight 0.5) at Quantity 2 / base 1 in units U1/U2;
-    /// tree T2 = product B (SarfOrani 0, NetWeight 2) at 3 / 3 in U1/U1.
+    /// tree T2 = product B (SarfOrani 0, NetWeight 2) at 3 / 3 in U1/U1. C, D and V1 have no
+    /// SarfOrani (NULL), which counts as 0.
     /// </summary>
     public class ProductTreeListTests
     {
@@ -33,14 +34,14 @@ namespace Mobile_Socket.Tests
             string Sub(string name, string reserve, string consumables) => TestDb.Insert(cs, "ProductSubGroup", "Name", name,
                 "ProcessTobeReserved", reserve, "ProcessNameTobeReserved", w.Pr1, "ProcessConsumablesActive", consumables);
             string sgr = Sub("SGR", "1", "1"), sgn = Sub("SGN", "1", "0"), sg = Sub("SG", "0", "0");
-            string Prod(string name, double sarf, double weight, string sub) => TestDb.Insert(cs, "Product", "Name", name, "PrdoductType", 1,
+            string Prod(string name, double? sarf, double weight, string sub) => TestDb.Insert(cs, "Product", "Name", name, "PrdoductType", 1,
                 "SarfOrani", sarf, "NetWeight", weight, "ProductGroup", g, "ProductSubGroup", sub, "UnitSet", w.U1);
             w.A = Prod("A", 10, 0.5, sgr);
             TestDb.Exec(cs, "update \"Product\" set \"NumberOfFloors\"=2, \"ConsumptionWarehouse\"='W1' where \"Oid\"=@p0", w.A);
             w.B = Prod("B", 0, 2, sgn);
-            w.C = Prod("C", 0, 1, sg);
-            w.D = Prod("D", 0, 1, sg);
-            w.V1 = Prod("V1", 0, 1, sg);
+            w.C = Prod("C", null, 1, sg);
+            w.D = Prod("D", null, 1, sg);
+            w.V1 = Prod("V1", null, 1, sg);
             w.V2 = Prod("V2", 0, 1, sg);
             w.Vdef = TestDb.Insert(cs, "Variant", "Default", 1, "IsActive", 1);
             w.Vother = TestDb.Insert(cs, "Variant", "Default", 0, "IsActive", 1);
