@@ -90,7 +90,7 @@ namespace Mobile_Socket.UretimGiris
                   ") as SARFIYAT " +
                   "from \"CuttingProductTree\" as cpt " +
                   "RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
-                  "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                  "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                   "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                   "where cpt.\"GCRecord\" is null " +
                   "and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
@@ -182,9 +182,8 @@ namespace Mobile_Socket.UretimGiris
                 " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
                 "    where cp.\"GCRecord\" is null   " +
                 "	    and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
-            // The variant branch multiplies by the package's PackageQuantity without COALESCE.
-            // When a row has no package, its quantities come out null and are left out of the
-            // sums.
+            // The variant branch multiplies by the package's PackageQuantity. When a row has no
+            // package, it counts once, as in the direct-product branch.
             queryText += " 	UNION ALL" +
                 "	select p.\"Oid\" " +
                 "	,p.\"PrdoductType\"" +
@@ -203,7 +202,7 @@ namespace Mobile_Socket.UretimGiris
                 "            from \"UnitSet\"" +
                 "            where \"Oid\" = cp.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
-                "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
+                "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 "			case COALESCE(p.\"SarfOrani\", 0)" +
                 "                when 0" +
                 "                    then 1" +
@@ -212,7 +211,7 @@ namespace Mobile_Socket.UretimGiris
                 "                else (p.\"SarfOrani\" / 100) + 1" +
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
-                "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
+                "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                 when 0" +
                 "                    then 1" +
@@ -404,7 +403,7 @@ namespace Mobile_Socket.UretimGiris
                   ") as SARFIYAT " +
                   "from \"CuttingProductTree\" as cpt " +
                   "RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
-                  "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                  "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                   "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                   "where cpt.\"GCRecord\" is null " +
                   "and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
@@ -512,7 +511,7 @@ namespace Mobile_Socket.UretimGiris
                 "            from \"UnitSet\"" +
                 "            where \"Oid\" = cp.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
-                "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
+                "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 "			case COALESCE(p.\"SarfOrani\", 0)" +
                 "                when 0" +
                 "                    then 1" +
@@ -521,7 +520,7 @@ namespace Mobile_Socket.UretimGiris
                 "                else (p.\"SarfOrani\" / 100) + 1" +
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
-                "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
+                "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                 when 0" +
                 "                    then 1" +

@@ -68,13 +68,13 @@ namespace Mobile_Socket.UretimGiris
                 " RIGHT JOIN \"CuttingPackage\" as cp" +
                 " on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
                 "LEFT JOIN \"ProductTreeDetail\" as ptd " +
-                "on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
+                "on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
                 " LEFT JOIN \"Product\" as p " +
                 "on p.\"Oid\" = ptd.\"Product\"" +
                 " where cpt.\"GCRecord\" is null" +
                 " and cp.\"CuttingModel\" = '" + ModulOid?.Replace("'", "''") + "'  UNION ALL  ";
             // This is the second source. Product-tree materials are reached through cutting pieces
-            // rather than packages, and deleted tree details (GCRecord set) are excluded in the
+            // rather than packages; as there, deleted tree details (GCRecord set) are excluded in the
             // join.
             sqlCommand += "select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" " +
                 ",ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" )" +
@@ -118,7 +118,7 @@ namespace Mobile_Socket.UretimGiris
                 "            from \"UnitSet\" " +
                 "            where \"Oid\" = cp.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
-                "	,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
+                "	,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                when 0" +
                 "                    then 1" +
@@ -127,7 +127,7 @@ namespace Mobile_Socket.UretimGiris
                 "                else (p.\"SarfOrani\" / 100) + 1" +
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
-                "	,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
+                "	,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                 when 0" +
                 "                    then 1" +
@@ -281,7 +281,7 @@ namespace Mobile_Socket.UretimGiris
                 " RIGHT JOIN \"CuttingPackage\" as cp" +
                 " on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
                 "LEFT JOIN \"ProductTreeDetail\" as ptd " +
-                "on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
+                "on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
                 " LEFT JOIN \"Product\" as p " +
                 "on p.\"Oid\" = ptd.\"Product\"" +
                 " where cpt.\"GCRecord\" is null" +
@@ -326,7 +326,7 @@ namespace Mobile_Socket.UretimGiris
                 "            from \"UnitSet\" " +
                 "            where \"Oid\" = cp.\"UnitSet2\" " +
                 "			) as UNITSETNAME2 " +
-                "	,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
+                "	,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                when 0" +
                 "                    then 1" +
@@ -335,7 +335,7 @@ namespace Mobile_Socket.UretimGiris
                 "                else (p.\"SarfOrani\" / 100) + 1" +
                 "                end " +
                 "		) as ANABIRIMSARFIYAT " +
-                "	,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
+                "	,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 "			case COALESCE(p.\"SarfOrani\", 0) " +
                 "                 when 0" +
                 "                    then 1" +

@@ -48,7 +48,7 @@ namespace Mobile_Socket.UretimGiris {
  "	), 0) AS PRICE " +
  " from ( select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
  " RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\"" +
- " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
+ " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
  " where cpt.\"GCRecord\" is null" +
  " and cp.\"CuttingModel\" = '"+ EscapeSqlLiteral(ModulOid) + "' " +
@@ -73,8 +73,7 @@ namespace Mobile_Socket.UretimGiris {
  " where cp.\"GCRecord\" is null" +
  " and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) +"' ";
             // Fourth source: per-variant products, scaled by the package quantity of their cutting
-            // package. Unlike the third branch there is no COALESCE, so a row with no package
-            // yields null consumption and adds nothing to the sum.
+            // package. As in the third branch, a row with no package counts once.
             Sql = Sql + " 	UNION ALL";
             Sql = Sql + " select p.\"Oid\"";
             Sql = Sql + " ,p.\"PrdoductType\"";
@@ -93,7 +92,7 @@ namespace Mobile_Socket.UretimGiris {
             Sql = Sql + "			from \"UnitSet\"";
             Sql = Sql + "			where \"Oid\" = cp.\"UnitSet2\"	";
             Sql = Sql + "			) as UNITSETNAME2 ";
-            Sql = Sql + "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
+            Sql = Sql + "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             Sql = Sql + "			case COALESCE(p.\"SarfOrani\", 0) ";
             Sql = Sql + "                when 0";
             Sql = Sql + "                    then 1";
@@ -102,7 +101,7 @@ namespace Mobile_Socket.UretimGiris {
             Sql = Sql + "                else (p.\"SarfOrani\" / 100) + 1";
             Sql = Sql + "                end";
             Sql = Sql + "			) as ANABIRIMSARFIYAT ";
-            Sql = Sql + "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
+            Sql = Sql + "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             Sql = Sql + "			case COALESCE(p.\"SarfOrani\", 0) ";
             Sql = Sql + "             when 0";
             Sql = Sql + "                    then 1";
@@ -259,7 +258,7 @@ namespace Mobile_Socket.UretimGiris {
  "	), 0) AS PRICE " +
  " from ( select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
  " RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\"" +
- " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
+ " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
  " where cpt.\"GCRecord\" is null" +
  " and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' " +
@@ -301,7 +300,7 @@ namespace Mobile_Socket.UretimGiris {
             Sql = Sql + "			from \"UnitSet\"";
             Sql = Sql + "			where \"Oid\" = cp.\"UnitSet2\"	";
             Sql = Sql + "			) as UNITSETNAME2 ";
-            Sql = Sql + "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
+            Sql = Sql + "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             Sql = Sql + "			case COALESCE(p.\"SarfOrani\", 0) ";
             Sql = Sql + "                when 0";
             Sql = Sql + "                    then 1";
@@ -310,7 +309,7 @@ namespace Mobile_Socket.UretimGiris {
             Sql = Sql + "                else (p.\"SarfOrani\" / 100) + 1";
             Sql = Sql + "                end";
             Sql = Sql + "			) as ANABIRIMSARFIYAT ";
-            Sql = Sql + "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
+            Sql = Sql + "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             Sql = Sql + "			case COALESCE(p.\"SarfOrani\", 0) ";
             Sql = Sql + "             when 0";
             Sql = Sql + "                    then 1";

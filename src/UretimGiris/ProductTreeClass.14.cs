@@ -40,7 +40,7 @@ namespace Mobile_Socket.UretimGiris
                                             " ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT" +
                                             " from \"CuttingProductTree\" as cpt " +
                                             " RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
-                                            " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                                            " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                                             " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                                             " where cpt.\"GCRecord\" is null and cp.\"CuttingModel\" = '" + SqlText(ModulOid) + "' " +
 
@@ -91,7 +91,7 @@ namespace Mobile_Socket.UretimGiris
             "			from \"UnitSet\"" +
             "			where \"Oid\" = cp.\"UnitSet2\"" +
             "		) as UNITSETNAME2 " +
-            "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * (" +
+            "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * (" +
             "			case COALESCE(p.\"SarfOrani\", 0)" +
             "                when 0" +
             "                    then 1" +
@@ -100,7 +100,7 @@ namespace Mobile_Socket.UretimGiris
             "                else (p.\"SarfOrani\" / 100) + 1" +
             "                end" +
             "		) as ANABIRIMSARFIYAT " +
-            "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * (" +
+            "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * (" +
             "			case COALESCE(p.\"SarfOrani\", 0) " +
             "                when 0" +
             "                    then 1" +

@@ -111,7 +111,7 @@ namespace Mobile_Socket.UretimGiris
                                          " ) as SARFIYAT " +
                                         "from \"CuttingProductTree\" as cpt " +
                                          "RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
-                                         " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                                         " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                                          " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                                          " where cpt.\"GCRecord\" is null " +
                                          " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
@@ -213,8 +213,8 @@ namespace Mobile_Socket.UretimGiris
                                 " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
                                         " ";
 
-            // Variant products are multiplied by the package quantity without a default. A variant
-            // row with no package therefore yields null and adds nothing to the sum.
+            // Variant products are multiplied by the package quantity, or by 1 for a variant row
+            // with no package.
             sqlparcacostranking += " 	" +
                  "UNION ALL" +
                  "	select p.\"Oid\" " +
@@ -234,7 +234,7 @@ namespace Mobile_Socket.UretimGiris
                  "             from \"UnitSet\" " +
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "			) as UNITSETNAME2 " +
-                 "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
+                 "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                  "			case COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
@@ -243,7 +243,7 @@ namespace Mobile_Socket.UretimGiris
                  "                else (p.\"SarfOrani\" / 100) + 1" +
                  "                end " +
                  "		) as ANABIRIMSARFIYAT " +
-                 "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
+                 "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                  "			case COALESCE(p.\"SarfOrani\", 0) " +
                  "                 when 0" +
                  "                    then 1" +
@@ -448,7 +448,7 @@ namespace Mobile_Socket.UretimGiris
                                          " ) as SARFIYAT " +
                                         "from \"CuttingProductTree\" as cpt " +
                                          "RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
-                                         " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                                         " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                                          " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                                          " where cpt.\"GCRecord\" is null " +
                                          " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
@@ -570,7 +570,7 @@ namespace Mobile_Socket.UretimGiris
                  "             from \"UnitSet\" " +
                  "             where \"Oid\" = cp.\"UnitSet2\" " +
                  "			) as UNITSETNAME2 " +
-                 "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( " +
+                 "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                  "			case COALESCE(p.\"SarfOrani\", 0)" +
                  "                when 0" +
                  "                    then 1" +
@@ -579,7 +579,7 @@ namespace Mobile_Socket.UretimGiris
                  "                else (p.\"SarfOrani\" / 100) + 1" +
                  "                end " +
                  "		) as ANABIRIMSARFIYAT " +
-                 "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
+                 "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                  "			case COALESCE(p.\"SarfOrani\", 0) " +
                  "                 when 0" +
                  "                    then 1" +

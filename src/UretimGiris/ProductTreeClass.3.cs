@@ -113,13 +113,13 @@ namespace Mobile_Socket.UretimGiris
             WQ += "RIGHT JOIN \"CuttingPackage\" as cp ";
             WQ += "on cp.\"Oid\" = cpt.\"CuttingPackage\" ";
             WQ += "LEFT JOIN \"ProductTreeDetail\" as ptd ";
-            WQ += "on ptd.\"ProductTree\" = cpt.\"ProductTree\" ";
+            WQ += "on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null ";
             WQ += "LEFT JOIN \"Product\" as p ";
             WQ += "on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
             WQ += "and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
             // Second branch: the same tree-detail calculation, reached through the cutting pieces
-            // of the model. Here detail rows with a GCRecord are excluded in the join.
+            // of the model. As there, detail rows with a GCRecord are excluded in the join.
             WQ += " UNION ALL ";
             WQ += " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\"  ,p.\"Name\" ";
             WQ += ",ptd.\"UnitSet\" AS UNITSET ";
@@ -192,7 +192,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "            from \"UnitSet\" ";
             WQ += "            where \"Oid\" = cp.\"UnitSet2\" ";
             WQ += "			) as UNITSETNAME2 ";
-            WQ += "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
+            WQ += "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             WQ += "			case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "                when 0 ";
             WQ += "                    then 1 ";
@@ -201,7 +201,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "                else (p.\"SarfOrani\" / 100) + 1 ";
             WQ += "                end ";
             WQ += "		) as ANABIRIMSARFIYAT ";
-            WQ += "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
+            WQ += "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             WQ += "			case COALESCE(p.\"SarfOrani\", 0)  ";
             WQ += "                when 0 ";
             WQ += "                    then 1 ";
@@ -387,7 +387,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "RIGHT JOIN \"CuttingPackage\" as cp ";
             WQ += "on cp.\"Oid\" = cpt.\"CuttingPackage\" ";
             WQ += "LEFT JOIN \"ProductTreeDetail\" as ptd ";
-            WQ += "on ptd.\"ProductTree\" = cpt.\"ProductTree\" ";
+            WQ += "on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null ";
             WQ += "LEFT JOIN \"Product\" as p ";
             WQ += "on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
@@ -457,7 +457,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "            from \"UnitSet\" ";
             WQ += "            where \"Oid\" = cp.\"UnitSet2\" ";
             WQ += "			) as UNITSETNAME2 ";
-            WQ += "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
+            WQ += "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             WQ += "			case COALESCE(p.\"SarfOrani\", 0) ";
             WQ += "                when 0 ";
             WQ += "                    then 1 ";
@@ -466,7 +466,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "                else (p.\"SarfOrani\" / 100) + 1 ";
             WQ += "                end ";
             WQ += "		) as ANABIRIMSARFIYAT ";
-            WQ += "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
+            WQ += "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             WQ += "			case COALESCE(p.\"SarfOrani\", 0)  ";
             WQ += "                when 0 ";
             WQ += "                    then 1 ";

@@ -111,7 +111,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as SARFIYAT " +
                 $" from \"CuttingProductTree\" as cpt " +
                 $" RIGHT JOIN \"CuttingPackage\"  as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
-                $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null " +
                 $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' " +
@@ -214,8 +214,8 @@ namespace Mobile_Socket.UretimGiris
                 $"  where cp.\"GCRecord\" is null" +
                 $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' ";
 
-            // Variant branch: quantities are per package, so a row without a matching package
-            // yields a null quantity and adds nothing to the sum.
+            // Variant branch: quantities are per package; a row without a matching package
+            // counts once.
             sorgu += $" " +
                 $" 	UNION ALL" +
                 $"	select p.\"Oid\" ,p.\"PrdoductType\"	" +
@@ -234,7 +234,7 @@ namespace Mobile_Socket.UretimGiris
                 $"            from \"UnitSet\" " +
                 $"            where \"Oid\" = cp.\"UnitSet2\" " +
                 $"			) as UNITSETNAME2 " +
-                $"		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" *  ( " +
+                $"		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) *  ( " +
                 $"			case COALESCE(p.\"SarfOrani\", 0) " +
                 $"                when 0 " +
                 $"                    then 1 " +
@@ -243,7 +243,7 @@ namespace Mobile_Socket.UretimGiris
                 $"                else (p.\"SarfOrani\" / 100)+1 " +
                 $"                end " +
                 $"		) as ANABIRIMSARFIYAT " +
-                $"		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
+                $"		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 $"			case COALESCE(p.\"SarfOrani\", 0) " +
                 $"                 when 0 " +
                 $"                    then 1 " +
@@ -436,7 +436,7 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as SARFIYAT " +
                 $" from \"CuttingProductTree\" as cpt " +
                 $" RIGHT JOIN \"CuttingPackage\"  as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
-                $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null " +
                 $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' " +
@@ -539,8 +539,8 @@ namespace Mobile_Socket.UretimGiris
                 $"  where cp.\"GCRecord\" is null" +
                 $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' ";
 
-            // Variant branch: quantities are per package, so a row without a matching package
-            // yields a null quantity and adds nothing to the sum.
+            // Variant branch: quantities are per package; a row without a matching package
+            // counts once.
             sorgu += $" " +
                 $" 	UNION ALL" +
                 $"	select p.\"Oid\",p.\"PrdoductType\"	" +
@@ -559,7 +559,7 @@ namespace Mobile_Socket.UretimGiris
                 $"            from \"UnitSet\" " +
                 $"            where \"Oid\" = cp.\"UnitSet2\" " +
                 $"			) as UNITSETNAME2 " +
-                $"		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" *  ( " +
+                $"		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) *  ( " +
                 $"			case COALESCE(p.\"SarfOrani\", 0) " +
                 $"                when 0 " +
                 $"                    then 1 " +
@@ -568,7 +568,7 @@ namespace Mobile_Socket.UretimGiris
                 $"                else (p.\"SarfOrani\" / 100)+1 " +
                 $"                end " +
                 $"		) as ANABIRIMSARFIYAT " +
-                $"		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( " +
+                $"		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( " +
                 $"			case COALESCE(p.\"SarfOrani\", 0) " +
                 $"                 when 0 " +
                 $"                    then 1 " +

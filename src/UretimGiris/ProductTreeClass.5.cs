@@ -63,7 +63,7 @@ namespace Mobile_Socket.UretimGiris
 " RIGHT JOIN \"CuttingPackage\" as cp" +
 "  on cp.\"Oid\" = cpt.\"CuttingPackage\"" +
 " LEFT JOIN \"ProductTreeDetail\" as ptd" +
-"  on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
+"  on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
 " LEFT JOIN \"Product\" as p" +
 "  on p.\"Oid\" = ptd.\"Product\"" +
 " where cpt.\"GCRecord\" is null" +
@@ -178,7 +178,7 @@ namespace Mobile_Socket.UretimGiris
 "			from \"UnitSet\""+
 "			where \"Oid\" = cp.\"UnitSet2\" "+
 "		) as UNITSETNAME2 "+
-"		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ("+
+"		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ("+
 "			case COALESCE(p.\"SarfOrani\", 0)"+
 "                when 0"+
 "                    then 1"+
@@ -187,7 +187,7 @@ namespace Mobile_Socket.UretimGiris
 "                else (p.\"SarfOrani\" / 100) + 1"+
 "                end"+
 "		) as ANABIRIMSARFIYAT "+
-"		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ("+
+"		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ("+
 "			case COALESCE(p.\"SarfOrani\", 0) "+
 "                when 0"+
 "                    then 1"+
@@ -376,7 +376,7 @@ namespace Mobile_Socket.UretimGiris
 
             double value = 0;
             //Bu Kesimdeki Stoğ Malzemelerin Fiatını Alıyor.
-            string PriveSt = " select sum(t.\"ANABIRIMSARFIYAT\"* t.\"PRICE\"*cl.\"Rate\") AS TOTAL from (  " +
+            string PriveSt = " select COALESCE(sum(t.\"ANABIRIMSARFIYAT\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL from (  " +
 "select MALZEMELER.\"Oid\" as POID    " +
 " ,'' PRODUCTPRICE " +
 "	,0.0 AS PRODUCTTOTAL    " +
@@ -459,7 +459,7 @@ namespace Mobile_Socket.UretimGiris
 "    RIGHT JOIN \"CuttingPackage\" as cp "+
 "        on cp.\"Oid\" = cpt.\"CuttingPackage\" "+
 "    LEFT JOIN \"ProductTreeDetail\" as ptd "+
-"        on ptd.\"ProductTree\" = cpt.\"ProductTree\" "+
+"        on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null "+
 "    LEFT JOIN \"Product\" as p " +
 "        on p.\"Oid\" = ptd.\"Product\" " +
 "    where cpt.\"GCRecord\" is null " +
@@ -505,7 +505,7 @@ namespace Mobile_Socket.UretimGiris
 "    LEFT JOIN \"CuttingPackage\" as cps" +
 "        on cps.\"Oid\" = cp.\"CuttingPackage\"" +
 "    LEFT JOIN \"ProductTreeDetail\" as ptd " +
-"        on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+"        on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
 "    LEFT JOIN \"Product\" as p " +
 "        on p.\"Oid\" = ptd.\"Product\" " +
 "    where cpt.\"GCRecord\" is null " +

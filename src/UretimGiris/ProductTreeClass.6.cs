@@ -13,7 +13,7 @@ namespace Mobile_Socket.UretimGiris
             PaketOids = EscapeSql(PaketOids);
             VariantOid = EscapeSql(VariantOid);
 
-            string sSQL = @" select sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate"") AS TOTAL from (" ;
+            string sSQL = @" select COALESCE(sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate""),0) AS TOTAL from (" ;
 
             sSQL += @"
  select MALZEMELER.""Oid"" as POID
@@ -85,7 +85,7 @@ where bl.""GCRecord"" is null
 		) as SARFIYAT
      from ""CuttingProductTree"" as cpt
      RIGHT JOIN ""CuttingPackage"" as cp on cp.""Oid"" = cpt.""CuttingPackage""
-     LEFT JOIN ""ProductTreeDetail"" as ptd on ptd.""ProductTree"" = cpt.""ProductTree""
+     LEFT JOIN ""ProductTreeDetail"" as ptd on ptd.""ProductTree"" = cpt.""ProductTree"" and ptd.""GCRecord"" is null
      LEFT JOIN ""Product"" as p on p.""Oid"" = ptd.""Product""
      where cpt.""GCRecord"" is null
          and cp.""Oid"" = '" + PaketOids + @"'
@@ -127,7 +127,7 @@ where bl.""GCRecord"" is null
      from ""CuttingProductTree"" as cpt
      RIGHT JOIN ""CuttingPieces"" as cp on cp.""Oid"" = cpt.""CuttingPieces""
      LEFT JOIN ""CuttingPackage"" as cps on cps.""Oid"" = cp.""CuttingPackage""
-     LEFT JOIN ""ProductTreeDetail"" as ptd on ptd.""ProductTree"" = cpt.""ProductTree""
+     LEFT JOIN ""ProductTreeDetail"" as ptd on ptd.""ProductTree"" = cpt.""ProductTree"" and ptd.""GCRecord"" is null
      LEFT JOIN ""Product"" as p on p.""Oid"" = ptd.""Product""
      where cpt.""GCRecord"" is null
          and cp.""CuttingPackage"" = '" + PaketOids + @"'
@@ -286,7 +286,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
             PaketOids = EscapeSql(PaketOids);
             VariantOid = EscapeSql(VariantOid);
 
-            string sSQL = @" select sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate"") AS TOTAL from (";
+            string sSQL = @" select COALESCE(sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate""),0) AS TOTAL from (";
 
             sSQL += @"
  select MALZEMELER.""Oid"" as POID
@@ -368,7 +368,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
 		) as SARFIYAT
      from ""CuttingProductTree"" as cpt
      RIGHT JOIN ""CuttingPackage"" as cp on cp.""Oid"" = cpt.""CuttingPackage""
-     LEFT JOIN ""ProductTreeDetail"" as ptd on ptd.""ProductTree"" = cpt.""ProductTree""
+     LEFT JOIN ""ProductTreeDetail"" as ptd on ptd.""ProductTree"" = cpt.""ProductTree"" and ptd.""GCRecord"" is null
      LEFT JOIN ""Product"" as p on p.""Oid"" = ptd.""Product""
      where cpt.""GCRecord"" is null
          and cp.""Oid"" = '" + PaketOids + @"'
@@ -410,7 +410,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
      from ""CuttingProductTree"" as cpt
      RIGHT JOIN ""CuttingPieces"" as cp on cp.""Oid"" = cpt.""CuttingPieces""
      LEFT JOIN ""CuttingPackage"" as cps on cps.""Oid"" = cp.""CuttingPackage""
-     LEFT JOIN ""ProductTreeDetail"" as ptd on ptd.""ProductTree"" = cpt.""ProductTree""
+     LEFT JOIN ""ProductTreeDetail"" as ptd on ptd.""ProductTree"" = cpt.""ProductTree"" and ptd.""GCRecord"" is null
      LEFT JOIN ""Product"" as p on p.""Oid"" = ptd.""Product""
      where cpt.""GCRecord"" is null
          and cp.""CuttingPackage"" = '" + PaketOids + @"'

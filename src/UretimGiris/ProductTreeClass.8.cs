@@ -27,7 +27,7 @@ namespace Mobile_Socket.UretimGiris
             // variant filter below.
             string safePaketOids = EscapeSqlLiteral(PaketOids);
 
-            string sQuery = " select sum(t.\"ANABIRIMSARFIYAT\"* t.\"PRICE\") AS TOTAL from (  select MALZEMELER.\"Oid\" as POID" +
+            string sQuery = " select COALESCE(sum(t.\"ANABIRIMSARFIYAT\"* t.\"PRICE\"),0) AS TOTAL from (  select MALZEMELER.\"Oid\" as POID" +
                  "     ,'' PRODUCTPRICE \t" +
                  ",0.0 AS PRODUCTTOTAL " +
                  "    ,'' as AVERAGEPRICE \t" +
@@ -97,7 +97,7 @@ namespace Mobile_Socket.UretimGiris
                  "\t\t) as SARFIYAT" +
                  "     from \"CuttingProductTree\" as cpt" +
                  "     RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\"" +
-                 "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
+                 "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
                  "     LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
                  "     where cpt.\"GCRecord\" is null" +
                  "         and cp.\"Oid\" = '" + safePaketOids + "'" +
@@ -139,7 +139,7 @@ namespace Mobile_Socket.UretimGiris
                  "     from \"CuttingProductTree\" as cpt" +
                  "     RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"" +
                  "     LEFT JOIN \"CuttingPackage\" as cps on cps.\"Oid\" = cp.\"CuttingPackage\"" +
-                 "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
+                 "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
                  "     LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
                  "     where cpt.\"GCRecord\" is null" +
                  "         and cp.\"CuttingPackage\" = '" + safePaketOids + "'" +
@@ -290,8 +290,7 @@ namespace Mobile_Socket.UretimGiris
             // Satir is expected to return a single row. The query is one aggregate without GROUP
             // BY, so it yields exactly one row even when nothing matches.
             DataRow dr = sqlFirebird.Satir(sQuery, Provider);
-            // When no material rows match, SUM returns NULL. The value is read here without a null
-            // check.
+            // When no material rows match, SUM returns NULL, which COALESCE turns into 0.
             total = Convert.ToDouble(dr["TOTAL"]);
             return total;
         }
@@ -314,7 +313,7 @@ namespace Mobile_Socket.UretimGiris
             // BuyPrice 4 with Rate 30 contribute 360. BuyPrice and BuyPriceCurrency come from the
             // Product joined back onto MALZEMELER by Oid. Any change to the five branches should
             // be kept in step with the average-price method so the two totals stay comparable.
-            string sQuery = " select sum(t.\"ANABIRIMSARFIYAT\"* t.\"BuyPrice\"*cl.\"Rate\") AS TOTAL from (  select MALZEMELER.\"Oid\" as POID" +
+            string sQuery = " select COALESCE(sum(t.\"ANABIRIMSARFIYAT\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL from (  select MALZEMELER.\"Oid\" as POID" +
                  "     ,'' PRODUCTPRICE \t" +
                  ",0.0 AS PRODUCTTOTAL " +
                  "    ,'' as AVERAGEPRICE \t" +
@@ -374,7 +373,7 @@ namespace Mobile_Socket.UretimGiris
                  "\t\t) as SARFIYAT" +
                  "     from \"CuttingProductTree\" as cpt" +
                  "     RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\"" +
-                 "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
+                 "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
                  "     LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
                  "     where cpt.\"GCRecord\" is null" +
                  "         and cp.\"Oid\" = '" + safePaketOids + "'" +
@@ -416,7 +415,7 @@ namespace Mobile_Socket.UretimGiris
                  "     from \"CuttingProductTree\" as cpt" +
                  "     RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"" +
                  "     LEFT JOIN \"CuttingPackage\" as cps on cps.\"Oid\" = cp.\"CuttingPackage\"" +
-                 "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\"" +
+                 "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
                  "     LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
                  "     where cpt.\"GCRecord\" is null" +
                  "         and cp.\"CuttingPackage\" = '" + safePaketOids + "'" +

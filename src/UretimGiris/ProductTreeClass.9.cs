@@ -85,7 +85,7 @@ namespace Mobile_Socket.UretimGiris
 ")       as SARFIYAT " +
     "     from \"CuttingProductTree\" as cpt " +
             "     RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
-                                                              "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                                                              "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                         "     LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                                 "     where cpt.\"GCRecord\" is null " +
                                       "         and cp.\"Oid\" = '" + PaketOids + 
@@ -128,7 +128,7 @@ namespace Mobile_Socket.UretimGiris
  "    from \"CuttingProductTree\" as cpt " +
                                                                                                      "     RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\" " +
                                                            "     LEFT JOIN \"CuttingPackage\" as cps on cps.\"Oid\" = cp.\"CuttingPackage\" " +
-                        "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                        "     LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                         "     LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                                 "     where cpt.\"GCRecord\" is null " +
                                       "         and cp.\"CuttingPackage\" = '" + PaketOids +
@@ -406,7 +406,7 @@ var liste = dt.AsEnumerable()
                     ",   cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as SARFIYAT  " +
                     "from \"CuttingProductTree\" as cpt   " +
                     "RIGHT join \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"  " +
-                    "left join \"ProductTreeDetail\" as ptd on  ptd.\"ProductTree\" = cpt.\"ProductTree\"  " +
+                    "left join \"ProductTreeDetail\" as ptd on  ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null  " +
                     "left join \"Product\" as p on p.\"Oid\" = ptd.\"Product\"  " +
                     "where cpt.\"GCRecord\" is null and cp.\"Oid\"='" + ParcaOids + "'  " +
                     "union all    " +
@@ -456,7 +456,7 @@ var liste = dt.AsEnumerable()
                     ",   cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * (case COALESCE(p.\"SarfOrani\", 0) when 0 then 1  when null  then 1 else (p.\"SarfOrani\" / 100)+1 end ) as SARFIYAT  " +
                     "from \"CuttingProductTree\" as cpt   " +
                     "RIGHT join \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"  " +
-                    "left join \"ProductTreeDetail\" as ptd on  ptd.\"ProductTree\" = cpt.\"ProductTree\"  " +
+                    "left join \"ProductTreeDetail\" as ptd on  ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null  " +
                     "left join \"Product\" as p on p.\"Oid\" = ptd.\"Product\"  " +
                     "where cpt.\"GCRecord\" is null and cp.\"Oid\"='" + ParcaOids + "'  " +
                     "union all    " +
@@ -507,7 +507,7 @@ var liste = dt.AsEnumerable()
                 " ,  cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" as SARFIYAT  " +
                 " from \"CuttingProductTree\" as cpt  " +
                 " left join \"CuttingSeri\" as cp on cp.\"Oid\" = cpt.\"CuttingSeri\" " +
-                " left join \"ProductTreeDetail\" as ptd on  ptd.\"ProductTree\" = cpt.\"ProductTree\" " +
+                " left join \"ProductTreeDetail\" as ptd on  ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 " left join \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 " where cpt.\"GCRecord\" is null and cp.\"Oid\"='" + SeriOids + "' " +
                 " union all " +

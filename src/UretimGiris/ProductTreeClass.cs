@@ -95,7 +95,7 @@ namespace Mobile_Socket.UretimGiris
             // still produces a row with a null product. The outer filter on MALZEMELER.Oid drops
             // such rows.
             select += "RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" ";
-            select += "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" ";
+            select += "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null ";
             select += "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" ";
             // Only tree rows with a null GCRecord count; rows marked in GCRecord are treated as
             // deleted.
@@ -134,7 +134,7 @@ namespace Mobile_Socket.UretimGiris
             select += "end ) ";
             select += "as SARFIYAT ";
             select += "from \"CuttingProductTree\" as cpt ";
-            // Same as the package branch, but trees are hung on pieces. Here detail rows with a
+            // Same as the package branch, but trees are hung on pieces. As there, detail rows with a
             // GCRecord set are excluded inside the join.
             select += "RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\" ";
             select += "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null ";
@@ -200,9 +200,9 @@ namespace Mobile_Socket.UretimGiris
             select += "            from \"UnitSet\" ";
             select += "            where \"Oid\" = cp.\"UnitSet2\" ";
             select += "			) as UNITSETNAME2 ";
-            // Variant-bound products are multiplied by their package's PackageQuantity, with no
-            // COALESCE. A row whose package is missing therefore yields a null quantity.
-            select += "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
+            // Variant-bound products are multiplied by their package's PackageQuantity; a row
+            // whose package is missing counts once, as in the direct-product branch.
+            select += "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             select += "			case COALESCE(p.\"SarfOrani\", 0) ";
             select += "                when 0 ";
             select += "                    then 1 ";
@@ -211,7 +211,7 @@ namespace Mobile_Socket.UretimGiris
             select += "                else (p.\"SarfOrani\" / 100) + 1 ";
             select += "                end ";
             select += "		) as ANABIRIMSARFIYAT ";
-            select += "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
+            select += "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
             select += "			case COALESCE(p.\"SarfOrani\", 0) ";
             select += "                 when 0 ";
             select += "                    then 1 ";
@@ -379,7 +379,7 @@ namespace Mobile_Socket.UretimGiris
                 select += ") as SARFIYAT ";
                 select += "from \"CuttingProductTree\" as cpt ";
                 select += "RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" ";
-                select += "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" ";
+                select += "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null ";
                 select += "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" ";
                 // The model Oid comes from the database result, not from the caller.
                 select += "where cpt.\"GCRecord\" is null and cp.\"CuttingModel\" = '" + modultable.Rows[i]["Oid"].ToString() + "' ";
@@ -477,7 +477,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "            from \"UnitSet\" ";
                 select += "            where \"Oid\" = cp.\"UnitSet2\" ";
                 select += "			) as UNITSETNAME2 ";
-                select += "		,cp.\"BaseUnitQuantity\" * cps.\"PackageQuantity\" * ( ";
+                select += "		,cp.\"BaseUnitQuantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
                 select += "			case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "                when 0 ";
                 select += "                    then 1 ";
@@ -486,7 +486,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "                else (p.\"SarfOrani\" / 100) + 1 ";
                 select += "                end ";
                 select += "		) as ANABIRIMSARFIYAT ";
-                select += "		,cp.\"Quantity\" * cps.\"PackageQuantity\" * ( ";
+                select += "		,cp.\"Quantity\" * COALESCE(cps.\"PackageQuantity\" , 1) * ( ";
                 select += "			case COALESCE(p.\"SarfOrani\", 0) ";
                 select += "                 when 0 ";
                 select += "                    then 1 ";

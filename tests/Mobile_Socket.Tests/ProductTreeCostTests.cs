@@ -23,7 +23,8 @@ namespace Mobile_Socket.Tests
         ///   F  type 2 with a price, product on the piece, base 2             → model 8,   package 24
         ///   S  type 2 without a price, on M → costed through its active model Sub (E, base 1)
         ///   S2 type 2 without a price and inactive, on M → adds nothing
-        /// B, C, D and F have no SarfOrani (NULL), which counts as 0.
+        /// B, C, D and F have no SarfOrani (NULL), which counts as 0. Each tree also holds a
+        /// deleted detail row, which counts nowhere.
         /// Priced base quantity: model 29.6 (+1 in Sub), package 45.6. Every priced product has the
         /// same bids, invoices and BuyPrice, in USD: rate 2 on D1 (7 the day before, 9 with status 1).
         /// Labour at 0.5 a man-minute: M 30 + 10 + 8 = 48 → 24, Sub 6 → 3, package K 30 + 10 → 20.
@@ -76,9 +77,11 @@ namespace Mobile_Socket.Tests
             var tree1 = Guid.NewGuid().ToString();
             Row("CuttingProductTree", "CuttingPackage", t.Package, "ProductTree", tree1, "Carpan", 2.0, "Quantity", 3.0);
             Row("ProductTreeDetail", "ProductTree", tree1, "Product", t.A, "BaseUnitQuantity", 1.0, "Quantity", 1.0);
+            Row("ProductTreeDetail", "ProductTree", tree1, "Product", t.A, "BaseUnitQuantity", 5.0, "Quantity", 5.0, "GCRecord", 1);
             var tree2 = Guid.NewGuid().ToString();
             Row("CuttingProductTree", "CuttingPieces", piece, "ProductTree", tree2, "Carpan", 1.0, "Quantity", 2.0);
             Row("ProductTreeDetail", "ProductTree", tree2, "Product", b, "BaseUnitQuantity", 1.5, "Quantity", 1.5);
+            Row("ProductTreeDetail", "ProductTree", tree2, "Product", b, "BaseUnitQuantity", 5.0, "Quantity", 5.0, "GCRecord", 1);
             Row("CuttingProduct", "CuttingModel", t.Model, "CuttingPackage", t.Package, "Product", c, "BaseUnitQuantity", 5.0, "Quantity", 5.0);
             Row("CuttingProduct", "CuttingModel", t.Model, "CuttingPieces", piece, "Product", f, "BaseUnitQuantity", 2.0, "Quantity", 2.0);
             Row("CuttingProduct", "CuttingModel", t.Model, "Product", t.S, "BaseUnitQuantity", 1.0, "Quantity", 1.0);
@@ -117,6 +120,9 @@ namespace Mobile_Socket.Tests
             Assert.Equal(Package(17), ProductTreeClass.GetCoastBiddingDiscountCuttingCuttingPackageProductTree(t.Cs, t.Package, D1), 6);
             // An explicit variant replaces the default one: D counts 4 × 2 instead of 1 × 2.
             Assert.Equal(Model(20) + 6 * 20, ProductTreeClass.GetCoastBiddingCuttingModulProductTree(t.Cs, t.Model, D1, t.Variant2), 6);
+            // A variant row tied to no package counts once: A's 1 × 1.1 more.
+            TestDb.Insert(t.Cs, "CuttingProductVaryant", "CuttingModel", t.Model, "Variant", t.Variant2, "Product", t.A, "BaseUnitQuantity", 1.0, "Quantity", 1.0);
+            Assert.Equal(Model(20) + 7.1 * 20, ProductTreeClass.GetCoastBiddingCuttingModulProductTree(t.Cs, t.Model, D1, t.Variant2), 6);
             // A newer bid without customer whose line is stored without a discount: A (6.6 in the
             // package) is costed at its full 10 × 2 instead of 17.
             var bid = TestDb.Insert(t.Cs, "Bidding", "Date", D1.AddDays(-2), "BiddingStatus", 2, "BiddingType", 0);
@@ -169,6 +175,20 @@ namespace Mobile_Socket.Tests
             Assert.Equal(20, ProductTreeClass.GetCoastAdamxCuttingPackageProductTree(t.Cs, t.Package), 6);
             // The rate is the status-0 line of the given day: the day before it is 7.
             Assert.Equal(Model(70), ProductTreeClass.GetCoastBiddingCuttingModulProductTree(t.Cs, t.Model, D1.AddDays(-1)), 6);
+        }
+
+        [Fact]
+        public void PackageWithoutMaterialsCostsZero()
+        {
+            var t = Seed();
+            var k = TestDb.Insert(t.Cs, "CuttingPackage");
+            Assert.Equal(0, ProductTreeClass.GetCoastBiddingCuttingCuttingPackageProductTree(t.Cs, k, D1));
+            Assert.Equal(0, ProductTreeClass.GetCoastBiddingDiscountCuttingCuttingPackageProductTree(t.Cs, k, D1));
+            Assert.Equal(0, ProductTreeClass.GetCoastPurchaseCuttingCuttingPackageProductTree(t.Cs, k, D1));
+            Assert.Equal(0, ProductTreeClass.GetCoastPurchaseDiscountCuttingCuttingPackageProductTree(t.Cs, k, D1));
+            Assert.Equal(0, ProductTreeClass.GetCoastAvgPriceCuttingCuttingPackageProductTree(t.Cs, k, D1));
+            Assert.Equal(0, ProductTreeClass.GetCoastAvgPriceDiscountCuttingCuttingPackageProductTree(t.Cs, k, D1));
+            Assert.Equal(0, ProductTreeClass.GetCoastProductPriceCuttingCuttingPackageProductTree(t.Cs, k, D1));
         }
 
         [Fact]

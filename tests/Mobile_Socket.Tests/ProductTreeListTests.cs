@@ -9,8 +9,8 @@ namespace Mobile_Socket.Tests
     /// test seeds a fresh database: series S holds standard models M and M2 and the non-standard
     /// M3; M has package K (PackageQuantity 2, InpackQuantity 3) and piece P (Quantity 4) inside K.
     /// Tree T1 = product A (SarfOrani 10, NetWeight 0.5) at Quantity 2 / base 1 in units U1/U2;
-    /// tree T2 = product B (SarfOrani 0, NetWeight 2) at 3 / 3 in U1/U1. C, D and V1 have no
-    /// SarfOrani (NULL), which counts as 0.
+    /// tree T2 = product B (SarfOrani 0, NetWeight 2) at 3 / 3 in U1/U1; a deleted detail row of
+    /// T1 counts nowhere. C, D and V1 have no SarfOrani (NULL), which counts as 0.
     /// </summary>
     public class ProductTreeListTests
     {
@@ -58,6 +58,7 @@ namespace Mobile_Socket.Tests
             var t1 = Id(); var t2 = Id();
             TestDb.Insert(cs, "ProductTreeDetail", "ProductTree", t1, "Product", w.A, "UnitSet", w.U1, "UnitSet2", w.U2, "Quantity", 2.0, "BaseUnitQuantity", 1.0);
             TestDb.Insert(cs, "ProductTreeDetail", "ProductTree", t2, "Product", w.B, "UnitSet", w.U1, "UnitSet2", w.U1, "Quantity", 3.0, "BaseUnitQuantity", 3.0);
+            TestDb.Insert(cs, "ProductTreeDetail", "ProductTree", t1, "Product", w.A, "UnitSet", w.U1, "UnitSet2", w.U2, "Quantity", 7.0, "BaseUnitQuantity", 7.0, "GCRecord", 1);
             TestDb.Insert(cs, "CuttingProductTree", "ProductTree", t1, "CuttingPackage", w.K, "Carpan", 1.0, "Quantity", 5.0);
             TestDb.Insert(cs, "CuttingProductTree", "ProductTree", t1, "CuttingPieces", w.P, "Carpan", 1.0, "Quantity", 5.0);
             TestDb.Insert(cs, "CuttingProductTree", "ProductTree", t2, "CuttingPieces", w.P, "Carpan", 2.0, "Quantity", 1.0);
@@ -118,6 +119,10 @@ namespace Mobile_Socket.Tests
             var other = ProductTreeClass.GetCuttingModulProductTree(w.Cs, w.M, w.Vother);
             Amounts(One(other, w.V2), 2, 2);
             Assert.DoesNotContain(other.AsEnumerable(), r => r["POID"].ToString() == w.V1);
+            // A variant row tied to no package counts once, in the model and the series list.
+            TestDb.Insert(w.Cs, "CuttingProductVaryant", "Product", w.V2, "Variant", w.Vother, "CuttingModel", w.M, "Quantity", 1.0, "BaseUnitQuantity", 1.0);
+            Amounts(One(ProductTreeClass.GetCuttingModulProductTree(w.Cs, w.M, w.Vother), w.V2), 3, 3);
+            Amounts(One(ProductTreeClass.GetSeriCuttingModulProductTree(w.Cs, w.S, w.Vother), w.V2), 3, 3);
         }
 
         [Fact]
