@@ -22,7 +22,7 @@ namespace Mobile_Socket.UretimGiris
             // exists for the day, the rate is null and COALESCE turns the whole product's total
             // into 0, just as a missing bid does. Zero then marks the product as unpriced when the
             // rows are read back.
-            var queryText = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL" +
+            var queryText = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY" +
                   "   from (" +
                   "select MALZEMELER.\"Oid\" as POID " +
                   ",MALZEMELER.\"PrdoductType\", '' PRODUCTPRICE,0.0 AS PRODUCTTOTAL,'' as AVERAGEPRICE , 0.0 as AVERAGETOTAL,'' as THEBIDDINGPRICE " +
@@ -299,10 +299,9 @@ namespace Mobile_Socket.UretimGiris
                                 if (altrow["CuttingModel"] != null)
                                 {
                                     // The sub-model is costed with the same date and variant. Its
-                                    // call already adds its own Adamx cost at the end, and the
-                                    // Adamx cost is added again on the next line.
-                                    TotalAmount += GetCoastBiddingCuttingModulProductTreeAmount(Provider,altrow["CuttingModel"].ToString(), d1, VariantOid);
-                                    TotalAmount += GetCoastAdamxCuttingModulProductTree(Provider, altrow["CuttingModel"].ToString());
+                                    // call already adds its own Adamx cost at the end; the result
+                                    // counts once per base unit consumed.
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingCuttingModulProductTreeAmount(Provider,altrow["CuttingModel"].ToString(), d1, VariantOid);
                                 }
                             }
                         }
@@ -335,7 +334,7 @@ namespace Mobile_Socket.UretimGiris
             // discount) over 100. For example, a price of 200 with 10 and 5 gives 200 minus 30,
             // which is 170. A line discount of null makes the price null, and the COALESCE turns
             // it to 0. The currency is still read from the latest approved bid line.
-            var queryText = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL" +
+            var queryText = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY" +
                   "   from (" +
                   "select MALZEMELER.\"Oid\" as POID " +
                   ",MALZEMELER.\"PrdoductType\", '' PRODUCTPRICE,0.0 AS PRODUCTTOTAL,'' as AVERAGEPRICE , 0.0 as AVERAGETOTAL,'' as THEBIDDINGPRICE " +
@@ -594,10 +593,9 @@ namespace Mobile_Socket.UretimGiris
                                 if (altrow["CuttingModel"] != null)
                                 {
                                     // Recursion keeps the discounted pricing and the caller's date
-                                    // and variant. The sub-model's Adamx cost is counted both
-                                    // inside this call and on the next line.
-                                    TotalAmount += GetCoastBiddingDiscountCuttingModulProductTreeAmount(Provider, altrow["CuttingModel"].ToString(), d1, VariantOid);
-                                    TotalAmount += GetCoastAdamxCuttingModulProductTree(Provider, altrow["CuttingModel"].ToString());
+                                    // and variant. The sub-model's Adamx cost is counted inside
+                                    // this call, once per base unit consumed.
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingDiscountCuttingModulProductTreeAmount(Provider, altrow["CuttingModel"].ToString(), d1, VariantOid);
                                 }
                             }
                         }

@@ -18,7 +18,7 @@ namespace Mobile_Socket.UretimGiris
             // CurrencyLine with status 0 dated exactly on d1. If that day has no rate row, the
             // product is null and COALESCE turns TOTAL into 0. A type "2" part then falls through
             // to its cutting model, while any other part adds nothing.
-            string sqlCommand = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL from " +
+            string sqlCommand = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY from " +
                 "( select MALZEMELER.\"Oid\" as POID" +
                 "	,MALZEMELER.\"PrdoductType\"" +
                 "	,MALZEMELER.\"Name\" as PNAME " +
@@ -195,10 +195,9 @@ namespace Mobile_Socket.UretimGiris
                                 {
                                     // The nested model is costed with the same date and variant as
                                     // the caller, so every level uses the same invoice cut-off and
-                                    // exchange-rate day. Each nested model adds its own labour on
-                                    // the line below, and its own call adds it again at its end.
-                                    tutar += GetCoastPurchaseCuttingModulProductTreeAmount(Provider, dataRowModul["CuttingModel"].ToString(), d1, VariantOid);
-                                    tutar += GetCoastAdamxCuttingModulProductTree(Provider, dataRowModul["CuttingModel"].ToString());
+                                    // exchange-rate day. Each nested model's call adds its own
+                                    // labour at its end; the result counts per base unit consumed.
+                                    tutar += Convert.ToDouble(dtMalzemeler.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseCuttingModulProductTreeAmount(Provider, dataRowModul["CuttingModel"].ToString(), d1, VariantOid);
                                 }
                             }
 
@@ -229,7 +228,7 @@ namespace Mobile_Socket.UretimGiris
             // In this variant the invoice price is taken net of its line discount before unit
             // scaling. For example, Price 100 with Discount 15 gives 100 − 15 = 85, and with
             // Quantity 10 and BaseUnitQuantity 5 that becomes 170.
-            string sqlCommand = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL from " +
+            string sqlCommand = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY from " +
                 "( select MALZEMELER.\"Oid\" as POID" +
                 "	 ,MALZEMELER.\"PrdoductType\"" +
                 "	,MALZEMELER.\"Name\" as PNAME " +
@@ -395,9 +394,8 @@ namespace Mobile_Socket.UretimGiris
                                 {
                                     // Recursion stays on the discounted path, so nested parts are
                                     // also priced net of discount. Labour for the nested model is
-                                    // added on the next line.
-                                    tutar += GetCoastPurchaseDiscountCuttingModulProductTreeAmount(Provider, dataRowModul["CuttingModel"].ToString(), d1, VariantOid);
-                                    tutar += GetCoastAdamxCuttingModulProductTree(Provider, dataRowModul["CuttingModel"].ToString());
+                                    // added inside that call.
+                                    tutar += Convert.ToDouble(dtMalzemeler.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseDiscountCuttingModulProductTreeAmount(Provider, dataRowModul["CuttingModel"].ToString(), d1, VariantOid);
                                 }
                             }
 

@@ -23,7 +23,7 @@ namespace Mobile_Socket.UretimGiris {
                string Sql = "select " +
  "   t.\"POID\"," +
  "  t.\"PrdoductType\", " +
- " COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"),0) AS TOTAL from ( select " +
+ " COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY from ( select " +
  " MALZEMELER.\"Oid\" as POID,MALZEMELER.\"PrdoductType\"	 " +
  "      ,MALZEMELER.\"Name\" as PNAME " +
  " 	,MALZEMELER.\"ProductGroup\" AS GOID " +
@@ -191,12 +191,9 @@ namespace Mobile_Socket.UretimGiris {
                                 // nested model is priced over the same one-year window. A product
                                 // whose cutting model leads back to an ancestor model would
                                 // recurse without end.
-                                totalAVGPrice = totalAVGPrice + GetCoastAvgPriceCuttingModulProductTreeAmount(Provider, row_modul["CuttingModel"].ToString(), d1, VariantOid);
-
-                                // Labour for the nested model is added here because the recursive
-                                // call already adds it once at its own end; both additions
-                                // together cost the nested labour twice per sub-assembly.
-                                totalAVGPrice = totalAVGPrice + GetCoastAdamxCuttingModulProductTree(Provider, row_modul["CuttingModel"].ToString()); //- ilave adam giderleri
+                                // The recursive call already adds the nested labour at its own
+                                // end; the result counts once per base unit consumed.
+                                totalAVGPrice = totalAVGPrice + Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastAvgPriceCuttingModulProductTreeAmount(Provider, row_modul["CuttingModel"].ToString(), d1, VariantOid);
 
 
                             }
@@ -234,7 +231,7 @@ namespace Mobile_Socket.UretimGiris {
            string Sql = "select " +
  "   t.\"POID\"," +
  "  t.\"PrdoductType\", " +
- " COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"),0) AS TOTAL from ( select " +
+ " COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY from ( select " +
  " MALZEMELER.\"Oid\" as POID,MALZEMELER.\"PrdoductType\"	 " +
  "      ,MALZEMELER.\"Name\" as PNAME " +
  " 	,MALZEMELER.\"ProductGroup\" AS GOID " +
@@ -382,12 +379,9 @@ namespace Mobile_Socket.UretimGiris {
                             if (row_modul["CuttingModel"] != null)
                             {
                                 // Recursion stays on the discounted method so nested
-                                // sub-assemblies are priced net of discount as well.
-                                totalAVGPrice = totalAVGPrice + GetCoastAvgPriceDiscountCuttingModulProductTreeAmount(Provider, row_modul["CuttingModel"].ToString(), d1, VariantOid);
-
-                                // Labour of the nested model is added on top of the recursive
-                                // result, which already contains that labour once.
-                                totalAVGPrice = totalAVGPrice + GetCoastAdamxCuttingModulProductTree(Provider, row_modul["CuttingModel"].ToString()); //- ilave adam giderleri
+                                // sub-assemblies are priced net of discount as well. The
+                                // recursive result already contains the nested labour.
+                                totalAVGPrice = totalAVGPrice + Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastAvgPriceDiscountCuttingModulProductTreeAmount(Provider, row_modul["CuttingModel"].ToString(), d1, VariantOid);
 
 
                             }

@@ -23,7 +23,7 @@ namespace Mobile_Socket.UretimGiris
             // Each product's TOTAL is HOMEQUANTITY times BuyPrice times the rate for its buy
             // currency. Only a CurrencyLine with CurrencyStatu 0 dated exactly d1 supplies that
             // rate. Without one, the product gives null and COALESCE turns it into 0.
-            string ssSQL = "select t.\"POID\" ,t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL " +
+            string ssSQL = "select t.\"POID\" ,t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY " +
                                 "  from (select MALZEMELER.\"Oid\" as POID ,MALZEMELER.\"PrdoductType\", '' PRODUCTPRICE,0.0 AS PRODUCTTOTAL,'' as AVERAGEPRICE , 0.0 as AVERAGETOTAL,'' as THEBIDDINGPRICE  , '' as THEENDPURCHASEPRICE, 0.0 as LASTPURCHASETOTAL, 0.0 as BIDDINGTOTAL," +
                                             " MALZEMELER.\"Name\" as PNAME ,MALZEMELER.\"ProductGroup\" AS GOID ,MALZEMELER.\"ProductSubGroup\" AS SGOID ,pg.\"Name\" AS GNAME ,pgs.\"Name\" AS SGNAME," +
                                             " pgs.\"WarehouseEntryWillBeConsumable\"," +
@@ -154,9 +154,9 @@ namespace Mobile_Socket.UretimGiris
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     // A product of type "2" is priced from its own cutting model when its direct
-                    // total is not positive. It recurses with the same date and variant, then adds
-                    // that model's Adamx cost. A positive total is used as it is, with no
-                    // recursion.
+                    // total is not positive. It recurses with the same date and variant; that call
+                    // adds the model's Adamx cost, and the result counts per base unit consumed. A
+                    // positive total is used as it is, with no recursion.
                     if (dt.Rows[i]["PrdoductType"].ToString() == "2")
                     {
                         if (Convert.ToDouble(dt.Rows[i]["TOTAL"]) > 0)
@@ -175,8 +175,7 @@ namespace Mobile_Socket.UretimGiris
                                 if (dr2["CuttingModel"] != null)
                                 {
 
-                                    ItemCoastPrice += GetCoastProductPriceCuttingModulProductTreeAmount(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
-                                    ItemCoastPrice += GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
+                                    ItemCoastPrice += Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastProductPriceCuttingModulProductTreeAmount(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
                                 }
                             }
                         }

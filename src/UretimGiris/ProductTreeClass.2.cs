@@ -31,7 +31,7 @@ namespace Mobile_Socket.UretimGiris
             // model from four sources: package trees, piece trees, directly attached products and
             // variant products. These are summed per product and priced, and the outer select
             // multiplies by the day's rate and groups again per product and type.
-            string sqlparcacostranking = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL " +
+            string sqlparcacostranking = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY " +
                                             "  from (select MALZEMELER.\"Oid\" as POID " +
                                             "       ,MALZEMELER.\"PrdoductType\" " +
                                             "       , '' PRODUCTPRICE" +
@@ -329,10 +329,9 @@ namespace Mobile_Socket.UretimGiris
                                 {
                                     // The nested cost adds two things: material from bids and the
                                     // value from GetCoastAdamxCuttingModulProductTree for that
-                                    // model. Each counts once per product, not per consumed
-                                    // quantity.
-                                    toplammaliyet += GetCoastBiddingCuttingModulProductTree(Provider, modelkontrolsatir["CuttingModel"].ToString(), d1, VariantOid);
-                                    toplammaliyet += GetCoastAdamxCuttingModulProductTree(Provider, modelkontrolsatir["CuttingModel"].ToString());
+                                    // model. Each counts once per base unit consumed.
+                                    toplammaliyet += Convert.ToDouble(dtparcacostranking.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingCuttingModulProductTree(Provider, modelkontrolsatir["CuttingModel"].ToString(), d1, VariantOid);
+                                    toplammaliyet += Convert.ToDouble(dtparcacostranking.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, modelkontrolsatir["CuttingModel"].ToString());
 
                                 }
                             }
@@ -369,7 +368,7 @@ namespace Mobile_Socket.UretimGiris
             // and a missing customer discount counts as 0. For example, Price 100 with a line
             // discount of 10 and a customer discount of 5 gives 85. It is then scaled by Quantity
             // / BaseUnitQuantity as in the undiscounted query.
-            string sqlparcacostranking = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL " +
+            string sqlparcacostranking = "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY " +
                                             "  from (select MALZEMELER.\"Oid\" as POID " +
                                             "       ,MALZEMELER.\"PrdoductType\" " +
                                             "       , '' PRODUCTPRICE" +
@@ -658,9 +657,9 @@ namespace Mobile_Socket.UretimGiris
                                 {
                                     // The recursion stays on the discounted path so nested parts
                                     // are priced the same way as the parent.
-                                    toplammaliyet += GetCoastBiddingDiscountCuttingModulProductTree(Provider, modelkontrolsatir["CuttingModel"].ToString(), d1, VariantOid);
+                                    toplammaliyet += Convert.ToDouble(dtparcacostranking.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingDiscountCuttingModulProductTree(Provider, modelkontrolsatir["CuttingModel"].ToString(), d1, VariantOid);
 
-                                    toplammaliyet += GetCoastAdamxCuttingModulProductTree(Provider, modelkontrolsatir["CuttingModel"].ToString());
+                                    toplammaliyet += Convert.ToDouble(dtparcacostranking.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, modelkontrolsatir["CuttingModel"].ToString());
 
                                 }
                             }

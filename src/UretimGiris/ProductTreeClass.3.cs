@@ -30,7 +30,7 @@ namespace Mobile_Socket.UretimGiris
             // TOTAL is HOMEQUANTITY * PRICE * Rate summed per product. The currency join is a LEFT
             // JOIN, so a missing rate makes the product null and COALESCE turns the TOTAL into 0.
             // A zero TOTAL is what sends a produced item down the recursive path below.
-            WQ += "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL from ";
+            WQ += "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY from ";
             WQ += "( select MALZEMELER.\"Oid\" as POID	";
             WQ += ",MALZEMELER.\"PrdoductType\" 	";
             WQ += ",MALZEMELER.\"Name\" as PNAME ";
@@ -283,10 +283,10 @@ namespace Mobile_Socket.UretimGiris
                                     // Recursion keeps the same date and variant, so nested models
                                     // are priced at the same point in time. The depth follows the
                                     // nesting of models in the data.
-                                    D1 += GetCoastPurchaseCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
+                                    D1 += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
                                     // Adds the GetCoastAdamxCuttingModulProductTree amount for the
                                     // nested model on top of its material cost.
-                                    D1 += GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
+                                    D1 += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
                                 }
                             }
 
@@ -313,7 +313,7 @@ namespace Mobile_Socket.UretimGiris
             sqlFirebird fb = new sqlFirebird();
             double D1 = 0;
             string WQ = "";
-            WQ += "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL from ";
+            WQ += "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY from ";
             WQ += "( select MALZEMELER.\"Oid\" as POID	 ";
             WQ += ",MALZEMELER.\"PrdoductType\"";
             WQ += ",MALZEMELER.\"Name\" as PNAME "; ;
@@ -538,8 +538,8 @@ namespace Mobile_Socket.UretimGiris
                                 {
                                     // Recurses into the discount variant, so nested models are
                                     // priced with the same discount rule.
-                                    D1 += GetCoastPurchaseDiscountCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
-                                    D1 += GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
+                                    D1 += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseDiscountCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
+                                    D1 += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
                                 }
                             }
 

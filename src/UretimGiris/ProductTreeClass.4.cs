@@ -45,7 +45,7 @@ namespace Mobile_Socket.UretimGiris
             // multiply Carpan by Quantity by the tree line's quantity. The third branch takes
             // products placed directly on the model, with package and piece quantities defaulting
             // to 1 when absent.
-            string sorgu = $"select t.\"POID\",t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"),0) AS TOTAL from (" +
+            string sorgu = $"select t.\"POID\",t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY from (" +
                 $" select MALZEMELER.\"Oid\" as POID,MALZEMELER.\"PrdoductType\"	" +
 
                 $" ,MALZEMELER.\"Name\" as PNAME " +
@@ -336,8 +336,8 @@ namespace Mobile_Socket.UretimGiris
                                     // Recurses with the same date and variant, so the sub-model is
                                     // priced over the same window with the same variant filter.
                                     // The Adamx cost of that model is then added on top.
-                                    total += GetCoastAvgPriceCuttingModulProductTree(Provider, dr["CuttingModel"].ToString(), d1,VariantOid);
-                                    total += GetCoastAdamxCuttingModulProductTree(Provider, dr["CuttingModel"].ToString());
+                                    total += Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastAvgPriceCuttingModulProductTree(Provider, dr["CuttingModel"].ToString(), d1,VariantOid);
+                                    total += Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr["CuttingModel"].ToString());
                                 }
                             }
 
@@ -369,7 +369,7 @@ namespace Mobile_Socket.UretimGiris
             // Identical structure to the undiscounted query. The only difference is that the price
             // used is Price - Price * Discount / 100, so Price 100 with Discount 10 gives 90. A
             // net price of 0 stays 0, and the zero-quantity fallbacks to 1 still apply.
-            string sorgu = $"select t.\"POID\",t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"),0) AS TOTAL from (" +
+            string sorgu = $"select t.\"POID\",t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY from (" +
                 $" select MALZEMELER.\"Oid\" as POID,MALZEMELER.\"PrdoductType\"	" +
 
                 $" ,MALZEMELER.\"Name\" as PNAME " +
@@ -649,8 +649,8 @@ namespace Mobile_Socket.UretimGiris
                                     // Recursing into the discounted method keeps discounts applied
                                     // at every level. The Adamx cost of the sub-model is added
                                     // undiscounted, because that method has no discount variant.
-                                    total += GetCoastAvgPriceDiscountCuttingModulProductTree(Provider, dr["CuttingModel"].ToString(), d1,VariantOid);
-                                    total += GetCoastAdamxCuttingModulProductTree(Provider, dr["CuttingModel"].ToString());
+                                    total += Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastAvgPriceDiscountCuttingModulProductTree(Provider, dr["CuttingModel"].ToString(), d1,VariantOid);
+                                    total += Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr["CuttingModel"].ToString());
                                 }
                             }
 

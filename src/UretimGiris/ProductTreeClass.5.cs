@@ -17,7 +17,7 @@ namespace Mobile_Socket.UretimGiris
             // Consumption is multiplied by the waste ratio SarfOrani. A value of 0 gives factor 1,
             // and otherwise the factor is SarfOrani/100 + 1, so 5 gives 1.05. A NULL SarfOrani is
             // read as 0 and also gives factor 1.
-            string stShet = "select t.\"POID\" ,t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL " +
+            string stShet = "select t.\"POID\" ,t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY " +
                  "  from (select MALZEMELER.\"Oid\" as POID ,MALZEMELER.\"PrdoductType\", '' PRODUCTPRICE,0.0 AS PRODUCTTOTAL,'' as AVERAGEPRICE , 0.0 as AVERAGETOTAL,'' as THEBIDDINGPRICE  , '' as THEENDPURCHASEPRICE, 0.0 as LASTPURCHASETOTAL, 0.0 as BIDDINGTOTAL,  " +
 "  MALZEMELER.\"Name\" as PNAME ,MALZEMELER.\"ProductGroup\" AS GOID ,MALZEMELER.\"ProductSubGroup\" AS SGOID ,pg.\"Name\" AS GNAME ,pgs.\"Name\" AS SGNAME" +
 ",pgs.\"WarehouseEntryWillBeConsumable\",pgs.\"ProcessTobeReserved\",pgs.\"ProcessNameTobeReserved\" ,pgs.\"ProcessConsumablesActive\"   ,MALZEMELER.\"UNITSET\" " +
@@ -271,12 +271,12 @@ namespace Mobile_Socket.UretimGiris
                                     // VariantOid and d1 are passed down unchanged, so nested
                                     // models are filtered by the same variant and priced at the
                                     // same rate date.
-                                    value = value + GetCoastProductPriceCuttingModulProductTree(Provider,
+                                    value = value + Convert.ToDouble(r.Rows[i]["HOMEQUANTITY"]) * GetCoastProductPriceCuttingModulProductTree(Provider,
                                         cuttinModelDtr["CuttingModel"].ToString(),d1,VariantOid);
                                     // Labour for the nested model is added next to its material
                                     // cost. For the top-level model, labour is not added here, so
                                     // the caller must add it if it wants it.
-                                    value = value + GetCoastAdamxCuttingModulProductTree(Provider, cuttinModelDtr["CuttingModel"].ToString());
+                                    value = value + Convert.ToDouble(r.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, cuttinModelDtr["CuttingModel"].ToString());
                                 }
                             }
 

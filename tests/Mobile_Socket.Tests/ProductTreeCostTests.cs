@@ -21,10 +21,10 @@ namespace Mobile_Socket.Tests
         ///   C  product on K, base 5                                          → model 10,  package 5
         ///   D  default-variant product on K, base 1 (variant 2: base 4)      → model 2,   package 1
         ///   F  type 2 with a price, product on the piece, base 2             → model 8,   package 24
-        ///   S  type 2 without a price, on M → costed through its active model Sub (E, base 1)
+        ///   S  type 2 without a price, base 2 on M → costed as 2 × its active model Sub (E, base 1)
         ///   S2 type 2 without a price and inactive, on M → adds nothing
         /// B, C, D and F have no SarfOrani (NULL), which counts as 0.
-        /// Priced base quantity: model 29.6 (+1 in Sub), package 45.6. Every priced product has the
+        /// Priced base quantity: model 29.6 (+ 2 × 1 in Sub), package 45.6. Every priced product has the
         /// same bids, invoices and BuyPrice, in USD: rate 2 on D1 (7 the day before, 9 with status 1).
         /// Labour at 0.5 a man-minute: M 30 + 10 + 8 = 48 → 24, Sub 6 → 3, package K 30 + 10 → 20.
         /// </summary>
@@ -81,7 +81,7 @@ namespace Mobile_Socket.Tests
             Row("ProductTreeDetail", "ProductTree", tree2, "Product", b, "BaseUnitQuantity", 1.5, "Quantity", 1.5);
             Row("CuttingProduct", "CuttingModel", t.Model, "CuttingPackage", t.Package, "Product", c, "BaseUnitQuantity", 5.0, "Quantity", 5.0);
             Row("CuttingProduct", "CuttingModel", t.Model, "CuttingPieces", piece, "Product", f, "BaseUnitQuantity", 2.0, "Quantity", 2.0);
-            Row("CuttingProduct", "CuttingModel", t.Model, "Product", t.S, "BaseUnitQuantity", 1.0, "Quantity", 1.0);
+            Row("CuttingProduct", "CuttingModel", t.Model, "Product", t.S, "BaseUnitQuantity", 2.0, "Quantity", 2.0);
             Row("CuttingProduct", "CuttingModel", t.Model, "Product", s2, "BaseUnitQuantity", 1.0, "Quantity", 1.0);
             Row("CuttingProduct", "CuttingModel", t.Sub, "Product", e, "BaseUnitQuantity", 1.0, "Quantity", 1.0);
             var v1 = Row("Variant", "Default", 1);
@@ -99,10 +99,10 @@ namespace Mobile_Socket.Tests
             return t;
         }
 
-        // With u the converted price of one base unit: model = 29.6u + Sub (1u + labour 3);
-        // the Amount form adds Sub's labour once more and M's own 24; the package is 45.6u.
-        static double Model(double u) => 30.6 * u + 3;
-        static double Amount(double u) => 30.6 * u + 3 + 3 + 24;
+        // With u the converted price of one base unit: model = 29.6u + 2 × Sub (1u + labour 3);
+        // the Amount form adds M's own labour 24; the package is 45.6u.
+        static double Model(double u) => 31.6 * u + 6;
+        static double Amount(double u) => 31.6 * u + 6 + 24;
         static double Package(double u) => 45.6 * u;
 
         [Fact]
