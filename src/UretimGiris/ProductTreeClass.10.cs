@@ -144,7 +144,7 @@ namespace Mobile_Socket.UretimGiris
                     double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
                     drABC["ISLEMSURESI"] = Islemsuresi;
                     drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                    drABC["CALISANSAYISI"] = Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                    drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
                     drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
@@ -220,7 +220,7 @@ SELECT
                     double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
                     drABC["ISLEMSURESI"] = Islemsuresi;
                     drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                    drABC["CALISANSAYISI"] = Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                    drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
                     drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
@@ -293,7 +293,7 @@ GROUP BY p.""Oid"",p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""Nam
                     double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
                     drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
                     drABC["ISLEMSURESI"] = Islemsuresi;
-                    drABC["CALISANSAYISI"] = Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                    drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
                     drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
@@ -361,7 +361,7 @@ GROUP BY  p.""Oid"", p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""N
                 double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
                 drABC["ISLEMSURESI"] = Islemsuresi;
                 drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                drABC["CALISANSAYISI"] = Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
                 drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 

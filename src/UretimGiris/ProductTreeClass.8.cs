@@ -655,9 +655,8 @@ namespace Mobile_Socket.UretimGiris
                 dt.Columns.Add("CALISANSAYISI", typeof(double));
                 dt.Columns.Add("MAKINAADET", typeof(double));
                 DataTable dtSorgu = sqlFirebird.TabloCek(sSorgu, Provider);
-                // Each row is converted on its own. A row that throws during conversion, for
-                // example on a null or non-numeric value, is skipped, and its man-minutes are not
-                // counted.
+                // Each row is converted on its own. A line without a process has no user count,
+                // which is taken as 0, so its man-minutes still count.
                 for (int k = 0; k < dtSorgu.Rows.Count; k++)
                 {
                     try
@@ -672,7 +671,7 @@ namespace Mobile_Socket.UretimGiris
                         double dIslem = Convert.ToDouble(dtSorgu.Rows[k]["ISLEM"].ToString());
                         drnew["ISLEMSURESI"] = dIslem;
                         drnew["ADAMDAKIKA"] = Convert.ToDouble(dtSorgu.Rows[k]["ADAMDAKIKA"].ToString());
-                        drnew["CALISANSAYISI"] = Convert.ToDouble(dtSorgu.Rows[k]["CALISANSAYISI"].ToString());
+                        drnew["CALISANSAYISI"] = dtSorgu.Rows[k]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(dtSorgu.Rows[k]["CALISANSAYISI"].ToString());
                         drnew["MAKINAADET"] = Convert.ToDouble(dtSorgu.Rows[k]["MAKINAADET"].ToString());
                         // For example, 90 minutes becomes 01:30:00.
                         TimeSpan t = TimeSpan.FromMinutes(dIslem);

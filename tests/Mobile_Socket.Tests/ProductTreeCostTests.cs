@@ -167,6 +167,9 @@ namespace Mobile_Socket.Tests
             Assert.Equal(24, ProductTreeClass.GetCoastAdamxCuttingModulProductTree(t.Cs, t.Model), 6);
             Assert.Equal(3, ProductTreeClass.GetCoastAdamxCuttingModulProductTree(t.Cs, t.Sub), 6);
             Assert.Equal(20, ProductTreeClass.GetCoastAdamxCuttingPackageProductTree(t.Cs, t.Package), 6);
+            // A package line without a process still counts: (30 + 10 + 4) × 0.5.
+            TestDb.Insert(t.Cs, "CuttingPiecesProses", "CuttingPackage", t.Package, "AdamDakika", 4.0, "ProsesSuresi", 2.0);
+            Assert.Equal(22, ProductTreeClass.GetCoastAdamxCuttingPackageProductTree(t.Cs, t.Package), 6);
             // The rate is the status-0 line of the given day: the day before it is 7.
             Assert.Equal(Model(70), ProductTreeClass.GetCoastBiddingCuttingModulProductTree(t.Cs, t.Model, D1.AddDays(-1)), 6);
         }

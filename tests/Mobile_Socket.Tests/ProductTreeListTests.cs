@@ -209,6 +209,9 @@ namespace Mobile_Socket.Tests
             Assert.Equal(2, rows.Length);
             Process(rows[0], "P1", 90, 180, 2, 2, TimeSpan.FromMinutes(90));
             Process(rows[1], "P2", 15, 15, 1, 0, TimeSpan.FromMinutes(15));
+            // A line without a process is listed with no users and no machines.
+            TestDb.Insert(w.Cs, "CuttingPiecesProses", "CuttingModel", w.M, "ProsesSuresi", 5.0, "AdamDakika", 5.0);
+            Process(ByCode(ProductTreeClass.GetCuttingCuttingModulProsess(w.Cs, w.M))[0], "", 5, 5, 0, 0, TimeSpan.FromMinutes(5));
         }
 
         [Fact]
@@ -228,6 +231,8 @@ namespace Mobile_Socket.Tests
             var w = Seed();
             var rows = ByCode(ProductTreeClass.GetCuttingCuttingSeriesProsess(w.Cs, w.S));
             Process(Assert.Single(rows), "P1", 45, 90, 2, 2, TimeSpan.FromMinutes(45));
+            TestDb.Insert(w.Cs, "CuttingPiecesProses", "CuttingSeri", w.S, "ProsesSuresi", 5.0, "AdamDakika", 5.0);
+            Process(ByCode(ProductTreeClass.GetCuttingCuttingSeriesProsess(w.Cs, w.S))[0], "", 5, 5, 0, 0, TimeSpan.FromMinutes(5));
         }
 
         [Fact]
