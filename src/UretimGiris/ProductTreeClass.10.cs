@@ -225,10 +225,7 @@ SELECT
 
 
                     TimeSpan time1 = TimeSpan.FromMinutes(Islemsuresi);
-                    // Uses the h:mm:ss format, unlike the other summaries. The hour part does not
-                    // carry days, so totals of 24 hours or more lose the day component in this
-                    // text.
-                    drABC["ISLEM"] = time1.ToString(@"h\:mm\:ss");
+                    drABC["ISLEM"] = time1.ToString();
 
 
 
