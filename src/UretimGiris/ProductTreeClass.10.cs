@@ -144,7 +144,7 @@ namespace Mobile_Socket.UretimGiris
                     double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
                     drABC["ISLEMSURESI"] = Islemsuresi;
                     drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                    drABC["CALISANSAYISI"] = Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                    drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
                     drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
@@ -220,15 +220,12 @@ SELECT
                     double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
                     drABC["ISLEMSURESI"] = Islemsuresi;
                     drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                    drABC["CALISANSAYISI"] = Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                    drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
                     drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
                     TimeSpan time1 = TimeSpan.FromMinutes(Islemsuresi);
-                    // Uses the h:mm:ss format, unlike the other summaries. The hour part does not
-                    // carry days, so totals of 24 hours or more lose the day component in this
-                    // text.
-                    drABC["ISLEM"] = time1.ToString(@"h\:mm\:ss");
+                    drABC["ISLEM"] = time1.ToString();
 
 
 
@@ -293,7 +290,7 @@ GROUP BY p.""Oid"",p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""Nam
                     double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
                     drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
                     drABC["ISLEMSURESI"] = Islemsuresi;
-                    drABC["CALISANSAYISI"] = Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                    drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
                     drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
@@ -361,7 +358,7 @@ GROUP BY  p.""Oid"", p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""N
                 double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
                 drABC["ISLEMSURESI"] = Islemsuresi;
                 drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                drABC["CALISANSAYISI"] = Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
                 drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
