@@ -297,10 +297,11 @@ namespace Mobile_Socket.UretimGiris
                                 // returns.
                                 if (altrow["CuttingModel"] != null)
                                 {
-                                    // The sub-model is costed with the same date and variant. Its
-                                    // call already adds its own Adamx cost at the end; the result
-                                    // counts once per base unit consumed.
-                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingCuttingModulProductTreeAmount(Provider,altrow["CuttingModel"].ToString(), d1, VariantOid);
+                                    // The sub-model's material is costed with the same date and
+                                    // variant, and its Adamx cost is added once; both count per
+                                    // base unit consumed.
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingCuttingModulProductTree(Provider,altrow["CuttingModel"].ToString(), d1, VariantOid);
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, altrow["CuttingModel"].ToString());
                                 }
                             }
                         }
@@ -592,9 +593,10 @@ namespace Mobile_Socket.UretimGiris
                                 if (altrow["CuttingModel"] != null)
                                 {
                                     // Recursion keeps the discounted pricing and the caller's date
-                                    // and variant. The sub-model's Adamx cost is counted inside
-                                    // this call, once per base unit consumed.
-                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingDiscountCuttingModulProductTreeAmount(Provider, altrow["CuttingModel"].ToString(), d1, VariantOid);
+                                    // and variant. The sub-model's Adamx cost is added once; both
+                                    // count per base unit consumed.
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingDiscountCuttingModulProductTree(Provider, altrow["CuttingModel"].ToString(), d1, VariantOid);
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, altrow["CuttingModel"].ToString());
                                 }
                             }
                         }

@@ -195,9 +195,10 @@ namespace Mobile_Socket.UretimGiris
                                 {
                                     // The nested model is costed with the same date and variant as
                                     // the caller, so every level uses the same invoice cut-off and
-                                    // exchange-rate day. Each nested model's call adds its own
-                                    // labour at its end; the result counts per base unit consumed.
-                                    tutar += Convert.ToDouble(dtMalzemeler.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseCuttingModulProductTreeAmount(Provider, dataRowModul["CuttingModel"].ToString(), d1, VariantOid);
+                                    // exchange-rate day. Each nested model's labour is added once
+                                    // on the line below; both count per base unit consumed.
+                                    tutar += Convert.ToDouble(dtMalzemeler.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseCuttingModulProductTree(Provider, dataRowModul["CuttingModel"].ToString(), d1, VariantOid);
+                                    tutar += Convert.ToDouble(dtMalzemeler.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dataRowModul["CuttingModel"].ToString());
                                 }
                             }
 
@@ -394,8 +395,9 @@ namespace Mobile_Socket.UretimGiris
                                 {
                                     // Recursion stays on the discounted path, so nested parts are
                                     // also priced net of discount. Labour for the nested model is
-                                    // added inside that call.
-                                    tutar += Convert.ToDouble(dtMalzemeler.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseDiscountCuttingModulProductTreeAmount(Provider, dataRowModul["CuttingModel"].ToString(), d1, VariantOid);
+                                    // added once on the next line.
+                                    tutar += Convert.ToDouble(dtMalzemeler.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseDiscountCuttingModulProductTree(Provider, dataRowModul["CuttingModel"].ToString(), d1, VariantOid);
+                                    tutar += Convert.ToDouble(dtMalzemeler.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dataRowModul["CuttingModel"].ToString());
                                 }
                             }
 

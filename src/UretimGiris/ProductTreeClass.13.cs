@@ -190,9 +190,10 @@ namespace Mobile_Socket.UretimGiris {
                                 // nested model is priced over the same one-year window. A product
                                 // whose cutting model leads back to an ancestor model would
                                 // recurse without end.
-                                // The recursive call already adds the nested labour at its own
-                                // end; the result counts once per base unit consumed.
-                                totalAVGPrice = totalAVGPrice + Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastAvgPriceCuttingModulProductTreeAmount(Provider, row_modul["CuttingModel"].ToString(), d1, VariantOid);
+                                // The nested labour is added once on the next line; both count
+                                // per base unit consumed.
+                                totalAVGPrice = totalAVGPrice + Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastAvgPriceCuttingModulProductTree(Provider, row_modul["CuttingModel"].ToString(), d1, VariantOid);
+                                totalAVGPrice = totalAVGPrice + Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, row_modul["CuttingModel"].ToString()); //- ilave adam giderleri
 
 
                             }
@@ -379,8 +380,9 @@ namespace Mobile_Socket.UretimGiris {
                             {
                                 // Recursion stays on the discounted method so nested
                                 // sub-assemblies are priced net of discount as well. The
-                                // recursive result already contains the nested labour.
-                                totalAVGPrice = totalAVGPrice + Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastAvgPriceDiscountCuttingModulProductTreeAmount(Provider, row_modul["CuttingModel"].ToString(), d1, VariantOid);
+                                // nested labour is added once on the next line.
+                                totalAVGPrice = totalAVGPrice + Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastAvgPriceDiscountCuttingModulProductTree(Provider, row_modul["CuttingModel"].ToString(), d1, VariantOid);
+                                totalAVGPrice = totalAVGPrice + Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, row_modul["CuttingModel"].ToString()); //- ilave adam giderleri
 
 
                             }

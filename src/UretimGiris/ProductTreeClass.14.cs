@@ -154,8 +154,8 @@ namespace Mobile_Socket.UretimGiris
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     // A product of type "2" is priced from its own cutting model when its direct
-                    // total is not positive. It recurses with the same date and variant; that call
-                    // adds the model's Adamx cost, and the result counts per base unit consumed. A
+                    // total is not positive. It recurses with the same date and variant, then adds
+                    // that model's Adamx cost; both count per base unit consumed. A
                     // positive total is used as it is, with no recursion.
                     if (dt.Rows[i]["PrdoductType"].ToString() == "2")
                     {
@@ -175,7 +175,8 @@ namespace Mobile_Socket.UretimGiris
                                 if (dr2["CuttingModel"] != null)
                                 {
 
-                                    ItemCoastPrice += Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastProductPriceCuttingModulProductTreeAmount(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
+                                    ItemCoastPrice += Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastProductPriceCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
+                                    ItemCoastPrice += Convert.ToDouble(dt.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
                                 }
                             }
                         }
