@@ -16,11 +16,11 @@ namespace Mobile_Socket
         {
             try
             {
-                FbConnection fb = new FbConnection(provider);
+                using FbConnection fb = new FbConnection(provider);
                 FbConnection.ClearPool(fb);
                 if (fb.State == ConnectionState.Closed) fb.Open();
                 DataTable dt = new DataTable();
-                FbDataAdapter fbAdap = new FbDataAdapter(sql, fb);
+                using FbDataAdapter fbAdap = new FbDataAdapter(sql, fb);
 
                 fbAdap.SelectCommand.CommandTimeout = 30000;
                 fbAdap.Fill(dt);
@@ -29,9 +29,9 @@ namespace Mobile_Socket
                 GC.WaitForPendingFinalizers();
                 return dt;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return null;
+                throw;
             }
 
         }
@@ -39,21 +39,21 @@ namespace Mobile_Socket
         {
             try
             {
-                FbConnection fb = new FbConnection(provider);
+                using FbConnection fb = new FbConnection(provider);
                 FbConnection.ClearPool(fb);
                 if (fb.State == ConnectionState.Closed) fb.Open();
                 DataSet ds = new DataSet();
-                FbDataAdapter fbAdap = new FbDataAdapter(sql, fb);
-                fbAdap.Fill(ds, Tablo);
+                using FbDataAdapter fbAdap = new FbDataAdapter(sql, fb);
                 fbAdap.SelectCommand.CommandTimeout = 30000;
+                fbAdap.Fill(ds, Tablo);
                 if (fb.State == ConnectionState.Open) fb.Close();
                 GC.Collect(999, GCCollectionMode.Optimized);
                 GC.WaitForPendingFinalizers();
                 return ds;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return null;
+                throw;
 
             }
 
@@ -65,7 +65,7 @@ namespace Mobile_Socket
                 DataRow dr = TabloCek(sql, provider).Rows[0];
                 return dr;
             }
-            catch (Exception ex)
+            catch (IndexOutOfRangeException)
             {
                 return null;
             }
@@ -75,10 +75,10 @@ namespace Mobile_Socket
 
             try
             {
-                FbConnection fb = new FbConnection(provider);
+                using FbConnection fb = new FbConnection(provider);
                 FbConnection.ClearPool(fb);
                 if (fb.State == ConnectionState.Closed) fb.Open();
-                FbCommand fbcmd = new FbCommand(sql, fb);
+                using FbCommand fbcmd = new FbCommand(sql, fb);
                 fbcmd.CommandTimeout = 500;
                 fbcmd.ExecuteNonQuery();
 
@@ -86,9 +86,9 @@ namespace Mobile_Socket
                 GC.Collect(999, GCCollectionMode.Optimized);
                 GC.WaitForPendingFinalizers();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
+                throw;
             }
 
 
