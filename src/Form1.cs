@@ -2,6 +2,7 @@ using Mobile_Socket.UretimGiris;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Data;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -30,7 +31,7 @@ namespace Mobile_Socket
             {
                 textBox1.Text = ReadFromRegistry("username") != null ? ReadFromRegistry("username").ToString() : "";
                 textBox2.Text = ReadFromRegistry("tax") != null ? ReadFromRegistry("tax").ToString() : "";
-                textBox3.Text = ReadFromRegistry("password") != null ? ReadFromRegistry("password").ToString() : "";
+                textBox3.Text = ReadFromRegistry("password") != null ? Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(ReadFromRegistry("password").ToString()), null, DataProtectionScope.CurrentUser)) : "";
             }
             catch (Exception)
             {
@@ -103,7 +104,7 @@ namespace Mobile_Socket
                             company_id = Convert.ToInt32(jsonResponse.content.token.company_id);
                             SaveToRegistry("username", textBox1.Text);
                             SaveToRegistry("tax", textBox2.Text);
-                            SaveToRegistry("password", textBox3.Text);
+                            SaveToRegistry("password", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(textBox3.Text), null, DataProtectionScope.CurrentUser)));
                             return jsonResponse.success;
                         }
                         else
@@ -122,6 +123,7 @@ namespace Mobile_Socket
 
         private static void GetTask(int xCompanyİd)
         {
+            ResponseData jsonResponse = null;
             try
             {
 
@@ -138,7 +140,7 @@ namespace Mobile_Socket
                     {
                         var response = httpClient.PostAsync(url, httpContent).GetAwaiter().GetResult();
                         var responseString = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                        var jsonResponse = System.Text.Json.JsonSerializer.Deserialize<ResponseData>(responseString);
+                        jsonResponse = System.Text.Json.JsonSerializer.Deserialize<ResponseData>(responseString);
                         if (jsonResponse != null)
                         {
                             sqlFirebird Db = new sqlFirebird();
@@ -194,8 +196,10 @@ namespace Mobile_Socket
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                // İşlenemeyen görev servise başarısız olarak bildirilir
+                if (jsonResponse?.status == 1) SetTask(jsonResponse.postguid, JsonConvert.SerializeObject(new { success = false, msg = ex.Message }));
                 Thread.Sleep(1000);
             }
         }

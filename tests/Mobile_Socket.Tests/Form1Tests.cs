@@ -30,7 +30,7 @@ namespace Mobile_Socket.Tests
                 Assert.Equal("Çalıştır", Field<Button>(form, "btnTestStart").Text);
                 Assert.Equal("ali", Field<TextBox>(form, "textBox1").Text);
                 Assert.Equal("1234567890", Field<TextBox>(form, "textBox2").Text);
-                Assert.Equal("gizli", Field<TextBox>(form, "textBox3").Text);
+                Assert.Equal("", Field<TextBox>(form, "textBox3").Text);
             }
         }
 
@@ -44,7 +44,12 @@ namespace Mobile_Socket.Tests
                 var key = Registry.CurrentUser.OpenSubKey("LANVONO");
                 Assert.Equal("ali", key.GetValue("username"));
                 Assert.Equal("1234567890", key.GetValue("tax"));
-                Assert.Equal("gizli", key.GetValue("password"));
+                Assert.DoesNotContain("gizli", (string)key.GetValue("password"));
+                using (var fresh = new Form1())
+                {
+                    Call(fresh, "Form1_Load", fresh, EventArgs.Empty);
+                    Assert.Equal("gizli", Field<TextBox>(fresh, "textBox3").Text);
+                }
                 var button = Field<Button>(form, "btnTestStart");
                 Assert.Equal("Çalışıyor", button.Text);
                 Assert.False(button.Enabled);
@@ -114,6 +119,21 @@ namespace Mobile_Socket.Tests
             {
                 Assert.Equal("[{\"Code\":\"EUR\"}]", run.Answer("q3"));
                 Assert.Equal("[{\"Code\":\"EUR\"}]", run.Answer("q4"));
+            }
+        }
+
+        [Fact]
+        public void FailingTasksPostAFailureAnswer()
+        {
+            var cs = TestDb.Create();
+            var oid = TestDb.Insert(cs, "Currency", "Code", "EUR");
+            using (var run = new ServiceRun(
+                new { postguid = "f1", type = 1, sqlconnection = cs, sqlstring = "insert into \"Currency\" (\"Oid\",\"Code\") values ('" + oid + "','USD')" },
+                new { postguid = "f3", type = 3, sqlconnection = cs, sqlstring = "select \"Kod\" from \"Currency\"" }))
+            using (ServiceRun.LoggedIn())
+            {
+                Assert.StartsWith("{\"success\":false,", run.Answer("f1"));
+                Assert.StartsWith("{\"success\":false,", run.Answer("f3"));
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.Data;
+using FirebirdSql.Data.FirebirdClient;
 using Mobile_Socket.UretimGiris;
 using Xunit;
 
@@ -28,14 +29,16 @@ namespace Mobile_Socket.Tests
         }
 
         [Fact]
-        public void FailingStatementsGiveNullOrAreSwallowed()
+        public void FailingStatementsReachTheCaller()
         {
             var cs = TestDb.Create();
             var fb = new sqlFirebird();
-            Assert.Null(fb.TabloCek("select * from \"NoSuchTable\"", cs));
-            Assert.Null(fb.DataSetCek("select * from \"NoSuchTable\"", "T", cs));
-            Assert.Null(fb.Satir("select * from \"NoSuchTable\"", cs));
-            fb.Isle("insert into \"NoSuchTable\" values (1)", cs);
+            var insert = "insert into \"Currency\" (\"Oid\",\"Code\") values ('c1','TL')";
+            fb.Isle(insert, cs);
+            Assert.ThrowsAny<FbException>(() => fb.Isle(insert, cs));
+            Assert.ThrowsAny<FbException>(() => fb.TabloCek("select * from \"NoSuchTable\"", cs));
+            Assert.ThrowsAny<FbException>(() => fb.DataSetCek("select * from \"NoSuchTable\"", "T", cs));
+            Assert.ThrowsAny<FbException>(() => fb.Satir("select * from \"NoSuchTable\"", cs));
         }
 
         [Fact]
