@@ -156,8 +156,6 @@ namespace Mobile_Socket.UretimGiris {
 
             Sql = Sql + " GROUP BY t.\"POID\",T.\"PrdoductType\"";
             DataTable dt = mySqlFirebird.TabloCek(Sql, Provider);
-            // A null table from the helper skips all material costs; only this model's labour is
-            // then returned.
             if (dt != null)
             {
                     for (int i = 0; i < dt.Rows.Count; i++)

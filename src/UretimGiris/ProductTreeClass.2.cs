@@ -300,7 +300,6 @@ namespace Mobile_Socket.UretimGiris
                                     $"     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('{d1.ToShortDateString()}' as timestamp) GROUP BY T.\"POID\",T.\"PrdoductType\"";
 
 
-            // A null table is treated like an empty model and the cost stays 0.
             DataTable dtparcacostranking = nesnesqlFirebird.TabloCek(sqlparcacostranking, Provider);
 
             if (dtparcacostranking != null)

@@ -306,7 +306,6 @@ namespace Mobile_Socket.UretimGiris
             // The date literals above use the current culture's short date format, so the database
             // must read that format as a timestamp.
             System.Data.DataTable dtMalzeme = fb.TabloCek(sorgu, Provider);
-            // A null table leaves total at 0 instead of throwing.
             if (dtMalzeme != null)
             {
 

@@ -239,7 +239,6 @@ namespace Mobile_Socket.UretimGiris
 " group by t.\"POID\" ,t.\"PrdoductType\""; 
 
             DataTable r = s.TabloCek(stShet,Provider );
-            // A null table from TabloCek leaves the cost at 0 and gives no error.
             if (r!=null)
             {
                  for (int i = 0; i < r.Rows.Count; i++)
