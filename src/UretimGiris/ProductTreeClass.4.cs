@@ -306,7 +306,6 @@ namespace Mobile_Socket.UretimGiris
             // The date literals above are written as yyyy-MM-dd, which the database reads as a
             // timestamp in any culture.
             System.Data.DataTable dtMalzeme = fb.TabloCek(sorgu, Provider);
-            // A null table leaves total at 0 instead of throwing.
             if (dtMalzeme != null)
             {
 
