@@ -81,23 +81,49 @@ namespace Mobile_Socket.UretimGiris
 
 
         /// <summary>
-        /// Reads the last counter for this prefix under the WorkOrder type, stores counter + 1 and
-        /// returns Start followed by it padded to nine digits. Example: Start "W", stored 41, gives
-        /// "W000000042" and stores 42. Read and update run as separate statements, so two callers
-        /// at once can get the same number.
+        /// Reads the counter of this prefix and type and stores it raised by one, in one transaction
+        /// that locks the counter row and waits while another caller holds it, so callers at the
+        /// same time each get their own number. Returns the raised value, or null when the prefix
+        /// has no counter row yet.
+        /// </summary>
+        private int? NextCounter(string Prf, string Type, string GelenConnectionString)
+        {
+            using (FbConnection connection = new FbConnection(GelenConnectionString))
+            {
+                connection.Open();
+                using (FbTransaction transaction = connection.BeginTransaction(new FbTransactionOptions() { TransactionBehavior = FbTransactionBehavior.ReadCommitted | FbTransactionBehavior.RecVersion | FbTransactionBehavior.Wait }))
+                {
+                    FbCommand sqlcom = new FbCommand("select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"=@Prefix and \"Type\"=@Type with lock", connection, transaction);
+                    sqlcom.Parameters.Add("@Prefix", Prf ?? "");
+                    sqlcom.Parameters.Add("@Type", Type ?? "");
+                    object counter = sqlcom.ExecuteScalar();
+                    if (counter == null)
+                    {
+                        return null;
+                    }
+                    int BarkodOid = Convert.ToInt32(counter) + 1;
+                    sqlcom.CommandText = "update \"IDGeneratorTable\" set \"Oid\"=@Oid where \"Prefix\"=@Prefix and \"Type\"=@Type";
+                    sqlcom.Parameters.Add("@Oid", BarkodOid);
+                    sqlcom.ExecuteNonQuery();
+                    transaction.Commit();
+                    return BarkodOid;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Raises the counter for this prefix under the WorkOrder type and returns Start followed
+        /// by it padded to nine digits. Example: Start "W", stored 41, gives "W000000042" and
+        /// stores 42.
         /// </summary>
         public string WorkGenerateBarkod(string Start, string Prf, string GelenConnectionString)
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.WorkOrder";
-            string vStrSQL = "select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"='" + EscapeSql(Prf) + "' and \"Type\"='" + Type + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
+            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
             if (result1 != null)
             {
-                // The counter is an Int32; a stored value past its range throws here before
-                // anything is written.
-                int BarkodOid = Convert.ToInt32(result1["Oid"]) + 1;
-                fb.Satir("Update \"IDGeneratorTable\" Set \"Oid\"=" + BarkodOid.ToString() + "  where \"Prefix\"='" + EscapeSql(Prf) + "'  and \"Type\"='" + Type + "'", GelenConnectionString);
+                int BarkodOid = result1.Value;
                 return Start + string.Format("{0:D9}", BarkodOid);
             }
             else
@@ -120,12 +146,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.CuttingObjects.WorkPackage";
-            string vStrSQL = "select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"='" + EscapeSql(Prf) + "' and \"Type\"='" + Type + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
+            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
             if (result1 != null)
             {
-                int BarkodOid = Convert.ToInt32(result1["Oid"]) + 1;
-                fb.Satir("Update \"IDGeneratorTable\" Set \"Oid\"=" + BarkodOid.ToString() + "  where \"Prefix\"='" + EscapeSql(Prf) + "'  and \"Type\"='" + Type + "'", GelenConnectionString);
+                int BarkodOid = result1.Value;
                 return Start + string.Format("{0:D9}", BarkodOid);
             }
             else
@@ -148,12 +172,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.WorkOrder";
-            string vStrSQL = "select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"='" + EscapeSql(Prf) + "' and \"Type\"='" + Type + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
+            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
             if (result1 != null)
             {
-                int BarkodOid = Convert.ToInt32(result1["Oid"]) + 1;
-                fb.Satir("Update \"IDGeneratorTable\" Set \"Oid\"=" + BarkodOid.ToString() + "  where \"Prefix\"='" + EscapeSql(Prf) + "'  and \"Type\"='" + Type + "'", GelenConnectionString);
+                int BarkodOid = result1.Value;
                 return "I" + BarkodOid.ToString();
             }
             else
@@ -205,12 +227,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.ProductCostTable";
-            string vStrSQL = "select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"='" + EscapeSql(Prf) + "' and \"Type\"='" + Type + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
+            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
             if (result1 != null)
             {
-                int BarkodOid = Convert.ToInt32(result1["Oid"]) + 1;
-                fb.Satir("Update \"IDGeneratorTable\" Set \"Oid\"=" + BarkodOid.ToString() + "  where \"Prefix\"='" + EscapeSql(Prf) + "'  and \"Type\"='" + Type + "'", GelenConnectionString);
+                int BarkodOid = result1.Value;
                 return string.Format("{0:D2}", BarkodOid);
             }
             else
@@ -233,12 +253,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.WorkProductStoreAdd";
-            string vStrSQL = "select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"='" + EscapeSql(Prf) + "' and \"Type\"='" + Type + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
+            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
             if (result1 != null)
             {
-                int BarkodOid = Convert.ToInt32(result1["Oid"]) + 1;
-                fb.Satir("Update \"IDGeneratorTable\" Set \"Oid\"=" + BarkodOid.ToString() + "  where \"Prefix\"='" + EscapeSql(Prf) + "'  and \"Type\"='" + Type + "'", GelenConnectionString);
+                int BarkodOid = result1.Value;
                 return  BarkodOid;
             }
             else
@@ -316,12 +334,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.CompanyInformation";
-            string vStrSQL = "select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"='" + EscapeSql(Prf) + "' and \"Type\"='" + Type + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
+            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
             if (result1 != null)
             {
-                int BarkodOid = Convert.ToInt32(result1["Oid"]) + 1;
-                fb.Satir("Update \"IDGeneratorTable\" Set \"Oid\"=" + BarkodOid.ToString() + "  where \"Prefix\"='" + EscapeSql(Prf) + "'  and \"Type\"='" + Type + "'", GelenConnectionString);
+                int BarkodOid = result1.Value;
                 if (x == 5)
                 {
                     return string.Format("{0:D4}", BarkodOid);
@@ -370,12 +386,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.ProductDocument";
-            string vStrSQL = "select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"='" + EscapeSql(Prf) + "' and \"Type\"='" + Type + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
+            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
             if (result1 != null)
             {
-                int BarkodOid = Convert.ToInt32(result1["Oid"]) + 1;
-                fb.Satir("Update \"IDGeneratorTable\" Set \"Oid\"=" + BarkodOid.ToString() + "  where \"Prefix\"='" + EscapeSql(Prf) + "'  and \"Type\"='" + Type + "'", GelenConnectionString);
+                int BarkodOid = result1.Value;
                 return Start + string.Format("{0:D9}", BarkodOid);
             }
             else
@@ -397,12 +411,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.ProductDocument";
-            string vStrSQL = "select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"='" + EscapeSql(Prf) + "' and \"Type\"='" + Type + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
+            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
             if (result1 != null)
             {
-                int BarkodOid = Convert.ToInt32(result1["Oid"]) + 1;
-                fb.Satir("Update \"IDGeneratorTable\" Set \"Oid\"=" + BarkodOid.ToString() + "  where \"Prefix\"='" + EscapeSql(Prf) + "'  and \"Type\"='" + Type + "'", GelenConnectionString);
+                int BarkodOid = result1.Value;
                 return Start + string.Format("{0:D6}", BarkodOid);
             }
             else
@@ -425,12 +437,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
            
-            string vStrSQL = "select first 1 \"Oid\" from \"IDGeneratorTable\" where \"Prefix\"='" + EscapeSql(Prf) + "' and \"Type\"='" + EscapeSql(Type) + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
+            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
             if (result1 != null)
             {
-                int BarkodOid = Convert.ToInt32(result1["Oid"]) + 1;
-                fb.Satir("Update \"IDGeneratorTable\" Set \"Oid\"=" + BarkodOid.ToString() + "  where \"Prefix\"='" + EscapeSql(Prf) + "'  and \"Type\"='" + EscapeSql(Type) + "'", GelenConnectionString);
+                int BarkodOid = result1.Value;
                 return Prf + string.Format("{0:D" + Lenght.ToString() + "}", BarkodOid);
             }
             else

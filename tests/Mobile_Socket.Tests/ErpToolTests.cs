@@ -50,6 +50,16 @@ namespace Mobile_Socket.Tests
         }
 
         [Fact]
+        public void CallersAtTheSameTimeGetTheirOwnNumbers()
+        {
+            t.WorkGenerateBarkod("W", "A", cs);
+            var got = new string[10];
+            Parallel.For(0, got.Length, i => got[i] = t.WorkGenerateBarkod("W", "A", cs));
+            Assert.Equal(10, got.Distinct().Count());
+            Assert.Equal(11, Convert.ToInt32(TestDb.Scalar(cs, "select \"Oid\" from \"IDGeneratorTable\"")));
+        }
+
+        [Fact]
         public void EWaybillNumberComesFromTheActiveSeriesWithoutAdvancing()
         {
             const string cols = "Oid,InvoiceSeri,TheNumber,Year,CompanyEinvoiceType,Active";
