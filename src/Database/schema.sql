@@ -550,6 +550,7 @@ CREATE TABLE "WorkPackage" (
 );
 
 CREATE TABLE WorkProductStoreAdd (
+    "Oid"           VARCHAR(38) NOT NULL PRIMARY KEY,
     "Barcode"       VARCHAR(100),
     "PkBarcode"     VARCHAR(100),
     "Product"       VARCHAR(38),
@@ -562,5 +563,6 @@ CREATE TABLE WorkProductStoreAdd (
     "Date"          TIMESTAMP,
     "Update"        TIMESTAMP,
     "Status"        INTEGER,
-    "Number"        INTEGER
+    "Number"        INTEGER,
+    "WorkType"      INTEGER
 );

@@ -281,12 +281,10 @@ namespace Mobile_Socket.UretimGiris
         {
             try
             {
-                string sql = "INSERT INTO WorkProductStoreAdd (\"Barcode\", \"PkBarcode\", \"Product\",\"Variant\", \"Getorderline\", \"Type\", \"WorkPack\", \"SerialBarcode\", \"Partino\", \"Date\", \"Update\", \"Status\", \"Number\") VALUES (@Barcode, @PkBarcode, @Product, @Variant, @Getorderline, @Type, @WorkPack, @SerialBarcode, @Partino, @Date, @Update, @Status, @Number)";
+                string sql = "INSERT INTO WorkProductStoreAdd (\"Barcode\", \"PkBarcode\", \"Product\",\"Variant\", \"Getorderline\", \"Type\", \"WorkPack\", \"SerialBarcode\", \"Partino\", \"Date\", \"Update\", \"Status\", \"Number\", \"Oid\", \"WorkType\") VALUES (@Barcode, @PkBarcode, @Product, @Variant, @Getorderline, @Type, @WorkPack, @SerialBarcode, @Partino, @Date, @Update, @Status, @Number, @Oid, @WorkType)";
 
                 FbCommand sqlcom = new FbCommand(sql);
                 sqlcom.CommandType = CommandType.Text;                
-                // Only parameters whose names appear in the statement are bound to its
-                // placeholders.
                 sqlcom.Parameters.AddWithValue("@Oid", System.Guid.NewGuid().ToString());
                 sqlcom.Parameters.AddWithValue("@Barcode", barcode);
                 sqlcom.Parameters.AddWithValue("@PkBarcode", pkBarcode);

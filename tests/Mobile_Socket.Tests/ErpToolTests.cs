@@ -134,6 +134,7 @@ namespace Mobile_Socket.Tests
             Assert.Equal(new object[] { "b1", "b2" }, Column("select \"Barcode\" from WorkProductStoreAdd where \"Getorderline\"='ol' " +
                 "and \"Date\"='2024-03-04 05:06:07' order by \"Number\""));
             Assert.Equal(2, Convert.ToInt32(TestDb.Scalar(cs, "select max(\"Number\") from WorkProductStoreAdd")));
+            Assert.Equal(new object[] { 3, 3 }, Column("select \"WorkType\" from WorkProductStoreAdd where \"Oid\" is not null"));
             Assert.False(t.SetWorkProductAdd(new string('x', 200), "pk", "p1", "v1", "ol", 2, "wp", "sb", "L1", d, d, 1, 3, cs));
         }
 
