@@ -635,9 +635,7 @@ namespace Mobile_Socket.UretimGiris
                 sqlcom.Parameters.Add("@WorkOrderDetail", newRow.WorkOrderDetail);
                 sqlcom.Parameters.Add("@Description", newRow.Description);
                 sqlcom.Parameters.Add("@Store", newRow.Store);
-                // DoStore is bound from Store, so the DoStore field on the object is never
-                // written.
-                sqlcom.Parameters.Add("@DoStore", newRow.Store);
+                sqlcom.Parameters.Add("@DoStore", newRow.DoStore);
                 sqlcom.Parameters.Add("@Currency", newRow.Currency);
                 sqlcom.Parameters.Add("@CurrencyStatu", newRow.CurrencyStatu);
                 sqlcom.Parameters.Add("@Rate", newRow.Rate);

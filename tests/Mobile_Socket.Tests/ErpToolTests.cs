@@ -76,12 +76,12 @@ namespace Mobile_Socket.Tests
         {
             Ins("Currency", "Oid,Code,Default", "usd", "USD", 0);
             Ins("Currency", "Oid,Code,Default", "try", "TL", 1);
-            var doc = t.ProductDocumentAdd(new ErpTool.clsProductDocument { FicheType = 19, Store = "st", Rate = 5,
+            var doc = t.ProductDocumentAdd(new ErpTool.clsProductDocument { FicheType = 19, Store = "st", DoStore = "st2", Rate = 5,
                 ProductLine = new List<ErpTool.clsProductLine> { Line("p1", 2), Line("p2", 3) } }, cs);
             Assert.Equal("try", doc.Currency);
             Assert.Equal("000000001", doc.FicheNo);
             Assert.Equal(1.0, Convert.ToDouble(TestDb.Scalar(cs,
-                "select \"Rate\" from \"ProductDocument\" where \"Oid\"=@p0 and \"FicheNo\"='000000001' and \"Currency\"='try'", doc.Oid)));
+                "select \"Rate\" from \"ProductDocument\" where \"Oid\"=@p0 and \"FicheNo\"='000000001' and \"Currency\"='try' and \"DoStore\"='st2'", doc.Oid)));
             var given = t.ProductDocumentAdd(new ErpTool.clsProductDocument { FicheNo = "F9", Currency = "usd" }, cs);
             Assert.Equal(("F9", "usd"), (given.FicheNo, given.Currency));
             Assert.Equal(new object[] { "000000001", "F9" }, Column("select \"FicheNo\" from \"ProductDocument\" order by 1"));
