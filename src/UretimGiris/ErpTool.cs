@@ -525,8 +525,7 @@ namespace Mobile_Socket.UretimGiris
         /// Writes a stock document and then each of its lines. The passed object is changed in
         /// place and returned: a new Oid, CreateDate and Date set to now, Rate forced to 1 and
         /// CurrencyStatu to 0. The default currency is used when Currency is null, and a fiche
-        /// number is drawn when FicheNo is null. On failure the exception is dropped and the object
-        /// comes back as if written, so callers cannot tell success from the return value.
+        /// number is drawn when FicheNo is null. When the header insert fails, null is returned.
         /// </summary>
         public clsProductDocument ProductDocumentAdd(clsProductDocument row, string GelenConnectionString)
         {
@@ -688,7 +687,7 @@ namespace Mobile_Socket.UretimGiris
 
                 string hata = e.ToString();
 
-                return newRow;
+                return null;
 
             }
 
@@ -698,8 +697,8 @@ namespace Mobile_Socket.UretimGiris
 
 
         /// <summary>
-        /// Gives the row a new Oid and sets its date to now, then inserts it. On failure the row is
-        /// returned unchanged from that point, with the error dropped.
+        /// Gives the row a new Oid and sets its date to now, then inserts it. Returns null when the
+        /// insert fails.
         /// </summary>
         public clsPlanFormProductDetail PlanFormProductDetailAdd(clsPlanFormProductDetail row, string GelenConnectionString)
         {
@@ -770,7 +769,7 @@ namespace Mobile_Socket.UretimGiris
 
                 string hata = e.ToString();
 
-                return newRow;
+                return null;
 
             }
 
@@ -810,8 +809,7 @@ namespace Mobile_Socket.UretimGiris
 
         /// <summary>
         /// Gives the line a new Oid and inserts it as passed. CreateDate and Rate are not set here,
-        /// so callers must fill them. On an insert failure the line is returned anyway with the
-        /// error dropped.
+        /// so callers must fill them. Returns null when the insert fails.
         /// </summary>
         public clsProductLine ProductLineAdd(clsProductLine row, string GelenConnectionString)
         {
@@ -1079,7 +1077,7 @@ namespace Mobile_Socket.UretimGiris
 
                 string hata = e.ToString();
 
-                return newRow;
+                return null;
 
             }
 

@@ -87,6 +87,7 @@ namespace Mobile_Socket.Tests
             Assert.Equal(new object[] { "000000001", "F9" }, Column("select \"FicheNo\" from \"ProductDocument\" order by 1"));
             Assert.Equal(new object[] { "p1", "p2" }, Column("select l.\"Product\" from \"ProductLine\" l join \"ProductDocument\" d on " +
                 "l.\"ProductDocument\"=d.\"Oid\" and l.\"FicheNo\"=d.\"FicheNo\" and l.\"Date\"=d.\"Date\" and l.\"Currency\"=d.\"Currency\" order by 1"));
+            Assert.Null(t.ProductDocumentAdd(new ErpTool.clsProductDocument { DocNo = new string('x', 200) }, cs));
         }
 
         [Fact]
@@ -96,6 +97,7 @@ namespace Mobile_Socket.Tests
             t.ProductLineAdd(Line("p1", 1, 20, ""), cs);
             t.ProductLineAdd(Line("p1", 2, 20, "given"), cs);
             t.ProductLineAdd(Line("p1", 3, 19), cs);
+            Assert.Null(t.ProductLineAdd(Line(new string('x', 200), 4, 19), cs));
             Assert.Equal(new object[] { "sarf", "given", DBNull.Value }, Column("select \"Store\" from \"ProductLine\" order by \"Quantity\""));
         }
 
@@ -123,6 +125,7 @@ namespace Mobile_Socket.Tests
             var r = t.PlanFormProductDetailAdd(new ErpTool.clsPlanFormProductDetail { PlaningForm = "pf", Product = "p1", OutQuantity = 2.5, OutBaseUnitQuantity = 5 }, cs);
             Assert.Equal(2.5, Convert.ToDouble(TestDb.Scalar(cs,
                 "select \"OutQuantity\" from \"PlanFormProductDetail\" where \"Oid\"=@p0 and \"PlaningForm\"='pf' and \"Product\"='p1'", r.Oid)));
+            Assert.Null(t.PlanFormProductDetailAdd(new ErpTool.clsPlanFormProductDetail { PlaningForm = new string('x', 200) }, cs));
         }
 
         [Fact]
