@@ -391,6 +391,7 @@ namespace Mobile_Socket.UretimGiris
                                         newDocxC2.FicheType = 20;  // Modül giriş
                                         newDocxC2.CurrencyStatu = 0;
                                         ErpTool.clsProductDocument ddoc2 = tool.ProductDocumentAdd(newDocxC2, GelenConnectionString);
+                                        if (ddoc2 != null)
                                         for (int j = 0; j < ProductPackageModel.Rows.Count; j++)
                                         {
 
