@@ -219,6 +219,10 @@ namespace Mobile_Socket.DepoCikis
                         {
                             string sqlProductPackage = "select \"Oid\",\"Name\" from \"Product\" where \"GCRecord\" is null and \"CuttingPackage\"='" + packageTable.Rows[packageSayac]["Oid"].ToString() + "'";
                             DataRow productPackageRow = sqlFirebirdDb.Satir(sqlProductPackage, GelenConnectionString);
+                            if (productPackageRow == null)
+                            {
+                                continue;
+                            }
                             newRow["OID"] = "";
                             newRow["YUKLEMEEMRIOID"] = PartiNoSet;
                             newRow["YUKLEMEEMRIDETAYOID"] = loadingFormDetailOid;

@@ -114,6 +114,8 @@ namespace Mobile_Socket.Tests
             TestDb.Exec(cs, "insert into \"CuttingModel\" (\"Oid\") values (@p0)", modelWithout);
             TestDb.Exec(cs, "insert into \"CuttingPackage\" (\"Oid\", \"CuttingModel\", \"PackageQuantity\") values (@p0, @p1, 2)", pkg1, modelWithPackages);
             TestDb.Exec(cs, "insert into \"CuttingPackage\" (\"Oid\", \"CuttingModel\", \"PackageQuantity\") values (@p0, @p1, 1)", pkg2, modelWithPackages);
+            // A package no product belongs to gives no pack row.
+            TestDb.Exec(cs, "insert into \"CuttingPackage\" (\"Oid\", \"CuttingModel\", \"PackageQuantity\") values (@p0, @p1, 1)", Id(), modelWithPackages);
 
             var plain = Product(cs, "Sandalye");
             var dolap = Product(cs, "Dolap", modelWithPackages);
