@@ -50,6 +50,16 @@ namespace Mobile_Socket.Tests
         }
 
         [Fact]
+        public void CallersAtTheSameTimeGetTheirOwnNumbers()
+        {
+            t.WorkGenerateBarkod("W", "A", cs);
+            var got = new string[10];
+            Parallel.For(0, got.Length, i => got[i] = t.WorkGenerateBarkod("W", "A", cs));
+            Assert.Equal(10, got.Distinct().Count());
+            Assert.Equal(11, Convert.ToInt32(TestDb.Scalar(cs, "select \"Oid\" from \"IDGeneratorTable\"")));
+        }
+
+        [Fact]
         public void EWaybillNumberComesFromTheActiveSeriesWithoutAdvancing()
         {
             const string cols = "Oid,InvoiceSeri,TheNumber,Year,CompanyEinvoiceType,Active";
@@ -66,17 +76,18 @@ namespace Mobile_Socket.Tests
         {
             Ins("Currency", "Oid,Code,Default", "usd", "USD", 0);
             Ins("Currency", "Oid,Code,Default", "try", "TL", 1);
-            var doc = t.ProductDocumentAdd(new ErpTool.clsProductDocument { FicheType = 19, Store = "st", Rate = 5,
+            var doc = t.ProductDocumentAdd(new ErpTool.clsProductDocument { FicheType = 19, Store = "st", DoStore = "st2", Rate = 5,
                 ProductLine = new List<ErpTool.clsProductLine> { Line("p1", 2), Line("p2", 3) } }, cs);
             Assert.Equal("try", doc.Currency);
             Assert.Equal("000000001", doc.FicheNo);
             Assert.Equal(1.0, Convert.ToDouble(TestDb.Scalar(cs,
-                "select \"Rate\" from \"ProductDocument\" where \"Oid\"=@p0 and \"FicheNo\"='000000001' and \"Currency\"='try'", doc.Oid)));
+                "select \"Rate\" from \"ProductDocument\" where \"Oid\"=@p0 and \"FicheNo\"='000000001' and \"Currency\"='try' and \"DoStore\"='st2'", doc.Oid)));
             var given = t.ProductDocumentAdd(new ErpTool.clsProductDocument { FicheNo = "F9", Currency = "usd" }, cs);
             Assert.Equal(("F9", "usd"), (given.FicheNo, given.Currency));
             Assert.Equal(new object[] { "000000001", "F9" }, Column("select \"FicheNo\" from \"ProductDocument\" order by 1"));
             Assert.Equal(new object[] { "p1", "p2" }, Column("select l.\"Product\" from \"ProductLine\" l join \"ProductDocument\" d on " +
                 "l.\"ProductDocument\"=d.\"Oid\" and l.\"FicheNo\"=d.\"FicheNo\" and l.\"Date\"=d.\"Date\" and l.\"Currency\"=d.\"Currency\" order by 1"));
+            Assert.Null(t.ProductDocumentAdd(new ErpTool.clsProductDocument { DocNo = new string('x', 200) }, cs));
         }
 
         [Fact]
@@ -86,6 +97,7 @@ namespace Mobile_Socket.Tests
             t.ProductLineAdd(Line("p1", 1, 20, ""), cs);
             t.ProductLineAdd(Line("p1", 2, 20, "given"), cs);
             t.ProductLineAdd(Line("p1", 3, 19), cs);
+            Assert.Null(t.ProductLineAdd(Line(new string('x', 200), 4, 19), cs));
             Assert.Equal(new object[] { "sarf", "given", DBNull.Value }, Column("select \"Store\" from \"ProductLine\" order by \"Quantity\""));
         }
 
@@ -113,6 +125,7 @@ namespace Mobile_Socket.Tests
             var r = t.PlanFormProductDetailAdd(new ErpTool.clsPlanFormProductDetail { PlaningForm = "pf", Product = "p1", OutQuantity = 2.5, OutBaseUnitQuantity = 5 }, cs);
             Assert.Equal(2.5, Convert.ToDouble(TestDb.Scalar(cs,
                 "select \"OutQuantity\" from \"PlanFormProductDetail\" where \"Oid\"=@p0 and \"PlaningForm\"='pf' and \"Product\"='p1'", r.Oid)));
+            Assert.Null(t.PlanFormProductDetailAdd(new ErpTool.clsPlanFormProductDetail { PlaningForm = new string('x', 200) }, cs));
         }
 
         [Fact]
@@ -124,6 +137,7 @@ namespace Mobile_Socket.Tests
             Assert.Equal(new object[] { "b1", "b2" }, Column("select \"Barcode\" from WorkProductStoreAdd where \"Getorderline\"='ol' " +
                 "and \"Date\"='2024-03-04 05:06:07' order by \"Number\""));
             Assert.Equal(2, Convert.ToInt32(TestDb.Scalar(cs, "select max(\"Number\") from WorkProductStoreAdd")));
+            Assert.Equal(new object[] { 3, 3 }, Column("select \"WorkType\" from WorkProductStoreAdd where \"Oid\" is not null"));
             Assert.False(t.SetWorkProductAdd(new string('x', 200), "pk", "p1", "v1", "ol", 2, "wp", "sb", "L1", d, d, 1, 3, cs));
         }
 
