@@ -34,6 +34,6 @@ for _ in $(seq 50); do ss -ltn | grep -q ':3050 ' && break; sleep 0.2; done
 eval "$(grep '^ISC_PASSWORD=' /etc/firebird/3.0/SYSDBA.password)"
 export FB_HOST=localhost FB_USER=SYSDBA FB_PASSWORD="$ISC_PASSWORD"
 export FB_DIR=/var/lib/firebird/3.0/data
-# Tarih ve sayılar SQL metnine kültürle yazılır: değişmez kültür sabitlenir.
+# Sayılar SQL metnine kültürle yazılabilir: değişmez kültür sabitlenir.
 export LANG=C.UTF-8 LC_ALL=C.UTF-8
 export MONO_IOMAP=all

@@ -89,7 +89,7 @@ namespace Mobile_Socket.DepoCikis
 
                                     string Command = "insert into \"LoadingFormProduct\" (\"Oid\",\"LoadingForm\",\"Date\",\"Barcode\",\"Product\",\"Quantity\",\"LoadingFormDetail\", \"Variant\" ";
 
-                                    Command = Command + ") values ('" + oid + "','" + PartiNo + "','" + DateTime.Now.ToString() + "','" + barcode + "','" + row["Product"].ToString() + "'," + Convert.ToDouble(Quantity).ToString().Replace(',', '.') + ",'" + loadingFormDetailOid + "'," + variantParameter;
+                                    Command = Command + ") values ('" + oid + "','" + PartiNo + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + barcode + "','" + row["Product"].ToString() + "'," + Convert.ToDouble(Quantity).ToString().Replace(',', '.') + ",'" + loadingFormDetailOid + "'," + variantParameter;
 
                                     Command = Command + ")";
                                     sqlFirebirdDb.Isle(Command, GelenConnectionString);

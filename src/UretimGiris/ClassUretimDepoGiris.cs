@@ -571,8 +571,9 @@ namespace Mobile_Socket.UretimGiris
                     {
 
 
-
-                        SetModulComplate("",LineWorkData["PRODUCTOID"].ToString(), GelenConnectionString);
+                        // A database error here must not end the program: the scan's answer is
+                        // already given and this thread has no one to report to.
+                        try { SetModulComplate("",LineWorkData["PRODUCTOID"].ToString(), GelenConnectionString); } catch (Exception) { }
 
 
                     });
@@ -586,6 +587,9 @@ namespace Mobile_Socket.UretimGiris
                 // line per bill-of-material row.
                 Thread th2 = new Thread(delegate ()
                 {
+                // A database error here must not end the program: the scan's answer is already
+                // given and this thread has no one to report to.
+                try {
 
                     ErpTool.clsProductDocument newDocx = new ErpTool.clsProductDocument();
                     newDocx.DocNo = LineWorkData["WORKBARCODE"].ToString();
@@ -813,6 +817,7 @@ namespace Mobile_Socket.UretimGiris
 
 
 
+                } catch (Exception) { }
                 });
                 th2.Start();
 
@@ -821,6 +826,9 @@ namespace Mobile_Socket.UretimGiris
                 // between them is enforced.
                 Thread th3 = new Thread(delegate ()
                 {
+                // A database error here must not end the program: the scan's answer is already
+                // given and this thread has no one to report to.
+                try {
 
                     if (LineWorkData["PLANROWOID"].ToString() != null)
                     {
@@ -870,6 +878,7 @@ namespace Mobile_Socket.UretimGiris
 
 
 
+                } catch (Exception) { }
                 });
                 th3.Start();
 
