@@ -167,7 +167,6 @@ namespace Mobile_Socket.UretimGiris
                 "     left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\" " +
                 "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)  GROUP BY T.\"POID\",T.\"PrdoductType\"";
 
-            // If the query yields no table, only the model's labour is returned.
             DataTable dtMalzemeler = sqlFirebird.TabloCek(sqlCommand, Provider);
             if (dtMalzemeler is not null)
             {

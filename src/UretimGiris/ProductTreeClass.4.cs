@@ -623,7 +623,6 @@ namespace Mobile_Socket.UretimGiris
                 $" ) as t GROUP BY t.\"POID\",t.\"PrdoductType\" ";
 
             System.Data.DataTable dtMalzeme = fb.TabloCek(sorgu, Provider);
-            // A null table leaves total at 0.
             if (dtMalzeme != null)
             {
 
