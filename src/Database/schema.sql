@@ -1,5 +1,5 @@
 -- Firebird 3 schema for the tables and columns that the SQL in src/ uses.
--- Plainest working form: tables and columns only, no foreign keys, indexes or triggers.
+-- Tables and columns only, no foreign keys, indexes or triggers.
 
 CREATE TABLE "Bidding" (
     "Oid"           VARCHAR(38) NOT NULL PRIMARY KEY,

@@ -5,7 +5,7 @@ using Xunit;
 namespace Mobile_Socket.Tests
 {
     /// <summary>
-    /// Issue 7, jobs 13–15: model and package costs of ProductTreeClass from each price source,
+    /// Model and package costs of ProductTreeClass from each price source,
     /// the single-product price lookups and GetDayCurrencyRate, on one seeded data set.
     /// </summary>
     public class ProductTreeCostTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace Mobile_Socket.Tests
 {
     /// <summary>
-    /// Material lists, process lists and reservation of ProductTreeClass (jobs 11, 12, 16). Each
+    /// Material lists, process lists and reservation of ProductTreeClass. Each
     /// test seeds a fresh database: series S holds standard models M and M2 and the non-standard
     /// M3; M has package K (PackageQuantity 2, InpackQuantity 3) and piece P (Quantity 4) inside K.
     /// Tree T1 = product A (SarfOrani 10, NetWeight 0.5) at Quantity 2 / base 1 in units U1/U2;
