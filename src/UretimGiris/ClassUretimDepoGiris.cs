@@ -37,11 +37,11 @@ namespace Mobile_Socket.UretimGiris
                     // ProductLine barcode, the else branch resolves the work order from the middle
                     // segment. Otherwise the full label is tried first as a WorkPackage barcode
                     // and then as a WorkOrder barcode.
-                    string Query = "Select \"Oid\" from \"ProductLine\" where \"Barcode\"='" + SqlText(GetBarcode(WorkBarcode)) + "' and \"GCRecord\" is null";
+                    string Query = "Select \"Oid\" from \"ProductLine\" where \"Barcode\"='" + SqlEscape(GetBarcode(WorkBarcode)) + "' and \"GCRecord\" is null";
                     DataRow SeriC = sqlFirebirdDb.Satir(Query, GelenConnectionString);
                     if (SeriC == null)
                     {
-                        string workBarcodeControl = "select * from \"WorkPackage\" where \"Barcode\"='" + SqlText(WorkBarcode) + "'";
+                        string workBarcodeControl = "select * from \"WorkPackage\" where \"Barcode\"='" + SqlEscape(WorkBarcode) + "'";
                        DataRow Workpack= sqlFirebirdDb.Satir(workBarcodeControl, GelenConnectionString);
                         if (Workpack != null)
                         {
@@ -120,7 +120,7 @@ namespace Mobile_Socket.UretimGiris
                         {
                             // No package matched, so the full scanned text is treated as a work
                             // order barcode.
-                            string QueryWork = "select * from \"WorkOrder\" where \"Barcode\"='" + SqlText(WorkBarcode) + "' and \"GCRecord\" is null";
+                            string QueryWork = "select * from \"WorkOrder\" where \"Barcode\"='" + SqlEscape(WorkBarcode) + "' and \"GCRecord\" is null";
                             DataRow WorkOrder = sqlFirebirdDb.Satir(QueryWork, GelenConnectionString);
                             if (WorkOrder != null)
                             {
@@ -173,7 +173,7 @@ namespace Mobile_Socket.UretimGiris
                     {
                         // In this branch the middle segment of a three-part label, for example "B"
                         // from "A-B-C", is the work order barcode.
-                        string QueryWork = "select * from \"WorkOrder\" where \"Barcode\"='" + SqlText(GetWorkBarcode(WorkBarcode)) + "' and \"GCRecord\" is null";
+                        string QueryWork = "select * from \"WorkOrder\" where \"Barcode\"='" + SqlEscape(GetWorkBarcode(WorkBarcode)) + "' and \"GCRecord\" is null";
                         DataRow WorkOrder = sqlFirebirdDb.Satir(QueryWork, GelenConnectionString);
                         if (WorkOrder != null)
                         {
@@ -251,7 +251,7 @@ namespace Mobile_Socket.UretimGiris
         {
             try
             {
-                string query = "update \"WorkPackage\" set \"IntputSTore\"=1 where \"Barcode\"='" + SqlText(Barcode) + "'";
+                string query = "update \"WorkPackage\" set \"IntputSTore\"=1 where \"Barcode\"='" + SqlEscape(Barcode) + "'";
                 sqlFirebirdDb.Isle(query, GelenConnectionString);
             }
             catch (Exception)
@@ -451,7 +451,7 @@ namespace Mobile_Socket.UretimGiris
 
             }
             string Barcode = pkBarcode;
-            string LineQuery = "select w.\"Oid\" as WORKOID ,\"Currency\" as WORKCURRENCYOID ,w.\"Rate\" as WORKRATE ,w.\"PlaningFormProduct\" as PLANROWOID ,w.\"PlaningForm\" as PLANOID , w.\"Barcode\" as WORKBARCODE , p.\"Barcode\" as PRODUCTBARCODE ,p.\"Oid\" as PRODUCTOID ,p.\"Code\" as PRODUCTCODE ,p.\"Name\" as PRODUCTNAME ,w.\"Variant\" as VARIANTOID ,p.\"CuttingPackage\" ,p.\"CuttingPieces\" ,p.\"CuttingModel\", p.\"PrdoductType\" as PTYPE, p.\"UnitSet\" as UNITSET from \"WorkOrder\" as w LEFT JOIN \"Product\" as p on p.\"Oid\" = w.\"Product\" where w.\"GCRecord\" is null and w.\"Barcode\"='" + SqlText(Barcode) + "'";
+            string LineQuery = "select w.\"Oid\" as WORKOID ,\"Currency\" as WORKCURRENCYOID ,w.\"Rate\" as WORKRATE ,w.\"PlaningFormProduct\" as PLANROWOID ,w.\"PlaningForm\" as PLANOID , w.\"Barcode\" as WORKBARCODE , p.\"Barcode\" as PRODUCTBARCODE ,p.\"Oid\" as PRODUCTOID ,p.\"Code\" as PRODUCTCODE ,p.\"Name\" as PRODUCTNAME ,w.\"Variant\" as VARIANTOID ,p.\"CuttingPackage\" ,p.\"CuttingPieces\" ,p.\"CuttingModel\", p.\"PrdoductType\" as PTYPE, p.\"UnitSet\" as UNITSET from \"WorkOrder\" as w LEFT JOIN \"Product\" as p on p.\"Oid\" = w.\"Product\" where w.\"GCRecord\" is null and w.\"Barcode\"='" + SqlEscape(Barcode) + "'";
             DataRow LineWorkData = sqlFirebirdDb.Satir(LineQuery, GelenConnectionString);
 
             if (LineWorkData != null)
@@ -551,7 +551,7 @@ namespace Mobile_Socket.UretimGiris
                             // The order line is attached only if the oid refers to a live
                             // GetOrderLine row. A non-matching value, such as a work barcode
                             // passed in its place, leaves GetOrderLine unset.
-                            DataRow OrderDataOid = sqlFirebirdDb.Satir("select \"Oid\" from \"GetOrderLine\" where \"Oid\"='" + SqlText(OrderOid) + "' and \"GCRecord\" is null", GelenConnectionString);
+                            DataRow OrderDataOid = sqlFirebirdDb.Satir("select \"Oid\" from \"GetOrderLine\" where \"Oid\"='" + SqlEscape(OrderOid) + "' and \"GCRecord\" is null", GelenConnectionString);
                             if (OrderDataOid != null)
                             {
                                 if (OrderDataOid["Oid"].ToString() != "")
@@ -991,7 +991,7 @@ namespace Mobile_Socket.UretimGiris
             {
 
 
-                string query = "select  p.\"Oid\", pl.\"Date\", pl.\"FicheNo\", pl.\"Barcode\", p.\"Name\", pl.\"Quantity\",pl.\"Scope2\" from \"ProductLine\" as pl left join \"Product\" as p on p.\"Oid\" = pl.\"Product\" where pl.\"GCRecord\" is null and pl.\"FicheType\" = 19 and pl.\"Doc\" ='" + SqlText(partiNo) + "' order by pl.\"Date\"  desc";
+                string query = "select  p.\"Oid\", pl.\"Date\", pl.\"FicheNo\", pl.\"Barcode\", p.\"Name\", pl.\"Quantity\",pl.\"Scope2\" from \"ProductLine\" as pl left join \"Product\" as p on p.\"Oid\" = pl.\"Product\" where pl.\"GCRecord\" is null and pl.\"FicheType\" = 19 and pl.\"Doc\" ='" + SqlEscape(partiNo) + "' order by pl.\"Date\"  desc";
                 DataTable dt = sqlFirebirdDb.TabloCek(query, GelenConnectionString);
 
 
@@ -1015,7 +1015,7 @@ namespace Mobile_Socket.UretimGiris
             bool statu = false;
             try
             {
-                string query = "select  \"IntputSTore\" from \"WorkPackage\" where \"Barcode\"='" + SqlText(GelenBarcode) + "'";
+                string query = "select  \"IntputSTore\" from \"WorkPackage\" where \"Barcode\"='" + SqlEscape(GelenBarcode) + "'";
                 DataRow workPackage = sqlFirebirdDb.Satir(query, GelenConnectionString);
                 if (workPackage != null)
                 {
@@ -1074,7 +1074,7 @@ namespace Mobile_Socket.UretimGiris
         /// Doubles single quotes so the value can sit inside a quoted SQL literal, for example O'K
         /// becomes O''K. Null input returns null.
         /// </summary>
-        string SqlText(string value)
+        string SqlEscape(string value)
         {
             return value?.Replace("'", "''");
         }

@@ -10,15 +10,6 @@ namespace Mobile_Socket.UretimGiris
     public static partial class ProductTreeClass
     {
         /// <summary>
-        /// Doubles every single quote so the value can sit inside a quoted SQL literal without
-        /// ending it early. A null input stays null and interpolates as nothing.
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            return value?.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Returns the material cost of one cutting model, priced from purchase invoice lines dated
         /// in the year up to d1. An empty VariantOid selects the variant rows flagged as default
         /// rather than one given variant. Sub-products of type "2" with no priced total are costed
@@ -114,7 +105,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null " +
-                $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' " +
+                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' " +
                 $" " +
                 $" UNION ALL " +
                 $" " +
@@ -159,7 +150,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null" +
-                $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' " +
+                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' " +
                 $" " +
                 $" UNION ALL " +
                 $"" +
@@ -212,7 +203,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                 $" LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
                 $"  where cp.\"GCRecord\" is null" +
-                $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' ";
+                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' ";
 
             // Variant branch: quantities are per package; a row without a matching package
             // counts once.
@@ -264,7 +255,7 @@ namespace Mobile_Socket.UretimGiris
                     {
 
                     // Restricts the branch to the requested variant.
-                    sorgu += $" v.\"Oid\" ='{SqlText(VariantOid)}' ";
+                    sorgu += $" v.\"Oid\" ='{SqlEscape(VariantOid)}' ";
                 }
                 else
                 {
@@ -274,7 +265,7 @@ namespace Mobile_Socket.UretimGiris
                 }
                 // The model filter is appended after the variant condition, so both conditions
                 // always apply together.
-                sorgu += $"         and cp.\"CuttingModel\" = '{SqlText(ModulOid)}'	";
+                sorgu += $"         and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}'	";
 
 
 
@@ -324,7 +315,7 @@ namespace Mobile_Socket.UretimGiris
                         else
                         {
                             // Only active products are looked up for a cutting model to expand.
-                            sorgu = $"select \"CuttingModel\" from \"Product\" where \"Oid\"='{SqlText(dtMalzeme.Rows[i]["POID"].ToString())}' and \"IsActive\"=1" ;
+                            sorgu = $"select \"CuttingModel\" from \"Product\" where \"Oid\"='{SqlEscape(dtMalzeme.Rows[i]["POID"].ToString())}' and \"IsActive\"=1" ;
                             System.Data.DataRow dr = fb.Satir(sorgu, Provider);
                             if (dr!=null)
                             {
@@ -438,7 +429,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null " +
-                $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' " +
+                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' " +
                 $" " +
                 $" UNION ALL " +
                 $" " +
@@ -483,7 +474,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null" +
-                $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' " +
+                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' " +
                 $" " +
                 $" UNION ALL " +
                 $"" +
@@ -536,7 +527,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                 $" LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
                 $"  where cp.\"GCRecord\" is null" +
-                $" and cp.\"CuttingModel\" = '{SqlText(ModulOid)}' ";
+                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' ";
 
             // Variant branch: quantities are per package; a row without a matching package
             // counts once.
@@ -587,14 +578,14 @@ namespace Mobile_Socket.UretimGiris
             if (VariantOid!="")
             {
 
-                sorgu += $" v.\"Oid\" ='{SqlText(VariantOid)}' ";
+                sorgu += $" v.\"Oid\" ='{SqlEscape(VariantOid)}' ";
             }
             else
             {
                 // With no variant given, only default variants are counted.
                 sorgu += $" v.\"Default\" =1 ";
             }
-            sorgu += $"         and cp.\"CuttingModel\" = '{SqlText(ModulOid)}'	";
+            sorgu += $"         and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}'	";
 
 
 
@@ -638,7 +629,7 @@ namespace Mobile_Socket.UretimGiris
                         }
                         else
                         {
-                            sorgu = $"select \"CuttingModel\" from \"Product\" where \"Oid\"='{SqlText(dtMalzeme.Rows[i]["POID"].ToString())}' and \"IsActive\"=1";
+                            sorgu = $"select \"CuttingModel\" from \"Product\" where \"Oid\"='{SqlEscape(dtMalzeme.Rows[i]["POID"].ToString())}' and \"IsActive\"=1";
                             System.Data.DataRow dr = fb.Satir(sorgu, Provider);
                             if (dr!=null)
                             {

@@ -6,15 +6,6 @@ namespace Mobile_Socket.UretimGiris
     {
 		
         /// <summary>
-        /// Doubles each single quote so the value stays inside the surrounding '...' literal. A
-        /// null input comes back as null.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value?.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Returns the purchase cost of every material in cutting model ModulOid. Each material is
         /// priced from its latest purchase invoice line dated before d1 and converted with the
         /// currency rate recorded on d1. Produced items with no price are costed from their own
@@ -117,7 +108,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "LEFT JOIN \"Product\" as p ";
             WQ += "on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
             // Second branch: the same tree-detail calculation, reached through the cutting pieces
             // of the model. As there, detail rows with a GCRecord are excluded in the join.
             WQ += " UNION ALL ";
@@ -146,7 +137,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "and ptd.\"GCRecord\" is null ";
             WQ += "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
             // Third branch: products linked directly to the model. A missing package quantity or
             // piece quantity counts as 1, so a product attached to neither still contributes cp's
             // own quantity. For example, package 2 * base 3 * piece quantity unset * factor 1
@@ -171,7 +162,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" ";
             WQ += "LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" ";
             WQ += "where cp.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
             // Fourth branch: variant-specific products, multiplied by the package quantity of
             // their package.
             WQ += " UNION ALL	";
@@ -219,13 +210,13 @@ namespace Mobile_Socket.UretimGiris
             // only rows whose variant is flagged Default = 1 are used.
             if (VariantOid != "")
             {
-                WQ += " v.\"Oid\" =" + "'" + EscapeSqlLiteral(VariantOid) + "' ";
+                WQ += " v.\"Oid\" =" + "'" + SqlEscape(VariantOid) + "' ";
             }
             else
             {
                 WQ += " v.\"Default\" =1 ";
             }
-            WQ += "        and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "'";
+            WQ += "        and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'";
             WQ += "";
             WQ += " ) as MALZEMELER ";
             WQ += "LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" ";
@@ -274,7 +265,7 @@ namespace Mobile_Socket.UretimGiris
                         {
                             // Looks up the produced item's own cutting model, considering only
                             // active products. An inactive or missing product adds nothing.
-                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSqlLiteral(d.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(d.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             DataRow dr2 = fb.Satir(WQ2, Provider);
                             if (dr2 != null)
                             {
@@ -391,7 +382,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "LEFT JOIN \"Product\" as p ";
             WQ += "on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
             WQ += " UNION ALL ";
             WQ += " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\"  ,p.\"Name\" ";
             WQ += ",ptd.\"UnitSet\" AS UNITSET ";
@@ -418,7 +409,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "and ptd.\"GCRecord\" is null ";
             WQ += "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
             WQ += "UNION ALL ";
             WQ += "select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\"  ,p.\"Name\"  ";
             WQ += " ,cp.\"UnitSet\" AS UNITSET ";
@@ -439,7 +430,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" ";
             WQ += "LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" ";
             WQ += "where cp.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
             WQ += " UNION ALL	";
             WQ += "select p.\"Oid\",p.\"PrdoductType\" "     ;
             WQ += "	,p.\"ProductGroup\" ";
@@ -484,13 +475,13 @@ namespace Mobile_Socket.UretimGiris
             // default variant when it is empty.
             if (VariantOid != "")
             {
-                WQ += " v.\"Oid\" =" + "'" + EscapeSqlLiteral(VariantOid) + "' ";
+                WQ += " v.\"Oid\" =" + "'" + SqlEscape(VariantOid) + "' ";
             }
             else
             {
                 WQ += " v.\"Default\" =1 ";
             }
-            WQ += "        and cp.\"CuttingModel\" = '" + EscapeSqlLiteral(ModulOid) + "'";
+            WQ += "        and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'";
             WQ += "";
             WQ += " ) as MALZEMELER ";
             WQ += "LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" ";
@@ -530,7 +521,7 @@ namespace Mobile_Socket.UretimGiris
                         }
                         else
                         {
-                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSqlLiteral(d.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(d.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             DataRow dr2 = fb.Satir(WQ2, Provider);
                             if (dr2 != null)
                             {
