@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using Mobile_Socket.UretimGiris;
 using FirebirdSql.Data.FirebirdClient;
 using System.Text.Json;
 
