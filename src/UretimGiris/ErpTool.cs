@@ -480,8 +480,8 @@ namespace Mobile_Socket.UretimGiris
         {
 
 
-            string Type = "select \"Oid\",\"Code\",\"Description\" from \"Currency\" where \"GCRecord\" is null and \"Code\"='" + EscapeSql(Code) + "'";
-            DataRow result1 = fb.Satir(Type, GelenConnectionString);
+            string vStrSQL = "select \"Oid\",\"Code\",\"Description\" from \"Currency\" where \"GCRecord\" is null and \"Code\"='" + EscapeSql(Code) + "'";
+            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
             if (result1 != null)
             {
 
@@ -504,8 +504,8 @@ namespace Mobile_Socket.UretimGiris
         {
 
 
-            string Type = "select \"Oid\",\"Code\",\"Description\" from \"Currency\" where \"GCRecord\" is null and \"Default\"=1";
-            DataRow result1 = fb.Satir(Type, GelenConnectionString);
+            string vStrSQL = "select \"Oid\",\"Code\",\"Description\" from \"Currency\" where \"GCRecord\" is null and \"Default\"=1";
+            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
             if (result1 != null)
             {
 
