@@ -27,14 +27,14 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string vStrSQL = "select * from \"WorkOrder\" where \"Oid\"='" + EscapeSql(Oid) + "' and \"GCRecord\" is null";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
-            if (result1 != null)
+            DataRow workOrderRow = fb.Satir(vStrSQL, GelenConnectionString);
+            if (workOrderRow != null)
             {
                 WorkOrder clsS = new WorkOrder()
                 {
-                    Barcode = result1["Barcode"] == DBNull.Value ? null : result1["Barcode"].ToString(),
-                    Code = result1["Code"] == DBNull.Value ? null : result1["Code"].ToString(),
-                    CreateDate = result1["CreateDate"] == DBNull.Value ? DateTime.Now : Convert.ToDateTime(result1["CreateDate"])
+                    Barcode = workOrderRow["Barcode"] == DBNull.Value ? null : workOrderRow["Barcode"].ToString(),
+                    Code = workOrderRow["Code"] == DBNull.Value ? null : workOrderRow["Code"].ToString(),
+                    CreateDate = workOrderRow["CreateDate"] == DBNull.Value ? DateTime.Now : Convert.ToDateTime(workOrderRow["CreateDate"])
                 };
 
                 return clsS;
@@ -119,10 +119,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.WorkOrder";
-            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
-            if (result1 != null)
+            int? counter = NextCounter(Prf, Type, GelenConnectionString);
+            if (counter != null)
             {
-                int BarkodOid = result1.Value;
+                int BarkodOid = counter.Value;
                 return Start + string.Format("{0:D9}", BarkodOid);
             }
             else
@@ -145,10 +145,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.CuttingObjects.WorkPackage";
-            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
-            if (result1 != null)
+            int? counter = NextCounter(Prf, Type, GelenConnectionString);
+            if (counter != null)
             {
-                int BarkodOid = result1.Value;
+                int BarkodOid = counter.Value;
                 return Start + string.Format("{0:D9}", BarkodOid);
             }
             else
@@ -171,10 +171,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.WorkOrder";
-            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
-            if (result1 != null)
+            int? counter = NextCounter(Prf, Type, GelenConnectionString);
+            if (counter != null)
             {
-                int BarkodOid = result1.Value;
+                int BarkodOid = counter.Value;
                 return "I" + BarkodOid.ToString();
             }
             else
@@ -199,14 +199,14 @@ namespace Mobile_Socket.UretimGiris
 
 
             string vStrSQL = "select first 1  \"InvoiceSeri\", \"TheNumber\", \"Year\" from \"CompanyEinvoiceSeri\" where \"CompanyEinvoiceType\"=3 and \"GCRecord\" is null and \"Active\"=1  ";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
-            if (result1 != null)
+            DataRow seriesRow = fb.Satir(vStrSQL, GelenConnectionString);
+            if (seriesRow != null)
             {
-                int TheNumber = Convert.ToInt32(result1["TheNumber"]) + 1;
+                int TheNumber = Convert.ToInt32(seriesRow["TheNumber"]) + 1;
 
                 // Series, then year, then the incremented number padded to nine digits. Example:
                 // series "ABC", year 2024, TheNumber 7 gives "ABC2024000000008".
-                return result1["InvoiceSeri"].ToString() + result1["Year"].ToString() + string.Format("{0:D9}", TheNumber);
+                return seriesRow["InvoiceSeri"].ToString() + seriesRow["Year"].ToString() + string.Format("{0:D9}", TheNumber);
             }
             else
             {
@@ -226,10 +226,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.ProductCostTable";
-            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
-            if (result1 != null)
+            int? counter = NextCounter(Prf, Type, GelenConnectionString);
+            if (counter != null)
             {
-                int BarkodOid = result1.Value;
+                int BarkodOid = counter.Value;
                 return string.Format("{0:D2}", BarkodOid);
             }
             else
@@ -252,10 +252,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.WorkProductStoreAdd";
-            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
-            if (result1 != null)
+            int? counter = NextCounter(Prf, Type, GelenConnectionString);
+            if (counter != null)
             {
-                int BarkodOid = result1.Value;
+                int BarkodOid = counter.Value;
                 return  BarkodOid;
             }
             else
@@ -331,10 +331,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.CompanyInformation";
-            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
-            if (result1 != null)
+            int? counter = NextCounter(Prf, Type, GelenConnectionString);
+            if (counter != null)
             {
-                int BarkodOid = result1.Value;
+                int BarkodOid = counter.Value;
                 if (x == 5)
                 {
                     return string.Format("{0:D4}", BarkodOid);
@@ -383,10 +383,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.ProductDocument";
-            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
-            if (result1 != null)
+            int? counter = NextCounter(Prf, Type, GelenConnectionString);
+            if (counter != null)
             {
-                int BarkodOid = result1.Value;
+                int BarkodOid = counter.Value;
                 return Start + string.Format("{0:D9}", BarkodOid);
             }
             else
@@ -408,10 +408,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string Type = "IxvoLia.Module.BusinessObjects.ProductDocument";
-            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
-            if (result1 != null)
+            int? counter = NextCounter(Prf, Type, GelenConnectionString);
+            if (counter != null)
             {
-                int BarkodOid = result1.Value;
+                int BarkodOid = counter.Value;
                 return Start + string.Format("{0:D6}", BarkodOid);
             }
             else
@@ -434,10 +434,10 @@ namespace Mobile_Socket.UretimGiris
         {
 
            
-            int? result1 = NextCounter(Prf, Type, GelenConnectionString);
-            if (result1 != null)
+            int? counter = NextCounter(Prf, Type, GelenConnectionString);
+            if (counter != null)
             {
-                int BarkodOid = result1.Value;
+                int BarkodOid = counter.Value;
                 return Prf + string.Format("{0:D" + Lenght.ToString() + "}", BarkodOid);
             }
             else
@@ -481,12 +481,12 @@ namespace Mobile_Socket.UretimGiris
 
 
             string vStrSQL = "select \"Oid\",\"Code\",\"Description\" from \"Currency\" where \"GCRecord\" is null and \"Code\"='" + EscapeSql(Code) + "'";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
-            if (result1 != null)
+            DataRow currencyRow = fb.Satir(vStrSQL, GelenConnectionString);
+            if (currencyRow != null)
             {
 
 
-                return result1["Oid"].ToString();
+                return currencyRow["Oid"].ToString();
             }
             else
             {
@@ -505,12 +505,12 @@ namespace Mobile_Socket.UretimGiris
 
 
             string vStrSQL = "select \"Oid\",\"Code\",\"Description\" from \"Currency\" where \"GCRecord\" is null and \"Default\"=1";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
-            if (result1 != null)
+            DataRow currencyRow = fb.Satir(vStrSQL, GelenConnectionString);
+            if (currencyRow != null)
             {
 
 
-                return result1["Oid"].ToString();
+                return currencyRow["Oid"].ToString();
             }
             else
             {
@@ -787,12 +787,12 @@ namespace Mobile_Socket.UretimGiris
             string Store = null;
 
             string vStrSQL = "select \"ConsumptionWarehouse\" from \"Product\" where \"Oid\"='" + EscapeSql(ProductOid) + "' and \"GCRecord\" is null";
-            DataRow result1 = fb.Satir(vStrSQL, GelenConnectionString);
-            if (result1 != null)
+            DataRow productRow = fb.Satir(vStrSQL, GelenConnectionString);
+            if (productRow != null)
             {
-                if (result1["ConsumptionWarehouse"].ToString() != "")
+                if (productRow["ConsumptionWarehouse"].ToString() != "")
                 {
-                    Store = result1["ConsumptionWarehouse"].ToString();
+                    Store = productRow["ConsumptionWarehouse"].ToString();
                 }
 
             }
