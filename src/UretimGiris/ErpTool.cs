@@ -30,14 +30,12 @@ namespace Mobile_Socket.UretimGiris
             DataRow workOrderRow = fb.Satir(vStrSQL, GelenConnectionString);
             if (workOrderRow != null)
             {
-                WorkOrder clsS = new WorkOrder()
+                return new WorkOrder()
                 {
                     Barcode = workOrderRow["Barcode"] == DBNull.Value ? null : workOrderRow["Barcode"].ToString(),
                     Code = workOrderRow["Code"] == DBNull.Value ? null : workOrderRow["Code"].ToString(),
                     CreateDate = workOrderRow["CreateDate"] == DBNull.Value ? DateTime.Now : Convert.ToDateTime(workOrderRow["CreateDate"])
                 };
-
-                return clsS;
             }
             else
             {
