@@ -526,8 +526,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public clsProductDocument ProductDocumentAdd(clsProductDocument row, string GelenConnectionString)
         {
-            Guid rowguid = new Guid();
-            rowguid = System.Guid.NewGuid();
+            Guid rowguid = System.Guid.NewGuid();
 
             var newRow = row;
 
@@ -699,8 +698,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public clsPlanFormProductDetail PlanFormProductDetailAdd(clsPlanFormProductDetail row, string GelenConnectionString)
         {
-            Guid rowguid = new Guid();
-            rowguid = System.Guid.NewGuid();
+            Guid rowguid = System.Guid.NewGuid();
             var newRow = row;
 
             newRow.Oid = rowguid.ToString();
@@ -811,8 +809,7 @@ namespace Mobile_Socket.UretimGiris
         public clsProductLine ProductLineAdd(clsProductLine row, string GelenConnectionString)
         {
 
-            Guid rowguid = new Guid();
-            rowguid = System.Guid.NewGuid();
+            Guid rowguid = System.Guid.NewGuid();
             var newRow = row;
 
             newRow.Oid = rowguid.ToString();
