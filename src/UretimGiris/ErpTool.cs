@@ -655,10 +655,8 @@ namespace Mobile_Socket.UretimGiris
                 {
                     foreach (var r in row.ProductLine)
                     {
-                        var newProductLineRow = new clsProductLine();
-                        // The created object is discarded; the incoming line itself is the one
-                        // being changed and written.
-                        newProductLineRow = r;
+                        // The incoming line itself is the one being changed and written.
+                        var newProductLineRow = r;
                         newProductLineRow.Currency = newRow.Currency;
                         newProductLineRow.CurrencyStatu = 0;
                         //Fiche numarasını üstten almasını istiyelim
