@@ -16,7 +16,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetCoastBiddingCuttingModulProductTreeAmount( string Provider, string ModulOid,DateTime d1, string VariantOid = "")
         {
-            sqlFirebird cmd = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double TotalAmount = 0;
             // TOTAL is home quantity times unit price times the exchange rate. If no currency line
             // exists for the day, the rate is null and COALESCE turns the whole product's total
@@ -270,7 +270,7 @@ namespace Mobile_Socket.UretimGiris
             // cutting products, variant products) grouped per product, then prices each group once
             // at its latest approved bid. Each component row carries two quantities: the base-unit
             // quantity, which is what gets priced, and the quantity in the line's own unit.
-            DataTable tbl = cmd.TabloCek(queryText, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(queryText, Provider);
             if (tbl != null)
             {
                 for (var i = 0; i < tbl.Rows.Count; i++)
@@ -289,7 +289,7 @@ namespace Mobile_Socket.UretimGiris
                             // Only an active product's cutting model is followed. An inactive or
                             // missing product adds nothing for this component.
                             var alts = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+ SqlEscape(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
-                            var altrow = cmd.Satir(alts, Provider);
+                            var altrow = sqlFirebirdDb.Satir(alts, Provider);
                             if (altrow != null)
                             {
                                 // The recursion has no depth limit or visited set. A model that
@@ -328,7 +328,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetCoastBiddingDiscountCuttingModulProductTreeAmount(string Provider, string ModulOid, DateTime d1, string VariantOid = "")
         {
-            sqlFirebird cmd = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double TotalAmount = 0;
             // The discounted unit price is Price minus Price times (line discount plus customer
             // discount) over 100. For example, a price of 200 with 10 and 5 gives 200 minus 30,
@@ -570,7 +570,7 @@ namespace Mobile_Socket.UretimGiris
                 "GROUP BY T.\"POID\",T.\"PrdoductType\"" +
                 " ";
 
-            DataTable tbl = cmd.TabloCek(queryText, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(queryText, Provider);
             if (tbl != null)
             {
                 for (var i = 0; i < tbl.Rows.Count; i++)
@@ -587,7 +587,7 @@ namespace Mobile_Socket.UretimGiris
                         else
                         {
                             var alts = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
-                            var altrow = cmd.Satir(alts, Provider);
+                            var altrow = sqlFirebirdDb.Satir(alts, Provider);
                             if (altrow != null)
                             {
                                 if (altrow["CuttingModel"] != null)
