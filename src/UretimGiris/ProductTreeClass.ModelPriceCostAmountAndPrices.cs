@@ -17,7 +17,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetCoastProductPriceCuttingModulProductTreeAmount(string Provider, string ModulOid, DateTime d1, string VariantOid = "")
         {
-            sqlFirebird gb = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double ItemCoastPrice = 0;
 
             // Each product's TOTAL is HOMEQUANTITY times BuyPrice times the rate for its buy
@@ -148,7 +148,7 @@ namespace Mobile_Socket.UretimGiris
             "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)" +
             " group by t.\"POID\" ,t.\"PrdoductType\"";
 
-            System.Data.DataTable dt = gb.TabloCek(ssSQL, Provider);
+            System.Data.DataTable dt = sqlFirebirdDb.TabloCek(ssSQL, Provider);
             if (dt != null)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -168,7 +168,7 @@ namespace Mobile_Socket.UretimGiris
                             // Only an active product can point to a sub-model. An inactive or
                             // unknown product adds nothing.
                             string ssSQL2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dt.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
-                            System.Data.DataRow dr2 = gb.Satir(ssSQL2, Provider);
+                            System.Data.DataRow dr2 = sqlFirebirdDb.Satir(ssSQL2, Provider);
                             if (dr2 != null)
                             {
 
@@ -207,7 +207,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetProductPurchasePrice(string Provider, string StokOid, DateTime valDate)
         {
-            sqlFirebird gb = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double DReturn = 0;
             try
             {
@@ -216,7 +216,7 @@ namespace Mobile_Socket.UretimGiris
                                    "   from \"InvoiceLine\" where \"GCRecord\" is null and \"FicheType\"=16 and \"Product\"='" + SqlEscape(StokOid)
                                      + "' and \"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by \"Date\" desc  ";
 
-                System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
+                System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
                 {
                     DReturn = Convert.ToDouble(dr["PRICE"]);
@@ -235,14 +235,14 @@ namespace Mobile_Socket.UretimGiris
         }
         public static double GetProductPurchaseAveragePrice(string Provider, string StokOid, DateTime valDate)
         {
-            sqlFirebird gb = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double DReturn = 0;
             try
             {
                 string ssSQL = "select AVG( ((COALESCE(iif(\"Quantity\" = 0, 1, \"Quantity\"), 1) / COALESCE(iif(\"BaseUnitQuantity\" = 0, 1, \"BaseUnitQuantity\"), 1)) * COALESCE(iif(\"Price\" = 0, 0, \"Price\"), 0)) * \"Rate\" ) as PRICE " +
                                    " from \"InvoiceLine\" where \"GCRecord\" is null and \"FicheType\"=16 and \"Product\"='" + SqlEscape(StokOid)
                                    + "' and \"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
-                System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
+                System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
                 {
                     DReturn = Convert.ToDouble(dr["PRICE"]);
@@ -266,7 +266,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetProductBiddingPrice(string Provider, string StokOid, DateTime valDate)
         {
-            sqlFirebird gb = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double DReturn = 0;
             try
             {
@@ -275,7 +275,7 @@ namespace Mobile_Socket.UretimGiris
                                     " from \"BiddingLine\" as bl left join \"Bidding\" as b on bl.\"Bidding\" = b.\"Oid\" where bl.\"GCRecord\" is null and b.\"BiddingStatus\"=2 and b.\"BiddingType\"= 0 " +
                                     " and bl.\"Product\"='" + SqlEscape(StokOid) + "' and b.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by b.\"Date\" desc";
 
-                System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
+                System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
                 {
                     DReturn = Convert.ToDouble(dr["PRICE"]) * GetDayCurrencyRate(Provider, dr["Currency"].ToString(), 0, valDate);
@@ -299,14 +299,14 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetProductPrice(string Provider, string StokOid, DateTime valDate)
         {
-            sqlFirebird gb = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double DReturn = 0;
             try
             {
                 string ssSQL = "SELECT \"BuyPrice\", \"BuyPriceCurrency\" FROM \"Product\"  " +
                                     " where \"GCRecord\" is null and \"Oid\"='" + SqlEscape(StokOid) + "'";
 
-                System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
+                System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
                 {
                     DReturn = Convert.ToDouble(dr["BuyPrice"]) * GetDayCurrencyRate(Provider, dr["BuyPriceCurrency"].ToString(), 0, valDate);
@@ -351,7 +351,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetProductPurchasePriceDiscount(string Provider, string StokOid, DateTime valDate)
         {
-            sqlFirebird gb = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double DReturn = 0;
             try
             {
@@ -360,7 +360,7 @@ namespace Mobile_Socket.UretimGiris
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif((bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100)) = 0, 0, (bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100))), 0)) * bl.\"Rate\" as PRICE " +
                        " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + SqlEscape(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by bl.\"Date\" desc";
 
-                System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
+                System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
                 {
                     DReturn = Convert.ToDouble(dr["PRICE"]);
@@ -383,14 +383,14 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetProductPurchaseAveragePriceDiscount(string Provider, string StokOid, DateTime valDate)
         {
-            sqlFirebird gb = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double DReturn = 0;
             try
             {
                 string ssSQL = "select ((COALESCE(AVG(((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif((bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100)) = 0, 0, (bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100))), 0)) * bl.\"Rate\"), 0))) as PRICE " +
                        " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + SqlEscape(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "'";
 
-                System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
+                System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
                 {
                     DReturn = Convert.ToDouble(dr["PRICE"]);
@@ -414,7 +414,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetProductBiddingPriceDiscount(string Provider, string StokOid, DateTime valDate)
         {
-            sqlFirebird gb = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             double DReturn = 0;
             try
             {
@@ -423,7 +423,7 @@ namespace Mobile_Socket.UretimGiris
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif(bl.\"Price\" = 0, 0, bl.\"Price\" - bl.\"Price\" * (COALESCE(bl.\"DisCount\",0) +COALESCE(c.\"Discount\",0)) / 100 ), 0)) * b.\"Rate\" as PRICE " +
                        " from \"BiddingLine\" as bl LEFT JOIN \"Bidding\" as b on bl.\"Bidding\" = b.\"Oid\" left join \"Customer\" as c on c.\"Oid\"=b.\"Customer\"  where bl.\"GCRecord\" is null and b.\"BiddingStatus\" = 2 and b.\"BiddingType\" = 0 and bl.\"Product\" = '" + SqlEscape(StokOid) + "' and b.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "'order by b.\"Date\" desc";
 
-                System.Data.DataRow dr = gb.Satir(ssSQL, Provider);
+                System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
                 {
                     DReturn = Convert.ToDouble(dr["PRICE"]) * GetDayCurrencyRate(Provider, dr["Currency"].ToString(), 0, valDate);
@@ -447,7 +447,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         private static void SetDayTableCurrencyLine(string Provider, DateTime valDate)
         {
-            sqlFirebird gb = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             GetDayTableCurrencyLine = new System.Data.DataTable();
             GetDayTableCurrencyLine.Columns.Add("Currency", typeof(string));
             GetDayTableCurrencyLine.Columns.Add("Rate", typeof(System.Double));
@@ -461,7 +461,7 @@ namespace Mobile_Socket.UretimGiris
                      "\t,\"CurrencyStatu\"\t" +
                      "FROM \"CurrencyLine\" where Extract(DAY FROM cast(\"Date\" as date)) = Extract(DAY FROM cast('" + valDate.ToString("yyyy-MM-dd") + "' as date)) and Extract(month FROM cast(\"Date\" as date)) = Extract(month FROM cast('" + valDate.ToString("yyyy-MM-dd") + "' as date)) and  Extract(year FROM cast(\"Date\" as date)) = Extract(year FROM cast('" + valDate.ToString("yyyy-MM-dd") + "' as date))";
 
-            System.Data.DataTable dt = gb.TabloCek(ssSQL, Provider);
+            System.Data.DataTable dt = sqlFirebirdDb.TabloCek(ssSQL, Provider);
             // Rates are stored as double, so the lookup in GetDayCurrencyRate needs no further
             // conversion of the stored value.
             for (int i = 0; i < dt.Rows.Count; i++)
