@@ -288,20 +288,20 @@ namespace Mobile_Socket.UretimGiris
                         {
                             // Only an active product's cutting model is followed. An inactive or
                             // missing product adds nothing for this component.
-                            var alts = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+ SqlEscape(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
-                            var altrow = sqlFirebirdDb.Satir(alts, Provider);
-                            if (altrow != null)
+                            var subModelQuery = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+ SqlEscape(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            var subModelRow = sqlFirebirdDb.Satir(subModelQuery, Provider);
+                            if (subModelRow != null)
                             {
                                 // The recursion has no depth limit or visited set. A model that
                                 // reaches itself through a type-2 component with no price never
                                 // returns.
-                                if (altrow["CuttingModel"] != null)
+                                if (subModelRow["CuttingModel"] != null)
                                 {
                                     // The sub-model's material is costed with the same date and
                                     // variant, and its Adamx cost is added once; both count per
                                     // base unit consumed.
-                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingCuttingModulProductTree(Provider,altrow["CuttingModel"].ToString(), d1, VariantOid);
-                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, altrow["CuttingModel"].ToString());
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingCuttingModulProductTree(Provider,subModelRow["CuttingModel"].ToString(), d1, VariantOid);
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, subModelRow["CuttingModel"].ToString());
                                 }
                             }
                         }
@@ -586,17 +586,17 @@ namespace Mobile_Socket.UretimGiris
                         }
                         else
                         {
-                            var alts = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
-                            var altrow = sqlFirebirdDb.Satir(alts, Provider);
-                            if (altrow != null)
+                            var subModelQuery = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            var subModelRow = sqlFirebirdDb.Satir(subModelQuery, Provider);
+                            if (subModelRow != null)
                             {
-                                if (altrow["CuttingModel"] != null)
+                                if (subModelRow["CuttingModel"] != null)
                                 {
                                     // Recursion keeps the discounted pricing and the caller's date
                                     // and variant. The sub-model's Adamx cost is added once; both
                                     // count per base unit consumed.
-                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingDiscountCuttingModulProductTree(Provider, altrow["CuttingModel"].ToString(), d1, VariantOid);
-                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, altrow["CuttingModel"].ToString());
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastBiddingDiscountCuttingModulProductTree(Provider, subModelRow["CuttingModel"].ToString(), d1, VariantOid);
+                                    TotalAmount += Convert.ToDouble(tbl.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, subModelRow["CuttingModel"].ToString());
                                 }
                             }
                         }
