@@ -10,8 +10,8 @@ namespace Mobile_Socket.UretimGiris
             sqlFirebird fb = new sqlFirebird();
             double dONGEN = 0;
 
-            PaketOids = EscapeSql(PaketOids);
-            VariantOid = EscapeSql(VariantOid);
+            PaketOids = SqlEscape(PaketOids);
+            VariantOid = SqlEscape(VariantOid);
 
             string sSQL = @" select COALESCE(sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate""),0) AS TOTAL from (" ;
 
@@ -283,8 +283,8 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
             sqlFirebird fb = new sqlFirebird();
             double dONGEN = 0;
 
-            PaketOids = EscapeSql(PaketOids);
-            VariantOid = EscapeSql(VariantOid);
+            PaketOids = SqlEscape(PaketOids);
+            VariantOid = SqlEscape(VariantOid);
 
             string sSQL = @" select COALESCE(sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate""),0) AS TOTAL from (";
 
