@@ -8,7 +8,6 @@ namespace Mobile_Socket.UretimGiris
         public static double GetCoastBiddingDiscountCuttingCuttingPackageProductTree(string Provider, string PaketOids, DateTime d1,string VariantOid="")
         {
             sqlFirebird fb = new sqlFirebird();
-            double dONGEN = 0;
 
             PaketOids = SqlEscape(PaketOids);
             VariantOid = SqlEscape(VariantOid);
@@ -273,15 +272,12 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
 
             System.Data.DataRow dr = fb.Satir(sSQL, Provider);
 
-            dONGEN = Convert.ToDouble(dr["TOTAL"]);
-
-            return dONGEN;
+            return Convert.ToDouble(dr["TOTAL"]);
         }
 
         public static double GetCoastPurchaseCuttingCuttingPackageProductTree(string Provider, string PaketOids, DateTime d1, string VariantOid = "")
         {
             sqlFirebird fb = new sqlFirebird();
-            double dONGEN = 0;
 
             PaketOids = SqlEscape(PaketOids);
             VariantOid = SqlEscape(VariantOid);
@@ -556,9 +552,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
 
             System.Data.DataRow dr = fb.Satir(sSQL, Provider);
 
-            dONGEN = Convert.ToDouble(dr["TOTAL"]);
-
-            return dONGEN;
+            return Convert.ToDouble(dr["TOTAL"]);
         }
 
     }
