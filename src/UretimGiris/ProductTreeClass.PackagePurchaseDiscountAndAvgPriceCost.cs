@@ -13,7 +13,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetCoastPurchaseDiscountCuttingCuttingPackageProductTree(string Provider, string PaketOids, DateTime d1, string VariantOid="")
         {
-            sqlFirebird s = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             // Quotes are doubled because PaketOids is placed inside single-quoted SQL literals in
             // every branch. This keeps the value inside the literal.
             PaketOids = PaketOids?.Replace("'", "''");
@@ -38,7 +38,7 @@ namespace Mobile_Socket.UretimGiris
             // culture. The MALZEMELER.Oid not-null filter drops rows produced by the outer joins
             // that have no product.
             query += "	and cp.\"CuttingPackage\" = '" + PaketOids + "' 	) as MALZEMELER LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" LEFT JOIN \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\" where MALZEMELER.\"Oid\" is not null ) as t left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\" left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp)";
-            var dr = s.Satir(query, Provider);
+            var dr = sqlFirebirdDb.Satir(query, Provider);
             // TOTAL is the single summed column of the one row returned.
             ToplamTutar = Convert.ToDouble(dr["TOTAL"]);
             return ToplamTutar;
@@ -50,7 +50,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetCoastAvgPriceCuttingCuttingPackageProductTree(string Provider, string PaketOids, DateTime d1, string VariantOid = "")
         {
-            sqlFirebird s = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             // Quotes are doubled because PaketOids is placed inside single-quoted SQL literals in
             // every branch.
             PaketOids = PaketOids?.Replace("'", "''");
@@ -83,7 +83,7 @@ namespace Mobile_Socket.UretimGiris
             // currency join. The unused placeholder columns keep the same shape as the discounted
             // query.
             query += "	and cp.\"CuttingPackage\" = '" + PaketOids + "' 	) as MALZEMELER LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" LEFT JOIN \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\" where MALZEMELER.\"Oid\" is not null ) as t  ";
-            var dr = s.Satir(query, Provider);
+            var dr = sqlFirebirdDb.Satir(query, Provider);
             // TOTAL is the single summed column of the one row returned.
             ToplamTutar = Convert.ToDouble(dr["TOTAL"]);
             return ToplamTutar;
