@@ -14,7 +14,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static DataTable GetCuttingCuttingPackageProductTree(string Provider, string PaketOids,string VariantOid="")
         {                                                                
-            sqlFirebird sf = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             // Single quotes are doubled so the value stays inside its SQL string literal. The same
             // escaped value is spliced into every branch of the union, so all branches filter on
             // one identical package Oid.
@@ -289,7 +289,7 @@ namespace Mobile_Socket.UretimGiris
                                                           "LEFT JOIN \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\" " +
                         "where MALZEMELER.\"Oid\" is not null ";
 
-           DataTable dt = sf.TabloCek(sorgu,Provider);
+           DataTable dt = sqlFirebirdDb.TabloCek(sorgu,Provider);
 // Rows for the same material can come from several branches or from several tree lines. They are
 // merged here on every descriptive column, so a material that differs in unit set or group
 // produces separate rows. Field<T> casts the values exactly and does not convert them. If the
@@ -366,7 +366,7 @@ var liste = dt.AsEnumerable()
         /// </summary>
         public static DataTable GetCuttingCuttingPiecesProductTree(string Provider, string ParcaOids, double unit = 0)
         {
-            sqlFirebird sf = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             // The quote doubling keeps the piece Oid inside its SQL literal, and both union
             // branches use it.
             ParcaOids = ParcaOids?.Replace("'", "''");
@@ -479,7 +479,7 @@ var liste = dt.AsEnumerable()
                     "group by MALZEMELER.\"Oid\", MALZEMELER.\"PrdoductType\", MALZEMELER.\"ProductGroup\" , MALZEMELER.\"ProductSubGroup\", MALZEMELER.\"Name\", pg.\"Oid\", pgs.\"Oid\",pg.\"Name\",pgs.\"Name\",pgs.\"WarehouseEntryWillBeConsumable\",pgs.\"ProcessTobeReserved\",pgs.\"ProcessNameTobeReserved\",pgs.\"ProcessConsumablesActive\" ,  MALZEMELER.\"UNITSET\",  MALZEMELER.\"UNITSETNAME\",  MALZEMELER.\"UNITSET2\",  MALZEMELER.\"UNITSETNAME2\" ";
             }
             // The result table is returned as the database produced it, with no further reshaping.
-            DataTable dt = sf.TabloCek(sorgu, Provider);
+            DataTable dt = sqlFirebirdDb.TabloCek(sorgu, Provider);
             return dt;
         }
         /// <summary>
@@ -489,7 +489,7 @@ var liste = dt.AsEnumerable()
         /// </summary>
         public static DataTable GetCuttingCuttingSeriProductTree(string Provider, string SeriOids)
         {
-            sqlFirebird sf = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             // The series Oid is escaped once and used in both branches.
             SeriOids = SeriOids?.Replace("'", "''");
             // In the direct-product branch, COALESCE makes a product with no linked piece count
@@ -523,7 +523,7 @@ var liste = dt.AsEnumerable()
                 " left join \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\"  " +
                 " left join \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\"  " +
                 " group by MALZEMELER.\"Oid\", MALZEMELER.\"ProductGroup\" , MALZEMELER.\"ProductSubGroup\",  MALZEMELER.\"Name\", pg.\"Oid\", pgs.\"Oid\",pg.\"Name\",pgs.\"Name\",MALZEMELER.\"UNITSET\",  MALZEMELER.\"UNITSETNAME\",  MALZEMELER.\"UNITSET2\",  MALZEMELER.\"UNITSETNAME2\" ";
-            DataTable dt = sf.TabloCek(sorgu, Provider);
+            DataTable dt = sqlFirebirdDb.TabloCek(sorgu, Provider);
             return dt;
         }
     }
