@@ -355,8 +355,8 @@ var liste = dt.AsEnumerable()
           .ToList();
             // The grouped list is anonymous, so it is turned back into a DataTable for the caller,
             // whose columns follow the property names above.
-            ClassConvertToDataTable Jsn = new ClassConvertToDataTable();
-            return Jsn.ConvertToDataTable(liste);
+            ClassConvertToDataTable converter = new ClassConvertToDataTable();
+            return converter.ConvertToDataTable(liste);
         }
         /// <summary>
         /// Builds the material list for one cutting piece, with the grouping and summing done in
