@@ -479,8 +479,7 @@ var liste = dt.AsEnumerable()
                     "group by MALZEMELER.\"Oid\", MALZEMELER.\"PrdoductType\", MALZEMELER.\"ProductGroup\" , MALZEMELER.\"ProductSubGroup\", MALZEMELER.\"Name\", pg.\"Oid\", pgs.\"Oid\",pg.\"Name\",pgs.\"Name\",pgs.\"WarehouseEntryWillBeConsumable\",pgs.\"ProcessTobeReserved\",pgs.\"ProcessNameTobeReserved\",pgs.\"ProcessConsumablesActive\" ,  MALZEMELER.\"UNITSET\",  MALZEMELER.\"UNITSETNAME\",  MALZEMELER.\"UNITSET2\",  MALZEMELER.\"UNITSETNAME2\" ";
             }
             // The result table is returned as the database produced it, with no further reshaping.
-            DataTable dt = sqlFirebirdDb.TabloCek(sorgu, Provider);
-            return dt;
+            return sqlFirebirdDb.TabloCek(sorgu, Provider);
         }
         /// <summary>
         /// Builds the material list for one cutting series. Unlike the package and piece queries,
@@ -523,8 +522,7 @@ var liste = dt.AsEnumerable()
                 " left join \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\"  " +
                 " left join \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\"  " +
                 " group by MALZEMELER.\"Oid\", MALZEMELER.\"ProductGroup\" , MALZEMELER.\"ProductSubGroup\",  MALZEMELER.\"Name\", pg.\"Oid\", pgs.\"Oid\",pg.\"Name\",pgs.\"Name\",MALZEMELER.\"UNITSET\",  MALZEMELER.\"UNITSETNAME\",  MALZEMELER.\"UNITSET2\",  MALZEMELER.\"UNITSETNAME2\" ";
-            DataTable dt = sqlFirebirdDb.TabloCek(sorgu, Provider);
-            return dt;
+            return sqlFirebirdDb.TabloCek(sorgu, Provider);
         }
     }
 }
