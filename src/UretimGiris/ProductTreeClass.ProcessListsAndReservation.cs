@@ -1,4 +1,3 @@
-using Mobile_Socket.UretimGiris;
 using System;
 using System.Collections.Generic;
 using System.Data;
