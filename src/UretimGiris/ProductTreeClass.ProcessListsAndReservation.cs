@@ -15,7 +15,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static DataTable GetCuttingCuttingPackageProsess(string Provider, string PaketOid)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string SQLStr = "";
 
 
@@ -125,7 +125,7 @@ namespace Mobile_Socket.UretimGiris
             dtABC.Columns.Add("CALISANSAYISI", typeof(double));
             dtABC.Columns.Add("MAKINAADET", typeof(double));
 
-            DataTable tbl = sql.TabloCek(SQLStr, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
                 // Any row whose values fail to convert is silently dropped, so the result can have
@@ -167,7 +167,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static DataTable GetCuttingCuttingModulProsess(string Provider, string ModulOids)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string SQLStr = "";
 
 
@@ -206,7 +206,7 @@ SELECT
             dtABC.Columns.Add("CALISANSAYISI", typeof(double));
             dtABC.Columns.Add("MAKINAADET", typeof(double));
 
-            DataTable tbl = sql.TabloCek(SQLStr, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
                 try
@@ -244,7 +244,7 @@ SELECT
         /// </summary>
         public static DataTable GetCuttingCuttingPiecesProsess(string Provider, string ParcaOids)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string SQLStr = "";
             SQLStr = @"SELECT 
  op.""Code"" as OPCODE, op.""Name"" AS OPNAME, p.""Code"" AS PCODE
@@ -276,7 +276,7 @@ GROUP BY p.""Oid"",p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""Nam
             dtABC.Columns.Add("CALISANSAYISI", typeof(double));
             dtABC.Columns.Add("MAKINAADET", typeof(double));
 
-            DataTable tbl = sql.TabloCek(SQLStr, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
                 try
@@ -313,7 +313,7 @@ GROUP BY p.""Oid"",p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""Nam
         /// </summary>
         public static DataTable GetCuttingCuttingSeriesProsess(string Provider, string SeriOids)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string SQLStr = "";
             SQLStr = @"SELECT 
  op.""Code"" as OPCODE, op.""Name"" AS OPNAME, p.""Code"" AS PCODE
@@ -344,7 +344,7 @@ GROUP BY  p.""Oid"", p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""N
             dtABC.Columns.Add("CALISANSAYISI", typeof(double));
             dtABC.Columns.Add("MAKINAADET", typeof(double));
 
-            DataTable tbl = sql.TabloCek(SQLStr, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             // There is no try/catch here, so a single bad value throws out of the method instead
             // of skipping the row.
             for (int i = 0; i < tbl.Rows.Count; i++)
@@ -378,7 +378,7 @@ GROUP BY  p.""Oid"", p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""N
         /// </summary>
         public static bool GetVariantBool(string Provider, string ProductOid)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             bool makine = false;
             string sqlVariantVariant_Product = @"select 
 Count(v.""Oid"") as TOTAL
@@ -388,7 +388,7 @@ inner join ""Variant""
  as v on v.""Oid""=vp.""Variant""
 where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", "''") + "' and v.\"IsActive\"=1";
 
-            DataRow row = sql.Satir(sqlVariantVariant_Product, Provider);
+            DataRow row = sqlFirebirdDb.Satir(sqlVariantVariant_Product, Provider);
             if (row != null)
             {
                 if (Convert.ToInt32(row["TOTAL"]) > 0)
@@ -553,14 +553,14 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
         /// </summary>
         public static void SetWorkRezerveProcess(string Provider, string Oid, double Quantity)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string sqlstrr = @"SELECT FIRST 1
 wo.""PlaningForm"",p.""Oid"",p.""CuttingPieces"",p.""CuttingPackage"",p.""CuttingModel"",wod.""Process""
 FROM ""WorkOrderDetail"" as wod
   inner join ""WorkOrder"" as wo on wo.""Oid""=wod.""WorkOrder""
  inner join ""Product"" as p on p.""Oid""=wo.""Product""
 where wod.""GCRecord"" is null and wod.""Oid""='" + (Oid ?? "").Replace("'", "''") + @"'";
-            DataRow row = sql.Satir(sqlstrr, Provider);
+            DataRow row = sqlFirebirdDb.Satir(sqlstrr, Provider);
             if (row != null)
             {
                 if (row["Process"].ToString() != "")
