@@ -379,7 +379,7 @@ GROUP BY  p.""Oid"", p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""N
         public static bool GetVariantBool(string Provider, string ProductOid)
         {
             sqlFirebird sqlFirebirdDb = new sqlFirebird();
-            bool makine = false;
+            bool hasVariant = false;
             string sqlVariantVariant_Product = @"select 
 Count(v.""Oid"") as TOTAL
 from ""Product"" as p
@@ -393,10 +393,10 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
             {
                 if (Convert.ToInt32(row["TOTAL"]) > 0)
                 {
-                    makine = true;
+                    hasVariant = true;
                 }
             }
-            return makine;
+            return hasVariant;
         }
 
         /// <summary>
