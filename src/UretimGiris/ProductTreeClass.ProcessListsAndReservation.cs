@@ -492,12 +492,12 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
                             {
                                 Quantitys = Quantity;
                             }
-                            productLineAdd.Quantity = Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
+                            productLineAdd.Quantity = Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
                             // When both units are the same, the base quantity equals the line
                             // quantity, so no conversion is needed.
                             if (productLineAdd.UnitSet == productLineAdd.UnitSet2)
                             {
-                                productLineAdd.BaseUnitQuantity = Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
+                                productLineAdd.BaseUnitQuantity = Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
                             }
                             else
                             {
@@ -512,7 +512,7 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
                                             // QUANTITY 2 and 4 floors give 5. Any conversion
                                             // failure is swallowed and BaseUnitQuantity keeps its
                                             // earlier value.
-                                            productLineAdd.BaseUnitQuantity = (Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"])) / ((Convert.ToDouble(rowproduct["NumberOfFloors"]) == 0) ? 1 : Convert.ToDouble(rowproduct["NumberOfFloors"]));
+                                            productLineAdd.BaseUnitQuantity = (Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"])) / ((Convert.ToDouble(rowproduct["NumberOfFloors"]) == 0) ? 1 : Convert.ToDouble(rowproduct["NumberOfFloors"]));
                                         }
                                         catch (Exception)
                                         {
@@ -520,12 +520,12 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
                                     }
                                     else
                                     {
-                                        productLineAdd.BaseUnitQuantity = Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
+                                        productLineAdd.BaseUnitQuantity = Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
                                     }
                                 }
                                 else
                                 {
-                                    productLineAdd.BaseUnitQuantity = Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
+                                    productLineAdd.BaseUnitQuantity = Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
                                 }
                             }
                             // Marks the line direction for the stock document.
