@@ -681,13 +681,12 @@ namespace Mobile_Socket.UretimGiris
                 }
                 // The total is computed over the converted rows only, not over the raw query
                 // result.
-                DataTable dtSum = dt;
                 string sToplam = "0";
                 try
                 {
                     // With no converted rows, the sum is 0. If summing fails, sToplam stays "0"
                     // and the method returns 0.
-                    sToplam = dtSum.AsEnumerable().Sum(x => x.Field<double>("ADAMDAKIKA")).ToString();
+                    sToplam = dt.AsEnumerable().Sum(x => x.Field<double>("ADAMDAKIKA")).ToString();
                 }
                 catch (Exception) { }
                 // The sum goes through a string and back to a double. Both steps use the current
