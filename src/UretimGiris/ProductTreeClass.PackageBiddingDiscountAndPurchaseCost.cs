@@ -8,10 +8,9 @@ namespace Mobile_Socket.UretimGiris
         public static double GetCoastBiddingDiscountCuttingCuttingPackageProductTree(string Provider, string PaketOids, DateTime d1,string VariantOid="")
         {
             sqlFirebird fb = new sqlFirebird();
-            double dONGEN = 0;
 
-            PaketOids = EscapeSql(PaketOids);
-            VariantOid = EscapeSql(VariantOid);
+            PaketOids = SqlEscape(PaketOids);
+            VariantOid = SqlEscape(VariantOid);
 
             string sSQL = @" select COALESCE(sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate""),0) AS TOTAL from (" ;
 
@@ -273,18 +272,15 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
 
             System.Data.DataRow dr = fb.Satir(sSQL, Provider);
 
-            dONGEN = Convert.ToDouble(dr["TOTAL"]);
-
-            return dONGEN;
+            return Convert.ToDouble(dr["TOTAL"]);
         }
 
         public static double GetCoastPurchaseCuttingCuttingPackageProductTree(string Provider, string PaketOids, DateTime d1, string VariantOid = "")
         {
             sqlFirebird fb = new sqlFirebird();
-            double dONGEN = 0;
 
-            PaketOids = EscapeSql(PaketOids);
-            VariantOid = EscapeSql(VariantOid);
+            PaketOids = SqlEscape(PaketOids);
+            VariantOid = SqlEscape(VariantOid);
 
             string sSQL = @" select COALESCE(sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate""),0) AS TOTAL from (";
 
@@ -556,9 +552,7 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
 
             System.Data.DataRow dr = fb.Satir(sSQL, Provider);
 
-            dONGEN = Convert.ToDouble(dr["TOTAL"]);
-
-            return dONGEN;
+            return Convert.ToDouble(dr["TOTAL"]);
         }
 
     }

@@ -1,4 +1,3 @@
-using Mobile_Socket.UretimGiris;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -16,7 +15,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static DataTable GetCuttingCuttingPackageProsess(string Provider, string PaketOid)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string SQLStr = "";
 
 
@@ -126,7 +125,7 @@ namespace Mobile_Socket.UretimGiris
             dtABC.Columns.Add("CALISANSAYISI", typeof(double));
             dtABC.Columns.Add("MAKINAADET", typeof(double));
 
-            DataTable tbl = sql.TabloCek(SQLStr, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
                 // Any row whose values fail to convert is silently dropped, so the result can have
@@ -168,7 +167,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static DataTable GetCuttingCuttingModulProsess(string Provider, string ModulOids)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string SQLStr = "";
 
 
@@ -207,7 +206,7 @@ SELECT
             dtABC.Columns.Add("CALISANSAYISI", typeof(double));
             dtABC.Columns.Add("MAKINAADET", typeof(double));
 
-            DataTable tbl = sql.TabloCek(SQLStr, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
                 try
@@ -245,7 +244,7 @@ SELECT
         /// </summary>
         public static DataTable GetCuttingCuttingPiecesProsess(string Provider, string ParcaOids)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string SQLStr = "";
             SQLStr = @"SELECT 
  op.""Code"" as OPCODE, op.""Name"" AS OPNAME, p.""Code"" AS PCODE
@@ -277,7 +276,7 @@ GROUP BY p.""Oid"",p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""Nam
             dtABC.Columns.Add("CALISANSAYISI", typeof(double));
             dtABC.Columns.Add("MAKINAADET", typeof(double));
 
-            DataTable tbl = sql.TabloCek(SQLStr, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
                 try
@@ -314,7 +313,7 @@ GROUP BY p.""Oid"",p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""Nam
         /// </summary>
         public static DataTable GetCuttingCuttingSeriesProsess(string Provider, string SeriOids)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string SQLStr = "";
             SQLStr = @"SELECT 
  op.""Code"" as OPCODE, op.""Name"" AS OPNAME, p.""Code"" AS PCODE
@@ -345,7 +344,7 @@ GROUP BY  p.""Oid"", p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""N
             dtABC.Columns.Add("CALISANSAYISI", typeof(double));
             dtABC.Columns.Add("MAKINAADET", typeof(double));
 
-            DataTable tbl = sql.TabloCek(SQLStr, Provider);
+            DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             // There is no try/catch here, so a single bad value throws out of the method instead
             // of skipping the row.
             for (int i = 0; i < tbl.Rows.Count; i++)
@@ -379,8 +378,8 @@ GROUP BY  p.""Oid"", p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""N
         /// </summary>
         public static bool GetVariantBool(string Provider, string ProductOid)
         {
-            sqlFirebird sql = new sqlFirebird();
-            bool makine = false;
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
+            bool hasVariant = false;
             string sqlVariantVariant_Product = @"select 
 Count(v.""Oid"") as TOTAL
 from ""Product"" as p
@@ -389,15 +388,15 @@ inner join ""Variant""
  as v on v.""Oid""=vp.""Variant""
 where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", "''") + "' and v.\"IsActive\"=1";
 
-            DataRow row = sql.Satir(sqlVariantVariant_Product, Provider);
+            DataRow row = sqlFirebirdDb.Satir(sqlVariantVariant_Product, Provider);
             if (row != null)
             {
                 if (Convert.ToInt32(row["TOTAL"]) > 0)
                 {
-                    makine = true;
+                    hasVariant = true;
                 }
             }
-            return makine;
+            return hasVariant;
         }
 
         /// <summary>
@@ -493,12 +492,12 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
                             {
                                 Quantitys = Quantity;
                             }
-                            productLineAdd.Quantity = Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
+                            productLineAdd.Quantity = Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
                             // When both units are the same, the base quantity equals the line
                             // quantity, so no conversion is needed.
                             if (productLineAdd.UnitSet == productLineAdd.UnitSet2)
                             {
-                                productLineAdd.BaseUnitQuantity = Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
+                                productLineAdd.BaseUnitQuantity = Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
                             }
                             else
                             {
@@ -513,7 +512,7 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
                                             // QUANTITY 2 and 4 floors give 5. Any conversion
                                             // failure is swallowed and BaseUnitQuantity keeps its
                                             // earlier value.
-                                            productLineAdd.BaseUnitQuantity = (Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"])) / ((Convert.ToDouble(rowproduct["NumberOfFloors"]) == 0) ? 1 : Convert.ToDouble(rowproduct["NumberOfFloors"]));
+                                            productLineAdd.BaseUnitQuantity = (Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"])) / ((Convert.ToDouble(rowproduct["NumberOfFloors"]) == 0) ? 1 : Convert.ToDouble(rowproduct["NumberOfFloors"]));
                                         }
                                         catch (Exception)
                                         {
@@ -521,12 +520,12 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
                                     }
                                     else
                                     {
-                                        productLineAdd.BaseUnitQuantity = Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
+                                        productLineAdd.BaseUnitQuantity = Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
                                     }
                                 }
                                 else
                                 {
-                                    productLineAdd.BaseUnitQuantity = Convert.ToDouble(Quantitys) * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
+                                    productLineAdd.BaseUnitQuantity = Quantitys * Convert.ToDouble(product.Rows[i]["QUANTITY"]);
                                 }
                             }
                             // Marks the line direction for the stock document.
@@ -554,14 +553,14 @@ where v.""GCRecord"" is null and p.""Oid""='" + (ProductOid ?? "").Replace("'", 
         /// </summary>
         public static void SetWorkRezerveProcess(string Provider, string Oid, double Quantity)
         {
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             string sqlstrr = @"SELECT FIRST 1
 wo.""PlaningForm"",p.""Oid"",p.""CuttingPieces"",p.""CuttingPackage"",p.""CuttingModel"",wod.""Process""
 FROM ""WorkOrderDetail"" as wod
   inner join ""WorkOrder"" as wo on wo.""Oid""=wod.""WorkOrder""
  inner join ""Product"" as p on p.""Oid""=wo.""Product""
 where wod.""GCRecord"" is null and wod.""Oid""='" + (Oid ?? "").Replace("'", "''") + @"'";
-            DataRow row = sql.Satir(sqlstrr, Provider);
+            DataRow row = sqlFirebirdDb.Satir(sqlstrr, Provider);
             if (row != null)
             {
                 if (row["Process"].ToString() != "")
