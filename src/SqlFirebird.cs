@@ -62,8 +62,7 @@ namespace Mobile_Socket
         {
             try
             {
-                DataRow dr = TabloCek(sql, provider).Rows[0];
-                return dr;
+                return TabloCek(sql, provider).Rows[0];
             }
             catch (IndexOutOfRangeException)
             {
