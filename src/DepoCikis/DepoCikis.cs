@@ -31,7 +31,7 @@ namespace Mobile_Socket.DepoCikis
 
                 if (row != null)
                 {
-                    if (Convert.ToDouble(row["BALANCE"]) >= Convert.ToDouble(Quantity))
+                    if (Convert.ToDouble(row["BALANCE"]) >= Quantity)
                     {
                         DataRow productRemaining = sqlFirebirdDb.Satir("select  coalesce(sum(lfd.\"Quantity\"),0) as MIKTAR from \"LoadingFormProduct\" as lfd " +
                                     " left join \"LoadingForm\" as lf on lf.\"Oid\" = lfd.\"LoadingForm\" where lfd.\"GCRecord\" is null  " +
@@ -69,7 +69,7 @@ namespace Mobile_Socket.DepoCikis
                                         loadingFormDetailOid = dtControlPackTable.Rows[sayac]["YUKLEMEEMRIDETAYOID"].ToString();
                                         variantOid = dtControlPackTable.Rows[sayac]["VARIANTOID"].ToString();
 
-                                        loadingQuantity = loadingQuantity + Convert.ToDouble(Quantity);
+                                        loadingQuantity = loadingQuantity + Quantity;
                                         string updLoadingFormPackQry = "update \"LoadingFormPack\" set \"YUKLENENMIKTAR\"=" + loadingQuantity.ToString().Replace(',', '.') + " where \"Oid\"='" + dtControlPackTable.Rows[sayac]["Oid"].ToString() + "'";
                                         sqlFirebirdDb.Isle(updLoadingFormPackQry, GelenConnectionString);
                                         break;
@@ -89,7 +89,7 @@ namespace Mobile_Socket.DepoCikis
 
                                     string Command = "insert into \"LoadingFormProduct\" (\"Oid\",\"LoadingForm\",\"Date\",\"Barcode\",\"Product\",\"Quantity\",\"LoadingFormDetail\", \"Variant\" ";
 
-                                    Command = Command + ") values ('" + oid + "','" + PartiNo + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + barcode + "','" + row["Product"].ToString() + "'," + Convert.ToDouble(Quantity).ToString().Replace(',', '.') + ",'" + loadingFormDetailOid + "'," + variantParameter;
+                                    Command = Command + ") values ('" + oid + "','" + PartiNo + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + barcode + "','" + row["Product"].ToString() + "'," + Quantity.ToString().Replace(',', '.') + ",'" + loadingFormDetailOid + "'," + variantParameter;
 
                                     Command = Command + ")";
                                     sqlFirebirdDb.Isle(Command, GelenConnectionString);
