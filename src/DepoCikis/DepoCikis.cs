@@ -40,12 +40,10 @@ namespace Mobile_Socket.DepoCikis
 
                         //Stoktaki miktar 
                         double balance = Convert.ToDouble(row["BALANCE"]);
-                        double q = Convert.ToDouble(inventory);
-                        double prb = Convert.ToDouble(Quantity);
-                        double save = balance - q;
+                        double save = balance - inventory;
 
                         //miktari gir 
-                        if ((save - prb) >= 0)
+                        if ((save - Quantity) >= 0)
                         {
 
 
