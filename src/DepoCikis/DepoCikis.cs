@@ -33,17 +33,17 @@ namespace Mobile_Socket.DepoCikis
                 {
                     if (Convert.ToDouble(row["BALANCE"]) >= Quantity)
                     {
-                        DataRow productRemaining = sqlFirebirdDb.Satir("select  coalesce(sum(lfd.\"Quantity\"),0) as MIKTAR from \"LoadingFormProduct\" as lfd " +
+                        DataRow reservedRow = sqlFirebirdDb.Satir("select  coalesce(sum(lfd.\"Quantity\"),0) as MIKTAR from \"LoadingFormProduct\" as lfd " +
                                     " left join \"LoadingForm\" as lf on lf.\"Oid\" = lfd.\"LoadingForm\" where lfd.\"GCRecord\" is null  " +
                                     " and lf.\"LoadingFormStatus\" in (0, 1,2) and UPPER(lfd.\"Barcode\") = '" + barcode + "' ", GelenConnectionString);
-                        double inventory = productRemaining != null ? (Convert.ToDouble(productRemaining["MIKTAR"])) : 0;
+                        double reservedQuantity = reservedRow != null ? (Convert.ToDouble(reservedRow["MIKTAR"])) : 0;
 
                         //Stoktaki miktar 
                         double balance = Convert.ToDouble(row["BALANCE"]);
-                        double save = balance - inventory;
+                        double freeQuantity = balance - reservedQuantity;
 
                         //miktari gir 
-                        if ((save - Quantity) >= 0)
+                        if ((freeQuantity - Quantity) >= 0)
                         {
 
 
