@@ -125,16 +125,16 @@ namespace Mobile_Socket.DepoCikis
 
         }
 
-        private string GetBarcode(string ver)
+        private string GetBarcode(string label)
         {
-            string f = ver;
-            string[] str = f.Split('-');
-            if (str.Count() == 3)
+            string barcode = label;
+            string[] parts = barcode.Split('-');
+            if (parts.Count() == 3)
             {
-                f = str[0].ToString();
+                barcode = parts[0];
             }
 
-            return f;
+            return barcode;
         }
 
         private void PackTableControl(string GelenConnectionString, string PartiNo)
