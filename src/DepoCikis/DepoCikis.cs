@@ -140,8 +140,8 @@ namespace Mobile_Socket.DepoCikis
         private void PackTableControl(string GelenConnectionString, string PartiNo)
         {
             string getPartCount = "select Count(\"Oid\") as TOPLAM from \"LoadingFormPack\" where \"GCRecord\" is null and \"YUKLEMEEMRIOID\"='" + PartiNo + "'";
-            DataRow rows = sqlFirebirdDb.Satir(getPartCount, GelenConnectionString);
-            if (Convert.ToInt32(rows["TOPLAM"].ToString()) < 1)
+            DataRow countRow = sqlFirebirdDb.Satir(getPartCount, GelenConnectionString);
+            if (Convert.ToInt32(countRow["TOPLAM"].ToString()) < 1)
             {
                 SetPackSave(GelenConnectionString, PartiNo);
             }
