@@ -170,7 +170,7 @@ namespace Mobile_Socket.DepoCikis
 
         private bool GetVariantBool(string Provider, string ProductOid)
         {
-            bool isBool = false;
+            bool hasVariant = false;
 
             string getVariantCount = "select Count(v.\"Oid\") as TOTAL from \"Product\" as p " +
                  " inner join \"VariantVariant_ProductProduct\" as vp   on vp.\"Product\"=p.\"Oid\"  " +
@@ -181,11 +181,11 @@ namespace Mobile_Socket.DepoCikis
             {
                 if (Convert.ToInt32(variantRow["TOTAL"]) > 0)
                 {
-                    isBool = true;
+                    hasVariant = true;
                 }
             }
 
-            return isBool;
+            return hasVariant;
         }
         private void SetPackSave(string GelenConnectionString, string PartiNo)
         {
