@@ -50,7 +50,6 @@ namespace Mobile_Socket.DepoCikis
                             string oid = Guid.NewGuid().ToString();
                             string loadingFormDetailOid = "";
                             string variantOid = "";
-                            string productOid = "";
 
 
                             string controlPackTable = "select * from \"LoadingFormPack\" where \"YUKLEMEEMRIOID\"='" + PartiNo + "'  and \"GCRecord\" is null";
