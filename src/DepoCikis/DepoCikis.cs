@@ -196,7 +196,6 @@ namespace Mobile_Socket.DepoCikis
             for (int sayac = 0; sayac < serviceTable.Rows.Count; sayac++)
             {
                 DataRow newRow = SanalPaketTable.NewRow();
-                string PartiNoSet = PartiNo;
                 string loadingFormDetailOid = serviceTable.Rows[sayac]["OID"].ToString();
                 string CuttingModel = serviceTable.Rows[sayac]["MODUL"].ToString();
 
@@ -221,7 +220,7 @@ namespace Mobile_Socket.DepoCikis
                                 continue;
                             }
                             newRow["OID"] = "";
-                            newRow["YUKLEMEEMRIOID"] = PartiNoSet;
+                            newRow["YUKLEMEEMRIOID"] = PartiNo;
                             newRow["YUKLEMEEMRIDETAYOID"] = loadingFormDetailOid;
                             newRow["BARKOD"] = "";
                             newRow["URUNOID"] = productPackageRow["Oid"];
@@ -258,7 +257,7 @@ namespace Mobile_Socket.DepoCikis
                     else
                     {
                         newRow["OID"] = "";
-                        newRow["YUKLEMEEMRIOID"] = PartiNoSet;
+                        newRow["YUKLEMEEMRIOID"] = PartiNo;
                         newRow["YUKLEMEEMRIDETAYOID"] = loadingFormDetailOid;
                         newRow["BARKOD"] = "";
                         newRow["URUNOID"] = productOid;
@@ -286,7 +285,7 @@ namespace Mobile_Socket.DepoCikis
                 {
 
                     newRow["OID"] = "";
-                    newRow["YUKLEMEEMRIOID"] = PartiNoSet;
+                    newRow["YUKLEMEEMRIOID"] = PartiNo;
                     newRow["YUKLEMEEMRIDETAYOID"] = loadingFormDetailOid;
                     newRow["BARKOD"] = "";
                     newRow["URUNOID"] = productOid;
