@@ -31,28 +31,25 @@ namespace Mobile_Socket.DepoCikis
 
                 if (row != null)
                 {
-                    if (Convert.ToDouble(row["BALANCE"]) >= Convert.ToDouble(Quantity))
+                    if (Convert.ToDouble(row["BALANCE"]) >= Quantity)
                     {
-                        DataRow productRemaining = sqlFirebirdDb.Satir("select  coalesce(sum(lfd.\"Quantity\"),0) as MIKTAR from \"LoadingFormProduct\" as lfd " +
+                        DataRow reservedRow = sqlFirebirdDb.Satir("select  coalesce(sum(lfd.\"Quantity\"),0) as MIKTAR from \"LoadingFormProduct\" as lfd " +
                                     " left join \"LoadingForm\" as lf on lf.\"Oid\" = lfd.\"LoadingForm\" where lfd.\"GCRecord\" is null  " +
                                     " and lf.\"LoadingFormStatus\" in (0, 1,2) and UPPER(lfd.\"Barcode\") = '" + barcode + "' ", GelenConnectionString);
-                        double inventory = productRemaining != null ? (Convert.ToDouble(productRemaining["MIKTAR"])) : 0;
+                        double reservedQuantity = reservedRow != null ? (Convert.ToDouble(reservedRow["MIKTAR"])) : 0;
 
                         //Stoktaki miktar 
                         double balance = Convert.ToDouble(row["BALANCE"]);
-                        double q = Convert.ToDouble(inventory);
-                        double prb = Convert.ToDouble(Quantity);
-                        double save = balance - q;
+                        double freeQuantity = balance - reservedQuantity;
 
                         //miktari gir 
-                        if ((save - prb) >= 0)
+                        if ((freeQuantity - Quantity) >= 0)
                         {
 
 
                             string oid = Guid.NewGuid().ToString();
                             string loadingFormDetailOid = "";
                             string variantOid = "";
-                            string productOid = "";
 
 
                             string controlPackTable = "select * from \"LoadingFormPack\" where \"YUKLEMEEMRIOID\"='" + PartiNo + "'  and \"GCRecord\" is null";
@@ -69,7 +66,7 @@ namespace Mobile_Socket.DepoCikis
                                         loadingFormDetailOid = dtControlPackTable.Rows[sayac]["YUKLEMEEMRIDETAYOID"].ToString();
                                         variantOid = dtControlPackTable.Rows[sayac]["VARIANTOID"].ToString();
 
-                                        loadingQuantity = loadingQuantity + Convert.ToDouble(Quantity);
+                                        loadingQuantity = loadingQuantity + Quantity;
                                         string updLoadingFormPackQry = "update \"LoadingFormPack\" set \"YUKLENENMIKTAR\"=" + loadingQuantity.ToString().Replace(',', '.') + " where \"Oid\"='" + dtControlPackTable.Rows[sayac]["Oid"].ToString() + "'";
                                         sqlFirebirdDb.Isle(updLoadingFormPackQry, GelenConnectionString);
                                         break;
@@ -89,7 +86,7 @@ namespace Mobile_Socket.DepoCikis
 
                                     string Command = "insert into \"LoadingFormProduct\" (\"Oid\",\"LoadingForm\",\"Date\",\"Barcode\",\"Product\",\"Quantity\",\"LoadingFormDetail\", \"Variant\" ";
 
-                                    Command = Command + ") values ('" + oid + "','" + PartiNo + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + barcode + "','" + row["Product"].ToString() + "'," + Convert.ToDouble(Quantity).ToString().Replace(',', '.') + ",'" + loadingFormDetailOid + "'," + variantParameter;
+                                    Command = Command + ") values ('" + oid + "','" + PartiNo + "','" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + barcode + "','" + row["Product"].ToString() + "'," + Quantity.ToString().Replace(',', '.') + ",'" + loadingFormDetailOid + "'," + variantParameter;
 
                                     Command = Command + ")";
                                     sqlFirebirdDb.Isle(Command, GelenConnectionString);
@@ -127,23 +124,23 @@ namespace Mobile_Socket.DepoCikis
 
         }
 
-        private string GetBarcode(string ver)
+        private string GetBarcode(string label)
         {
-            string f = ver;
-            string[] str = f.Split('-');
-            if (str.Count() == 3)
+            string barcode = label;
+            string[] parts = barcode.Split('-');
+            if (parts.Count() == 3)
             {
-                f = str[0].ToString();
+                barcode = parts[0];
             }
 
-            return f;
+            return barcode;
         }
 
         private void PackTableControl(string GelenConnectionString, string PartiNo)
         {
             string getPartCount = "select Count(\"Oid\") as TOPLAM from \"LoadingFormPack\" where \"GCRecord\" is null and \"YUKLEMEEMRIOID\"='" + PartiNo + "'";
-            DataRow rows = sqlFirebirdDb.Satir(getPartCount, GelenConnectionString);
-            if (Convert.ToInt32(rows["TOPLAM"].ToString()) < 1)
+            DataRow countRow = sqlFirebirdDb.Satir(getPartCount, GelenConnectionString);
+            if (Convert.ToInt32(countRow["TOPLAM"].ToString()) < 1)
             {
                 SetPackSave(GelenConnectionString, PartiNo);
             }
@@ -172,7 +169,7 @@ namespace Mobile_Socket.DepoCikis
 
         private bool GetVariantBool(string Provider, string ProductOid)
         {
-            bool isBool = false;
+            bool hasVariant = false;
 
             string getVariantCount = "select Count(v.\"Oid\") as TOTAL from \"Product\" as p " +
                  " inner join \"VariantVariant_ProductProduct\" as vp   on vp.\"Product\"=p.\"Oid\"  " +
@@ -183,11 +180,11 @@ namespace Mobile_Socket.DepoCikis
             {
                 if (Convert.ToInt32(variantRow["TOTAL"]) > 0)
                 {
-                    isBool = true;
+                    hasVariant = true;
                 }
             }
 
-            return isBool;
+            return hasVariant;
         }
         private void SetPackSave(string GelenConnectionString, string PartiNo)
         {
@@ -199,7 +196,6 @@ namespace Mobile_Socket.DepoCikis
             for (int sayac = 0; sayac < serviceTable.Rows.Count; sayac++)
             {
                 DataRow newRow = SanalPaketTable.NewRow();
-                string PartiNoSet = PartiNo;
                 string loadingFormDetailOid = serviceTable.Rows[sayac]["OID"].ToString();
                 string CuttingModel = serviceTable.Rows[sayac]["MODUL"].ToString();
 
@@ -224,7 +220,7 @@ namespace Mobile_Socket.DepoCikis
                                 continue;
                             }
                             newRow["OID"] = "";
-                            newRow["YUKLEMEEMRIOID"] = PartiNoSet;
+                            newRow["YUKLEMEEMRIOID"] = PartiNo;
                             newRow["YUKLEMEEMRIDETAYOID"] = loadingFormDetailOid;
                             newRow["BARKOD"] = "";
                             newRow["URUNOID"] = productPackageRow["Oid"];
@@ -261,7 +257,7 @@ namespace Mobile_Socket.DepoCikis
                     else
                     {
                         newRow["OID"] = "";
-                        newRow["YUKLEMEEMRIOID"] = PartiNoSet;
+                        newRow["YUKLEMEEMRIOID"] = PartiNo;
                         newRow["YUKLEMEEMRIDETAYOID"] = loadingFormDetailOid;
                         newRow["BARKOD"] = "";
                         newRow["URUNOID"] = productOid;
@@ -289,7 +285,7 @@ namespace Mobile_Socket.DepoCikis
                 {
 
                     newRow["OID"] = "";
-                    newRow["YUKLEMEEMRIOID"] = PartiNoSet;
+                    newRow["YUKLEMEEMRIOID"] = PartiNo;
                     newRow["YUKLEMEEMRIDETAYOID"] = loadingFormDetailOid;
                     newRow["BARKOD"] = "";
                     newRow["URUNOID"] = productOid;
