@@ -611,7 +611,7 @@ namespace Mobile_Socket.UretimGiris
                     if (LineWorkData["CuttingPackage"].ToString() != "")
                     {
                         // Kedim Paketi seçilirse
-                        BomDt = ProductTreeClass.GetCuttingCuttingPackageProductTree(GelenConnectionString, LineWorkData["CuttingPackage"].ToString().ToString(), "");
+                        BomDt = ProductTreeClass.GetCuttingCuttingPackageProductTree(GelenConnectionString, LineWorkData["CuttingPackage"].ToString(), "");
 
 
                     }
@@ -906,12 +906,12 @@ namespace Mobile_Socket.UretimGiris
             for (int i = 0; i < dataTable.Rows.Count; i++)
             {
                 // Unlike the thread above, this minimum is not limited to WorkOrderWokType 1.
-                string producedQuery = "select coalesce(MIN(\"QuantityProduced\"), 0) AS TOPLAM from \"WorkOrder\" where \"GCRecord\" is null  and  \"PlaningFormProduct\" = '" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                string producedQuery = "select coalesce(MIN(\"QuantityProduced\"), 0) AS TOPLAM from \"WorkOrder\" where \"GCRecord\" is null  and  \"PlaningFormProduct\" = '" + dataTable.Rows[i]["Oid"].ToString() + "'";
                 DataRow topQuantitygc = sqlFirebirdDb.Satir(producedQuery, GelenConnectionString);
                 if (topQuantitygc != null)
                 {
 
-                    string producedUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(topQuantitygc["TOPLAM"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                    string producedUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(topQuantitygc["TOPLAM"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                     sqlFirebirdDb.Isle(producedUpdate, GelenConnectionString);
                     if (dataTable.Rows[i]["CuttingModel"].ToString() != "")
                     {
@@ -927,9 +927,9 @@ namespace Mobile_Socket.UretimGiris
                             // finishes at the smallest total. For example, panel A 20 / 2 = 10 and
                             // panel B 15 / 3 = 5 give 5. A component with nothing booked
                             // contributes 0 and holds FinishQuantity at 0.
-                            string totalQuery = "select coalesce(MIN(\"TOTAL\"), 0) AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\")  / sum(cp.\"PackageQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\" where px.\"CuttingPackage\" in (          select \"Oid\"          from \"CuttingPackage\"         where \"CuttingModel\" = '" + dataTable.Rows[i]["CuttingModel"].ToString().ToString() + "'        )      and cp.\"GCRecord\" is null group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
+                            string totalQuery = "select coalesce(MIN(\"TOTAL\"), 0) AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\")  / sum(cp.\"PackageQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\" where px.\"CuttingPackage\" in (          select \"Oid\"          from \"CuttingPackage\"         where \"CuttingModel\" = '" + dataTable.Rows[i]["CuttingModel"].ToString() + "'        )      and cp.\"GCRecord\" is null group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
                             DataRow totalRow = sqlFirebirdDb.Satir(totalQuery, GelenConnectionString);
-                            string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                            string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                             sqlFirebirdDb.Isle(totalUpdate, GelenConnectionString);
                         }
                         else
@@ -937,9 +937,9 @@ namespace Mobile_Socket.UretimGiris
 
                             // Without packages, the raw summed base quantity per component of the
                             // model is used, and the minimum again wins.
-                            string totalQuery = "select MIN(\"TOTAL\") AS TOTAL from(     select px.\"Oid\"         , px.\"Code\"         , px.\"Name\"         , coalesce((                 SELECT sum(pl.\"BaseUnitQuantity\") as TOTAL                 FROM \"ProductLine\" as pl                 LEFT JOIN \"ProductDocument\" as pd on pd.\"Oid\" = pl.\"ProductDocument\"                 LEFT JOIN \"WorkOrder\" as wo on wo.\"Oid\" = pd.\"WorkOrder\"                  LEFT JOIN \"Product\" as p on p.\"Oid\" = pl.\"Product\"                 LEFT JOIN \"PlaningFormProduct\" as pfp on pfp.\"Oid\" = wo.\"PlaningFormProduct\"                 LEFT JOIN \"Product\" as ps on ps.\"Oid\" = pfp.\"Product\"                 where pl.\"GCRecord\" is null                     and pd.\"GCRecord\" is null                     and pl.\"ProductDocument\" is not null                     and pd.\"ProductDocumentFicheType\" = 1                     and pd.\"WorkOrder\" is not null                     and wo.\"PlaningFormProduct\" = '" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'                     and pl.\"Product\" = px.\"Oid\"                 group by pl.\"Product\"                ), 0) as TOTAL     from \"Product\" as px     LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\"     where px. \"CuttingModel\" = '" + dataTable.Rows[i]["CuttingModel"].ToString().ToString() + "'\t         and cp.\"GCRecord\" is null     group by px.\"Code\"         , px.\"Name\"         , px.\"Oid\"     order by px.\"Code\"    ) as TT";
+                            string totalQuery = "select MIN(\"TOTAL\") AS TOTAL from(     select px.\"Oid\"         , px.\"Code\"         , px.\"Name\"         , coalesce((                 SELECT sum(pl.\"BaseUnitQuantity\") as TOTAL                 FROM \"ProductLine\" as pl                 LEFT JOIN \"ProductDocument\" as pd on pd.\"Oid\" = pl.\"ProductDocument\"                 LEFT JOIN \"WorkOrder\" as wo on wo.\"Oid\" = pd.\"WorkOrder\"                  LEFT JOIN \"Product\" as p on p.\"Oid\" = pl.\"Product\"                 LEFT JOIN \"PlaningFormProduct\" as pfp on pfp.\"Oid\" = wo.\"PlaningFormProduct\"                 LEFT JOIN \"Product\" as ps on ps.\"Oid\" = pfp.\"Product\"                 where pl.\"GCRecord\" is null                     and pd.\"GCRecord\" is null                     and pl.\"ProductDocument\" is not null                     and pd.\"ProductDocumentFicheType\" = 1                     and pd.\"WorkOrder\" is not null                     and wo.\"PlaningFormProduct\" = '" + dataTable.Rows[i]["Oid"].ToString() + "'                     and pl.\"Product\" = px.\"Oid\"                 group by pl.\"Product\"                ), 0) as TOTAL     from \"Product\" as px     LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\"     where px. \"CuttingModel\" = '" + dataTable.Rows[i]["CuttingModel"].ToString() + "'\t         and cp.\"GCRecord\" is null     group by px.\"Code\"         , px.\"Name\"         , px.\"Oid\"     order by px.\"Code\"    ) as TT";
                             DataRow totalRow = sqlFirebirdDb.Satir(totalQuery, GelenConnectionString);
-                            string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                            string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                             sqlFirebirdDb.Isle(totalUpdate, GelenConnectionString);
                         }
                     }
@@ -947,18 +947,18 @@ namespace Mobile_Socket.UretimGiris
                     {
                         // Same minimum over summed input quantities, limited to the products of
                         // this one cutting package.
-                        string totalQuery = "select coalesce(MIN(\"TOTAL\"), 0) AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\" where px.\"CuttingPackage\" in (          select \"Oid\"          from \"CuttingPackage\"         where \"Oid\" = '" + dataTable.Rows[i]["CuttingPackage"].ToString().ToString() + "'        )      and cp.\"GCRecord\" is null group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
+                        string totalQuery = "select coalesce(MIN(\"TOTAL\"), 0) AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\" where px.\"CuttingPackage\" in (          select \"Oid\"          from \"CuttingPackage\"         where \"Oid\" = '" + dataTable.Rows[i]["CuttingPackage"].ToString() + "'        )      and cp.\"GCRecord\" is null group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
                         DataRow totalRow = sqlFirebirdDb.Satir(totalQuery, GelenConnectionString);
-                        string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                        string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                         sqlFirebirdDb.Isle(totalUpdate, GelenConnectionString);
                     }
                     else if (dataTable.Rows[i]["CuttingPieces"].ToString() != "")
                     {
                         // Same calculation over products sharing this CuttingPieces value, without
                         // the package join.
-                        string totalQuery = "select MIN(\"TOTAL\") AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px where px.\"CuttingPieces\" ='" + dataTable.Rows[i]["CuttingPieces"].ToString() + "'       group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
+                        string totalQuery = "select MIN(\"TOTAL\") AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px where px.\"CuttingPieces\" ='" + dataTable.Rows[i]["CuttingPieces"].ToString() + "'       group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
                         DataRow totalRow = sqlFirebirdDb.Satir(totalQuery, GelenConnectionString);
-                        string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                        string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                         sqlFirebirdDb.Isle(totalUpdate, GelenConnectionString);
                     }
 
@@ -968,16 +968,16 @@ namespace Mobile_Socket.UretimGiris
 
                     // FinishQuantity is read back from the database so the check sees whichever
                     // value was written last.
-                    string totalWorkControl = "select \"Quantity\" , \"FinishQuantity\" from \"PlaningFormProduct\" where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                    string totalWorkControl = "select \"Quantity\" , \"FinishQuantity\" from \"PlaningFormProduct\" where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                     DataRow plansp = sqlFirebirdDb.Satir(totalWorkControl, GelenConnectionString);
                     if (plansp != null)
                     {
                         if (Convert.ToDouble(plansp["FinishQuantity"]) >= Convert.ToDouble(plansp["Quantity"]))
                         {
-                            string pUpdate = "update \"PlaningFormProduct\" set \"WorkOderStatu\"=3 where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                            string pUpdate = "update \"PlaningFormProduct\" set \"WorkOderStatu\"=3 where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                             sqlFirebirdDb.Isle(pUpdate, GelenConnectionString);
 
-                            string goUpdate = "update \"GetOrderLine\" set \"OrderStatus\"=4 where  \"OrderStatus\"<>5 and \"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                            string goUpdate = "update \"GetOrderLine\" set \"OrderStatus\"=4 where  \"OrderStatus\"<>5 and \"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                             sqlFirebirdDb.Isle(goUpdate, GelenConnectionString);
                         }
                     }
