@@ -835,14 +835,14 @@ namespace Mobile_Socket.UretimGiris
                         // FinishQuantity is the smallest QuantityProduced among live type 1 work
                         // orders of the plan row. With produced 5, 3 and 7 it becomes 3. No
                         // matching rows gives 0.
-                        string gAdd = "select coalesce(MIN(\"QuantityProduced\"), 0) AS TOPLAM from \"WorkOrder\" where \"GCRecord\" is null and \"WorkOrderWokType\" = 1 and  \"PlaningFormProduct\" = '" + LineWorkData["PLANROWOID"].ToString() + "'";
-                        DataRow TopPlanP = sqlFirebirdDb.Satir(gAdd, GelenConnectionString);
+                        string producedQuery = "select coalesce(MIN(\"QuantityProduced\"), 0) AS TOPLAM from \"WorkOrder\" where \"GCRecord\" is null and \"WorkOrderWokType\" = 1 and  \"PlaningFormProduct\" = '" + LineWorkData["PLANROWOID"].ToString() + "'";
+                        DataRow TopPlanP = sqlFirebirdDb.Satir(producedQuery, GelenConnectionString);
                         if (TopPlanP != null)
                         {
                             // Convert.ToInt32 rounds to the nearest integer, with halves to even,
                             // so 4.5 is stored as 4.
-                            string gAdd2 = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(TopPlanP["TOPLAM"]) + "  where \"Oid\"='" + LineWorkData["PLANROWOID"].ToString() + "'";
-                            sqlFirebirdDb.Isle(gAdd2, GelenConnectionString);
+                            string producedUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(TopPlanP["TOPLAM"]) + "  where \"Oid\"='" + LineWorkData["PLANROWOID"].ToString() + "'";
+                            sqlFirebirdDb.Isle(producedUpdate, GelenConnectionString);
 
                             string totalWorkControl = "select \"Quantity\" , \"FinishQuantity\" from \"PlaningFormProduct\" where \"Oid\"='" + LineWorkData["PLANROWOID"].ToString() + "'";
                             DataRow plansp = sqlFirebirdDb.Satir(totalWorkControl, GelenConnectionString);
