@@ -567,7 +567,7 @@ namespace Mobile_Socket.UretimGiris
                     }
                     // Module booking runs on its own thread, so its failures do not affect the
                     // result returned to the scanner.
-                    Thread th = new Thread(delegate ()
+                    Thread moduleThread = new Thread(delegate ()
                     {
 
 
@@ -577,7 +577,7 @@ namespace Mobile_Socket.UretimGiris
 
 
                     });
-                    th.Start();
+                    moduleThread.Start();
 
                 }
 
@@ -585,7 +585,7 @@ namespace Mobile_Socket.UretimGiris
                 // Component consumption starts even when WORKBARCODE is empty, as it sits outside
                 // that check. It posts a FicheType 20 output document for the work order with one
                 // line per bill-of-material row.
-                Thread th2 = new Thread(delegate ()
+                Thread componentThread = new Thread(delegate ()
                 {
                 // A database error here must not end the program: the scan's answer is already
                 // given and this thread has no one to report to.
@@ -819,12 +819,12 @@ namespace Mobile_Socket.UretimGiris
 
                 } catch (Exception) { }
                 });
-                th2.Start();
+                componentThread.Start();
 
 
                 // Plan status is updated on a third thread, independent of the two above. No order
                 // between them is enforced.
-                Thread th3 = new Thread(delegate ()
+                Thread planStatusThread = new Thread(delegate ()
                 {
                 // A database error here must not end the program: the scan's answer is already
                 // given and this thread has no one to report to.
@@ -880,7 +880,7 @@ namespace Mobile_Socket.UretimGiris
 
                 } catch (Exception) { }
                 });
-                th3.Start();
+                planStatusThread.Start();
 
 
 
