@@ -240,8 +240,7 @@ namespace Mobile_Socket.UretimGiris
 
             // statu is true only when StokUretimGiris was reached. The background work that call
             // starts may still be running when this returns.
-            var myTuple = (statu, mesaj);
-            return myTuple;
+            return (statu, mesaj);
         }
         /// <summary>
         /// Marks the package as stored, which makes GetInputControlStore reject later scans of it.
