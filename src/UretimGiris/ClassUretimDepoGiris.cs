@@ -1049,7 +1049,7 @@ namespace Mobile_Socket.UretimGiris
 
             if (letters.Count() == 3)
             {
-                val = letters[0].ToString();
+                val = letters[0];
             }
             return val;
         }
@@ -1065,7 +1065,7 @@ namespace Mobile_Socket.UretimGiris
 
             if (letters.Count() == 3)
             {
-                val = letters[1].ToString();
+                val = letters[1];
             }
             return val;
         }
