@@ -283,13 +283,13 @@ namespace Mobile_Socket.UretimGiris
                     DataRow subProduct = sqlFirebirdDb.Satir(query3, GelenConnectionString);
                     if (subProduct != null)
                     {
-                        int ss = 0;
+                        int subProductFlag = 0;
                         try
                         {
 
-                            // A non-numeric or null SubProduct leaves ss at 0, which skips the
+                            // A non-numeric or null SubProduct leaves subProductFlag at 0, which skips the
                             // whole module booking.
-                            ss = Convert.ToInt32(subProduct["SubProduct"]);
+                            subProductFlag = Convert.ToInt32(subProduct["SubProduct"]);
 
                         }
                         catch (Exception)
@@ -297,7 +297,7 @@ namespace Mobile_Socket.UretimGiris
 
 
                         }
-                        if (ss == 1)
+                        if (subProductFlag == 1)
                         {
 
                             // TOPLAM is the smallest Balance among live products in the model's
