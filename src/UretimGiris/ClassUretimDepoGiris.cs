@@ -307,11 +307,11 @@ namespace Mobile_Socket.UretimGiris
                             DataRow CuttingModelConrol = sqlFirebirdDb.Satir(query4, GelenConnectionString);
                             if (CuttingModelConrol != null)
                             {
-                                decimal topDde = 0;
+                                decimal moduleCount = 0;
                                 try
                                 {
 
-                                    topDde = Convert.ToDecimal(CuttingModelConrol["TOPLAM"]);
+                                    moduleCount = Convert.ToDecimal(CuttingModelConrol["TOPLAM"]);
 
 
                                 }
@@ -323,7 +323,7 @@ namespace Mobile_Socket.UretimGiris
 
                                 // Zero or negative balance means no complete module is available,
                                 // so nothing is posted.
-                                if (topDde > 0)
+                                if (moduleCount > 0)
                                 {
                                     string query5 = "SELECT \"Oid\" as PRODUCTOID, \"PrdoductType\" as PTYPE, \"Barcode\" as PRODUCTBARCODE, \"Code\" as PRODUCTCODE,\"Name\" as PRODUCTNAME , \"UnitSet\" as HOMEUNITSETOID,\"CuttingPackage\",\"CuttingPieces\",\"CuttingModel\" from \"Product\" where \"CuttingModel\"='" + CuttingPackageModel["CuttingModel"].ToString() + "' and \"GCRecord\" is null";
 
@@ -360,8 +360,8 @@ namespace Mobile_Socket.UretimGiris
                                         bomLinex.PrdoductType = Convert.ToInt32(productDataModul["PTYPE"].ToString());
                                         bomLinex.UnitSet = productDataModul["HOMEUNITSETOID"].ToString();
                                         bomLinex.UnitSet2 = productDataModul["HOMEUNITSETOID"].ToString();
-                                        bomLinex.Quantity = Convert.ToDouble(topDde);
-                                        bomLinex.BaseUnitQuantity = Convert.ToDouble(topDde);
+                                        bomLinex.Quantity = Convert.ToDouble(moduleCount);
+                                        bomLinex.BaseUnitQuantity = Convert.ToDouble(moduleCount);
 
                                         bomLinex.InputAndOutput = 0;
                                         bomLinex.ProductDocument = ddoc.Oid;
@@ -415,8 +415,8 @@ namespace Mobile_Socket.UretimGiris
                                             // Each component line books the same module count,
                                             // e.g. 3, regardless of how many of that component
                                             // make up one module.
-                                            bomLinex2.Quantity = Convert.ToDouble(topDde);
-                                            bomLinex2.BaseUnitQuantity = Convert.ToDouble(topDde);
+                                            bomLinex2.Quantity = Convert.ToDouble(moduleCount);
+                                            bomLinex2.BaseUnitQuantity = Convert.ToDouble(moduleCount);
 
                                             bomLinex2.InputAndOutput = 1;
 
