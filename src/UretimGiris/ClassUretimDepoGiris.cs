@@ -898,9 +898,9 @@ namespace Mobile_Socket.UretimGiris
         /// overwrites that with a component-based figure when the product has a cutting model,
         /// package or pieces.
         /// </summary>
-        void DepoGirisKontrol(String xOid, string GelenConnectionString)
+        void DepoGirisKontrol(String planRowOid, string GelenConnectionString)
         {
-            string planFormProduct = "select pfp.\"Oid\",p.\"CuttingModel\",p.\"CuttingPackage\",p.\"CuttingPieces\" from \"PlaningFormProduct\" as pfp left join \"Product\" as p on p.\"Oid\"=pfp.\"Product\" where pfp.\"GCRecord\" is null and pfp.\"Oid\"='" + xOid + "'";
+            string planFormProduct = "select pfp.\"Oid\",p.\"CuttingModel\",p.\"CuttingPackage\",p.\"CuttingPieces\" from \"PlaningFormProduct\" as pfp left join \"Product\" as p on p.\"Oid\"=pfp.\"Product\" where pfp.\"GCRecord\" is null and pfp.\"Oid\"='" + planRowOid + "'";
             DataTable dataTable = sqlFirebirdDb.TabloCek(planFormProduct, GelenConnectionString);
             for (int i = 0; i < dataTable.Rows.Count; i++)
             {
