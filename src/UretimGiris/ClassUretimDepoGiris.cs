@@ -1045,11 +1045,11 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string val = ver;
-            string[] letters = val.Split('-');
+            string[] segments = val.Split('-');
 
-            if (letters.Count() == 3)
+            if (segments.Count() == 3)
             {
-                val = letters[0];
+                val = segments[0];
             }
             return val;
         }
@@ -1061,11 +1061,11 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string val = ver;
-            string[] letters = val.Split('-');
+            string[] segments = val.Split('-');
 
-            if (letters.Count() == 3)
+            if (segments.Count() == 3)
             {
-                val = letters[1];
+                val = segments[1];
             }
             return val;
         }
