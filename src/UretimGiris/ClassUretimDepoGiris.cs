@@ -240,8 +240,7 @@ namespace Mobile_Socket.UretimGiris
 
             // statu is true only when StokUretimGiris was reached. The background work that call
             // starts may still be running when this returns.
-            var myTuple = (statu, mesaj);
-            return myTuple;
+            return (statu, mesaj);
         }
         /// <summary>
         /// Marks the package as stored, which makes GetInputControlStore reject later scans of it.
@@ -284,13 +283,13 @@ namespace Mobile_Socket.UretimGiris
                     DataRow subProduct = sqlFirebirdDb.Satir(query3, GelenConnectionString);
                     if (subProduct != null)
                     {
-                        int ss = 0;
+                        int subProductFlag = 0;
                         try
                         {
 
-                            // A non-numeric or null SubProduct leaves ss at 0, which skips the
+                            // A non-numeric or null SubProduct leaves subProductFlag at 0, which skips the
                             // whole module booking.
-                            ss = Convert.ToInt32(subProduct["SubProduct"]);
+                            subProductFlag = Convert.ToInt32(subProduct["SubProduct"]);
 
                         }
                         catch (Exception)
@@ -298,7 +297,7 @@ namespace Mobile_Socket.UretimGiris
 
 
                         }
-                        if (ss == 1)
+                        if (subProductFlag == 1)
                         {
 
                             // TOPLAM is the smallest Balance among live products in the model's
@@ -308,11 +307,11 @@ namespace Mobile_Socket.UretimGiris
                             DataRow CuttingModelConrol = sqlFirebirdDb.Satir(query4, GelenConnectionString);
                             if (CuttingModelConrol != null)
                             {
-                                decimal topDde = 0;
+                                decimal moduleCount = 0;
                                 try
                                 {
 
-                                    topDde = Convert.ToDecimal(CuttingModelConrol["TOPLAM"]);
+                                    moduleCount = Convert.ToDecimal(CuttingModelConrol["TOPLAM"]);
 
 
                                 }
@@ -324,7 +323,7 @@ namespace Mobile_Socket.UretimGiris
 
                                 // Zero or negative balance means no complete module is available,
                                 // so nothing is posted.
-                                if (topDde > 0)
+                                if (moduleCount > 0)
                                 {
                                     string query5 = "SELECT \"Oid\" as PRODUCTOID, \"PrdoductType\" as PTYPE, \"Barcode\" as PRODUCTBARCODE, \"Code\" as PRODUCTCODE,\"Name\" as PRODUCTNAME , \"UnitSet\" as HOMEUNITSETOID,\"CuttingPackage\",\"CuttingPieces\",\"CuttingModel\" from \"Product\" where \"CuttingModel\"='" + CuttingPackageModel["CuttingModel"].ToString() + "' and \"GCRecord\" is null";
 
@@ -361,8 +360,8 @@ namespace Mobile_Socket.UretimGiris
                                         bomLinex.PrdoductType = Convert.ToInt32(productDataModul["PTYPE"].ToString());
                                         bomLinex.UnitSet = productDataModul["HOMEUNITSETOID"].ToString();
                                         bomLinex.UnitSet2 = productDataModul["HOMEUNITSETOID"].ToString();
-                                        bomLinex.Quantity = Convert.ToDouble(topDde);
-                                        bomLinex.BaseUnitQuantity = Convert.ToDouble(topDde);
+                                        bomLinex.Quantity = Convert.ToDouble(moduleCount);
+                                        bomLinex.BaseUnitQuantity = Convert.ToDouble(moduleCount);
 
                                         bomLinex.InputAndOutput = 0;
                                         bomLinex.ProductDocument = ddoc.Oid;
@@ -416,8 +415,8 @@ namespace Mobile_Socket.UretimGiris
                                             // Each component line books the same module count,
                                             // e.g. 3, regardless of how many of that component
                                             // make up one module.
-                                            bomLinex2.Quantity = Convert.ToDouble(topDde);
-                                            bomLinex2.BaseUnitQuantity = Convert.ToDouble(topDde);
+                                            bomLinex2.Quantity = Convert.ToDouble(moduleCount);
+                                            bomLinex2.BaseUnitQuantity = Convert.ToDouble(moduleCount);
 
                                             bomLinex2.InputAndOutput = 1;
 
@@ -567,7 +566,7 @@ namespace Mobile_Socket.UretimGiris
                     }
                     // Module booking runs on its own thread, so its failures do not affect the
                     // result returned to the scanner.
-                    Thread th = new Thread(delegate ()
+                    Thread moduleThread = new Thread(delegate ()
                     {
 
 
@@ -577,7 +576,7 @@ namespace Mobile_Socket.UretimGiris
 
 
                     });
-                    th.Start();
+                    moduleThread.Start();
 
                 }
 
@@ -585,7 +584,7 @@ namespace Mobile_Socket.UretimGiris
                 // Component consumption starts even when WORKBARCODE is empty, as it sits outside
                 // that check. It posts a FicheType 20 output document for the work order with one
                 // line per bill-of-material row.
-                Thread th2 = new Thread(delegate ()
+                Thread componentThread = new Thread(delegate ()
                 {
                 // A database error here must not end the program: the scan's answer is already
                 // given and this thread has no one to report to.
@@ -611,7 +610,7 @@ namespace Mobile_Socket.UretimGiris
                     if (LineWorkData["CuttingPackage"].ToString() != "")
                     {
                         // Kedim Paketi seçilirse
-                        BomDt = ProductTreeClass.GetCuttingCuttingPackageProductTree(GelenConnectionString, LineWorkData["CuttingPackage"].ToString().ToString(), "");
+                        BomDt = ProductTreeClass.GetCuttingCuttingPackageProductTree(GelenConnectionString, LineWorkData["CuttingPackage"].ToString(), "");
 
 
                     }
@@ -819,12 +818,12 @@ namespace Mobile_Socket.UretimGiris
 
                 } catch (Exception) { }
                 });
-                th2.Start();
+                componentThread.Start();
 
 
                 // Plan status is updated on a third thread, independent of the two above. No order
                 // between them is enforced.
-                Thread th3 = new Thread(delegate ()
+                Thread planStatusThread = new Thread(delegate ()
                 {
                 // A database error here must not end the program: the scan's answer is already
                 // given and this thread has no one to report to.
@@ -835,14 +834,14 @@ namespace Mobile_Socket.UretimGiris
                         // FinishQuantity is the smallest QuantityProduced among live type 1 work
                         // orders of the plan row. With produced 5, 3 and 7 it becomes 3. No
                         // matching rows gives 0.
-                        string gAdd = "select coalesce(MIN(\"QuantityProduced\"), 0) AS TOPLAM from \"WorkOrder\" where \"GCRecord\" is null and \"WorkOrderWokType\" = 1 and  \"PlaningFormProduct\" = '" + LineWorkData["PLANROWOID"].ToString() + "'";
-                        DataRow TopPlanP = sqlFirebirdDb.Satir(gAdd, GelenConnectionString);
+                        string producedQuery = "select coalesce(MIN(\"QuantityProduced\"), 0) AS TOPLAM from \"WorkOrder\" where \"GCRecord\" is null and \"WorkOrderWokType\" = 1 and  \"PlaningFormProduct\" = '" + LineWorkData["PLANROWOID"].ToString() + "'";
+                        DataRow TopPlanP = sqlFirebirdDb.Satir(producedQuery, GelenConnectionString);
                         if (TopPlanP != null)
                         {
                             // Convert.ToInt32 rounds to the nearest integer, with halves to even,
                             // so 4.5 is stored as 4.
-                            string gAdd2 = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(TopPlanP["TOPLAM"]) + "  where \"Oid\"='" + LineWorkData["PLANROWOID"].ToString() + "'";
-                            sqlFirebirdDb.Isle(gAdd2, GelenConnectionString);
+                            string producedUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(TopPlanP["TOPLAM"]) + "  where \"Oid\"='" + LineWorkData["PLANROWOID"].ToString() + "'";
+                            sqlFirebirdDb.Isle(producedUpdate, GelenConnectionString);
 
                             string totalWorkControl = "select \"Quantity\" , \"FinishQuantity\" from \"PlaningFormProduct\" where \"Oid\"='" + LineWorkData["PLANROWOID"].ToString() + "'";
                             DataRow plansp = sqlFirebirdDb.Satir(totalWorkControl, GelenConnectionString);
@@ -880,7 +879,7 @@ namespace Mobile_Socket.UretimGiris
 
                 } catch (Exception) { }
                 });
-                th3.Start();
+                planStatusThread.Start();
 
 
 
@@ -899,67 +898,67 @@ namespace Mobile_Socket.UretimGiris
         /// overwrites that with a component-based figure when the product has a cutting model,
         /// package or pieces.
         /// </summary>
-        void DepoGirisKontrol(String xOid, string GelenConnectionString)
+        void DepoGirisKontrol(String planRowOid, string GelenConnectionString)
         {
-            string planFormProduct = "select pfp.\"Oid\",p.\"CuttingModel\",p.\"CuttingPackage\",p.\"CuttingPieces\" from \"PlaningFormProduct\" as pfp left join \"Product\" as p on p.\"Oid\"=pfp.\"Product\" where pfp.\"GCRecord\" is null and pfp.\"Oid\"='" + xOid + "'";
+            string planFormProduct = "select pfp.\"Oid\",p.\"CuttingModel\",p.\"CuttingPackage\",p.\"CuttingPieces\" from \"PlaningFormProduct\" as pfp left join \"Product\" as p on p.\"Oid\"=pfp.\"Product\" where pfp.\"GCRecord\" is null and pfp.\"Oid\"='" + planRowOid + "'";
             DataTable dataTable = sqlFirebirdDb.TabloCek(planFormProduct, GelenConnectionString);
             for (int i = 0; i < dataTable.Rows.Count; i++)
             {
                 // Unlike the thread above, this minimum is not limited to WorkOrderWokType 1.
-                string gQ5 = "select coalesce(MIN(\"QuantityProduced\"), 0) AS TOPLAM from \"WorkOrder\" where \"GCRecord\" is null  and  \"PlaningFormProduct\" = '" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
-                DataRow topQuantitygc = sqlFirebirdDb.Satir(gQ5, GelenConnectionString);
+                string producedQuery = "select coalesce(MIN(\"QuantityProduced\"), 0) AS TOPLAM from \"WorkOrder\" where \"GCRecord\" is null  and  \"PlaningFormProduct\" = '" + dataTable.Rows[i]["Oid"].ToString() + "'";
+                DataRow topQuantitygc = sqlFirebirdDb.Satir(producedQuery, GelenConnectionString);
                 if (topQuantitygc != null)
                 {
 
-                    string gQ6 = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(topQuantitygc["TOPLAM"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
-                    sqlFirebirdDb.Isle(gQ6, GelenConnectionString);
+                    string producedUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(topQuantitygc["TOPLAM"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
+                    sqlFirebirdDb.Isle(producedUpdate, GelenConnectionString);
                     if (dataTable.Rows[i]["CuttingModel"].ToString() != "")
                     {
 
-                        string gQ2 = "select count(\"Oid\") as TPLPAKET from \"CuttingPackage\" where \"CuttingModel\"='" + dataTable.Rows[i]["CuttingModel"].ToString() + "' and \"GCRecord\" is null";
-                        DataRow cmd = sqlFirebirdDb.Satir(gQ2, GelenConnectionString);
+                        string packageCountQuery = "select count(\"Oid\") as TPLPAKET from \"CuttingPackage\" where \"CuttingModel\"='" + dataTable.Rows[i]["CuttingModel"].ToString() + "' and \"GCRecord\" is null";
+                        DataRow packageCount = sqlFirebirdDb.Satir(packageCountQuery, GelenConnectionString);
                         // The count is read without a null check. COUNT always returns a row, so
-                        // cmd is present whenever the query succeeds.
-                        if (Convert.ToInt32(cmd["TPLPAKET"]) > 0)
+                        // packageCount is present whenever the query succeeds.
+                        if (Convert.ToInt32(packageCount["TPLPAKET"]) > 0)
                         {
                             // With packages, each component's total is its booked input base
                             // quantity divided by the summed PackageQuantity, and the plan
                             // finishes at the smallest total. For example, panel A 20 / 2 = 10 and
                             // panel B 15 / 3 = 5 give 5. A component with nothing booked
                             // contributes 0 and holds FinishQuantity at 0.
-                            string gQ3 = "select coalesce(MIN(\"TOTAL\"), 0) AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\")  / sum(cp.\"PackageQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\" where px.\"CuttingPackage\" in (          select \"Oid\"          from \"CuttingPackage\"         where \"CuttingModel\" = '" + dataTable.Rows[i]["CuttingModel"].ToString().ToString() + "'        )      and cp.\"GCRecord\" is null group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
-                            DataRow cmd2 = sqlFirebirdDb.Satir(gQ3, GelenConnectionString);
-                            string gQ4 = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(cmd2["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
-                            sqlFirebirdDb.Isle(gQ4, GelenConnectionString);
+                            string totalQuery = "select coalesce(MIN(\"TOTAL\"), 0) AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\")  / sum(cp.\"PackageQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\" where px.\"CuttingPackage\" in (          select \"Oid\"          from \"CuttingPackage\"         where \"CuttingModel\" = '" + dataTable.Rows[i]["CuttingModel"].ToString() + "'        )      and cp.\"GCRecord\" is null group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
+                            DataRow totalRow = sqlFirebirdDb.Satir(totalQuery, GelenConnectionString);
+                            string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
+                            sqlFirebirdDb.Isle(totalUpdate, GelenConnectionString);
                         }
                         else
                         {
 
                             // Without packages, the raw summed base quantity per component of the
                             // model is used, and the minimum again wins.
-                            string gQ32 = "select MIN(\"TOTAL\") AS TOTAL from(     select px.\"Oid\"         , px.\"Code\"         , px.\"Name\"         , coalesce((                 SELECT sum(pl.\"BaseUnitQuantity\") as TOTAL                 FROM \"ProductLine\" as pl                 LEFT JOIN \"ProductDocument\" as pd on pd.\"Oid\" = pl.\"ProductDocument\"                 LEFT JOIN \"WorkOrder\" as wo on wo.\"Oid\" = pd.\"WorkOrder\"                  LEFT JOIN \"Product\" as p on p.\"Oid\" = pl.\"Product\"                 LEFT JOIN \"PlaningFormProduct\" as pfp on pfp.\"Oid\" = wo.\"PlaningFormProduct\"                 LEFT JOIN \"Product\" as ps on ps.\"Oid\" = pfp.\"Product\"                 where pl.\"GCRecord\" is null                     and pd.\"GCRecord\" is null                     and pl.\"ProductDocument\" is not null                     and pd.\"ProductDocumentFicheType\" = 1                     and pd.\"WorkOrder\" is not null                     and wo.\"PlaningFormProduct\" = '" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'                     and pl.\"Product\" = px.\"Oid\"                 group by pl.\"Product\"                ), 0) as TOTAL     from \"Product\" as px     LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\"     where px. \"CuttingModel\" = '" + dataTable.Rows[i]["CuttingModel"].ToString().ToString() + "'\t         and cp.\"GCRecord\" is null     group by px.\"Code\"         , px.\"Name\"         , px.\"Oid\"     order by px.\"Code\"    ) as TT";
-                            DataRow cmd22 = sqlFirebirdDb.Satir(gQ32, GelenConnectionString);
-                            string gQ42 = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(cmd22["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
-                            sqlFirebirdDb.Isle(gQ42, GelenConnectionString);
+                            string totalQuery = "select MIN(\"TOTAL\") AS TOTAL from(     select px.\"Oid\"         , px.\"Code\"         , px.\"Name\"         , coalesce((                 SELECT sum(pl.\"BaseUnitQuantity\") as TOTAL                 FROM \"ProductLine\" as pl                 LEFT JOIN \"ProductDocument\" as pd on pd.\"Oid\" = pl.\"ProductDocument\"                 LEFT JOIN \"WorkOrder\" as wo on wo.\"Oid\" = pd.\"WorkOrder\"                  LEFT JOIN \"Product\" as p on p.\"Oid\" = pl.\"Product\"                 LEFT JOIN \"PlaningFormProduct\" as pfp on pfp.\"Oid\" = wo.\"PlaningFormProduct\"                 LEFT JOIN \"Product\" as ps on ps.\"Oid\" = pfp.\"Product\"                 where pl.\"GCRecord\" is null                     and pd.\"GCRecord\" is null                     and pl.\"ProductDocument\" is not null                     and pd.\"ProductDocumentFicheType\" = 1                     and pd.\"WorkOrder\" is not null                     and wo.\"PlaningFormProduct\" = '" + dataTable.Rows[i]["Oid"].ToString() + "'                     and pl.\"Product\" = px.\"Oid\"                 group by pl.\"Product\"                ), 0) as TOTAL     from \"Product\" as px     LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\"     where px. \"CuttingModel\" = '" + dataTable.Rows[i]["CuttingModel"].ToString() + "'\t         and cp.\"GCRecord\" is null     group by px.\"Code\"         , px.\"Name\"         , px.\"Oid\"     order by px.\"Code\"    ) as TT";
+                            DataRow totalRow = sqlFirebirdDb.Satir(totalQuery, GelenConnectionString);
+                            string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
+                            sqlFirebirdDb.Isle(totalUpdate, GelenConnectionString);
                         }
                     }
                     else if (dataTable.Rows[i]["CuttingPackage"].ToString() != "")
                     {
                         // Same minimum over summed input quantities, limited to the products of
                         // this one cutting package.
-                        string gQ333 = "select coalesce(MIN(\"TOTAL\"), 0) AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\" where px.\"CuttingPackage\" in (          select \"Oid\"          from \"CuttingPackage\"         where \"Oid\" = '" + dataTable.Rows[i]["CuttingPackage"].ToString().ToString() + "'        )      and cp.\"GCRecord\" is null group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
-                        DataRow cmd2 = sqlFirebirdDb.Satir(gQ333, GelenConnectionString);
-                        string gQ42 = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(cmd2["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
-                        sqlFirebirdDb.Isle(gQ42, GelenConnectionString);
+                        string totalQuery = "select coalesce(MIN(\"TOTAL\"), 0) AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px LEFT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = px.\"CuttingPackage\" where px.\"CuttingPackage\" in (          select \"Oid\"          from \"CuttingPackage\"         where \"Oid\" = '" + dataTable.Rows[i]["CuttingPackage"].ToString() + "'        )      and cp.\"GCRecord\" is null group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
+                        DataRow totalRow = sqlFirebirdDb.Satir(totalQuery, GelenConnectionString);
+                        string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
+                        sqlFirebirdDb.Isle(totalUpdate, GelenConnectionString);
                     }
                     else if (dataTable.Rows[i]["CuttingPieces"].ToString() != "")
                     {
                         // Same calculation over products sharing this CuttingPieces value, without
                         // the package join.
-                        string gQ333 = "select MIN(\"TOTAL\") AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px where px.\"CuttingPieces\" ='" + dataTable.Rows[i]["CuttingPieces"].ToString() + "'       group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
-                        DataRow cmd2 = sqlFirebirdDb.Satir(gQ333, GelenConnectionString);
-                        string gQ42 = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(cmd2["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
-                        sqlFirebirdDb.Isle(gQ42, GelenConnectionString);
+                        string totalQuery = "select MIN(\"TOTAL\") AS TOTAL from ( select     px.\"Oid\"     ,px.\"Code\" \t,px.\"Name\"\t \t,coalesce((SELECT  sum(pl.\"BaseUnitQuantity\") as TOTAL FROM \"ProductLine\" as pl left join \"ProductDocument\" as pd on pd.\"Oid\"=pl.\"ProductDocument\" left join \"WorkOrder\" as wo on wo.\"Oid\"=pd.\"WorkOrder\" left join \"Product\" as p on p.\"Oid\"=pl.\"Product\" left join \"PlaningFormProduct\" as pfp on pfp.\"Oid\"=wo.\"PlaningFormProduct\" left join \"Product\" as ps on ps.\"Oid\"=pfp.\"Product\" where pl.\"GCRecord\" is null and pd.\"GCRecord\" is null and pl.\"ProductDocument\" is not null and pd.\"ProductDocumentFicheType\"=1  and pd.\"WorkOrder\"  is not null and wo.\"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString() + "' and pl.\"Product\"=px.\"Oid\" group by pl.\"Product\")\t, 0) as TOTAL from \"Product\" as px where px.\"CuttingPieces\" ='" + dataTable.Rows[i]["CuttingPieces"].ToString() + "'       group by px.\"Code\"     , px.\"Name\", px.\"Oid\" order by px.\"Code\") as TT";
+                        DataRow totalRow = sqlFirebirdDb.Satir(totalQuery, GelenConnectionString);
+                        string totalUpdate = "update \"PlaningFormProduct\" set \"FinishQuantity\" = " + Convert.ToInt32(totalRow["TOTAL"]) + "  where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
+                        sqlFirebirdDb.Isle(totalUpdate, GelenConnectionString);
                     }
 
 
@@ -968,16 +967,16 @@ namespace Mobile_Socket.UretimGiris
 
                     // FinishQuantity is read back from the database so the check sees whichever
                     // value was written last.
-                    string totalWorkControl = "select \"Quantity\" , \"FinishQuantity\" from \"PlaningFormProduct\" where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                    string totalWorkControl = "select \"Quantity\" , \"FinishQuantity\" from \"PlaningFormProduct\" where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                     DataRow plansp = sqlFirebirdDb.Satir(totalWorkControl, GelenConnectionString);
                     if (plansp != null)
                     {
                         if (Convert.ToDouble(plansp["FinishQuantity"]) >= Convert.ToDouble(plansp["Quantity"]))
                         {
-                            string pUpdate = "update \"PlaningFormProduct\" set \"WorkOderStatu\"=3 where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                            string pUpdate = "update \"PlaningFormProduct\" set \"WorkOderStatu\"=3 where \"Oid\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                             sqlFirebirdDb.Isle(pUpdate, GelenConnectionString);
 
-                            string goUpdate = "update \"GetOrderLine\" set \"OrderStatus\"=4 where  \"OrderStatus\"<>5 and \"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString().ToString() + "'";
+                            string goUpdate = "update \"GetOrderLine\" set \"OrderStatus\"=4 where  \"OrderStatus\"<>5 and \"PlaningFormProduct\"='" + dataTable.Rows[i]["Oid"].ToString() + "'";
                             sqlFirebirdDb.Isle(goUpdate, GelenConnectionString);
                         }
                     }
@@ -1046,11 +1045,11 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string val = ver;
-            string[] letters = val.Split('-');
+            string[] segments = val.Split('-');
 
-            if (letters.Count() == 3)
+            if (segments.Count() == 3)
             {
-                val = letters[0].ToString();
+                val = segments[0];
             }
             return val;
         }
@@ -1062,11 +1061,11 @@ namespace Mobile_Socket.UretimGiris
         {
 
             string val = ver;
-            string[] letters = val.Split('-');
+            string[] segments = val.Split('-');
 
-            if (letters.Count() == 3)
+            if (segments.Count() == 3)
             {
-                val = letters[1].ToString();
+                val = segments[1];
             }
             return val;
         }
