@@ -30,7 +30,7 @@ namespace Mobile_Socket.UretimGiris
         public static DataTable GetCuttingModulProductTree(string Provider, string ModulOid, string VariantOid = "")
         {
             /* Malzeme Çekmek Query */
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             // The price and total columns are fixed placeholders, an empty string or 0.0 in every
             // row. They exist only so the result has the column set callers expect. Because they
             // are constant, they never split a grouping key.
@@ -247,7 +247,7 @@ namespace Mobile_Socket.UretimGiris
             // are removed here so every output row names a product.
             select += "where MALZEMELER.\"Oid\" is not null";
             /* Malzeme Çekmek Query */
-            DataTable gettable = sql.TabloCek(select, Provider);
+            DataTable gettable = sqlFirebirdDb.TabloCek(select, Provider);
             // Summation happens in memory. The key is every non-summed column, including both unit
             // sets and their names, so the same product recorded with different units stays as
             // separate rows. Field<int> on PTYPE and Field<double> on the sums need non-null
@@ -320,7 +320,7 @@ namespace Mobile_Socket.UretimGiris
         {
             // Builds one summed list across all models of a series. Only models with SubProduct
             // not equal to 1, Standart equal to 1 and a null GCRecord take part.
-            sqlFirebird sql = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
             // The table starts with no columns. The first Merge adopts the schema of the first
             // query result. If the series has no qualifying model, the table stays empty and the
             // result has no rows.
@@ -328,7 +328,7 @@ namespace Mobile_Socket.UretimGiris
             // Each model's query is identical to the single-model query, run once per model Oid
             // read from this table.
             string selectmodul = "select \"Oid\" from \"CuttingModel\" where \"SubProduct\"<>1 and \"Standart\"=1 and \"GCRecord\" is null and \"CuttingSeri\" ='" + EscapeSql(SeriOid) + "'";
-            DataTable modultable = sql.TabloCek(selectmodul, Provider);
+            DataTable modultable = sqlFirebirdDb.TabloCek(selectmodul, Provider);
             // One database round trip per model. The cost grows with the number of standard models
             // in the series.
             for (int i = 0; i < modultable.Rows.Count; i++)
@@ -517,7 +517,7 @@ namespace Mobile_Socket.UretimGiris
                 select += "LEFT JOIN \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\" ";
                 select += "where MALZEMELER.\"Oid\" is not null";
                 /* Malzeme Çekmek Query */
-                DataTable gettable = sql.TabloCek(select, Provider);
+                DataTable gettable = sqlFirebirdDb.TabloCek(select, Provider);
                 // Merge appends rows with the same columns; there is no primary key, so nothing is
                 // collapsed. Totals across models are produced only by the grouping below.
                 alltable.Merge(gettable); // union
