@@ -312,8 +312,8 @@ namespace Mobile_Socket.UretimGiris
                      TOTALPRODUCTWEIGHT = grp.Sum(r => r.Field<double>("TOTALPRODUCTWEIGHT"))
                  });
             // Returns a fresh table; the raw query table is not returned.
-            ClassConvertToDataTable driver = new ClassConvertToDataTable();
-            return driver.ConvertToDataTable(groupquery);
+            ClassConvertToDataTable converter = new ClassConvertToDataTable();
+            return converter.ConvertToDataTable(groupquery);
         }
         /* Modül Seri Malzeme Listesi */
         public static DataTable GetSeriCuttingModulProductTree(string Provider, string SeriOid, string VariantOid = "")
@@ -609,8 +609,8 @@ namespace Mobile_Socket.UretimGiris
                               });
             // The converter receives the combined, grouped sequence and produces the series-wide
             // table.
-            ClassConvertToDataTable driver = new ClassConvertToDataTable();
-            return driver.ConvertToDataTable(groupquery);
+            ClassConvertToDataTable converter = new ClassConvertToDataTable();
+            return converter.ConvertToDataTable(groupquery);
         }
     }
 }
