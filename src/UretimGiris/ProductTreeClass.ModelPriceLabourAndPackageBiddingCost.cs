@@ -10,7 +10,7 @@ namespace Mobile_Socket.UretimGiris
 
         public static double GetCoastProductPriceCuttingModulProductTree(string Provider,string ModulOid, DateTime d1, string VariantOid = "")
         {
-            sqlFirebird s = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
 
             double value = 0;
 
@@ -236,7 +236,7 @@ namespace Mobile_Socket.UretimGiris
 "     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToString("yyyy-MM-dd") +"' as timestamp)" +
 " group by t.\"POID\" ,t.\"PrdoductType\""; 
 
-            DataTable r = s.TabloCek(stShet,Provider );
+            DataTable r = sqlFirebirdDb.TabloCek(stShet,Provider );
             if (r!=null)
             {
                  for (int i = 0; i < r.Rows.Count; i++)
@@ -255,7 +255,7 @@ namespace Mobile_Socket.UretimGiris
                         else
                         {
                             string cuttinModelDr = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+EscapeSql(r.Rows[i]["POID"].ToString()) +"' and \"IsActive\"=1";
-                            DataRow cuttinModelDtr=s.Satir(cuttinModelDr, Provider);
+                            DataRow cuttinModelDtr=sqlFirebirdDb.Satir(cuttinModelDr, Provider);
                             if (cuttinModelDtr!=null)
                             {
                                 // This check only tests for a missing column value. A database
@@ -306,9 +306,9 @@ namespace Mobile_Socket.UretimGiris
             {
              
                 //Personel Aylık Gideri
-                sqlFirebird s = new sqlFirebird();
+                sqlFirebird sqlFirebirdDb = new sqlFirebird();
                 string st1 = "select * from \"Budget\" where \"GCRecord\" is null and \"Active\"=1";
-                DataRow dr1 = s.Satir(st1, Provider);
+                DataRow dr1 = sqlFirebirdDb.Satir(st1, Provider);
                 double EmployeeMonatGideri = 0;
                 // With no active budget the rate stays 0, so labour cost is 0 whatever the minutes
                 // are.
@@ -337,7 +337,7 @@ namespace Mobile_Socket.UretimGiris
                 // Process lines are counted only when the line, the model, the process, its
                 // operation and the cutting piece are all undeleted. The LEFT JOINs combined with
                 // "GCRecord is null" also keep lines whose joined row is missing.
-                DataTable dt = s.TabloCek(st, Provider);
+                DataTable dt = sqlFirebirdDb.TabloCek(st, Provider);
                 String AdamXDakika = "0";
                 try
                 {
@@ -371,7 +371,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetCoastBiddingCuttingCuttingPackageProductTree(string Provider, string PaketOids, DateTime d1, string VariantOid = "")
         {
-            sqlFirebird s = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
 
             double value = 0;
             //Bu Kesimdeki Stoğ Malzemelerin Fiatını Alıyor.
@@ -655,7 +655,7 @@ namespace Mobile_Socket.UretimGiris
 
 "  left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\"" +
 "  left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToString("yyyy-MM-dd") +"' as timestamp)";
-            DataRow dr=s.Satir(PriveSt, Provider);
+            DataRow dr=sqlFirebirdDb.Satir(PriveSt, Provider);
             value = Convert.ToDouble(dr["TOTAL"]);
             return value;
         }
