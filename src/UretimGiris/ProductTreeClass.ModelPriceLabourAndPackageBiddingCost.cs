@@ -17,7 +17,7 @@ namespace Mobile_Socket.UretimGiris
             // Consumption is multiplied by the waste ratio SarfOrani. A value of 0 gives factor 1,
             // and otherwise the factor is SarfOrani/100 + 1, so 5 gives 1.05. A NULL SarfOrani is
             // read as 0 and also gives factor 1.
-            string stShet = "select t.\"POID\" ,t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY " +
+            string sorgu = "select t.\"POID\" ,t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY " +
                  "  from (select MALZEMELER.\"Oid\" as POID ,MALZEMELER.\"PrdoductType\", '' PRODUCTPRICE,0.0 AS PRODUCTTOTAL,'' as AVERAGEPRICE , 0.0 as AVERAGETOTAL,'' as THEBIDDINGPRICE  , '' as THEENDPURCHASEPRICE, 0.0 as LASTPURCHASETOTAL, 0.0 as BIDDINGTOTAL,  " +
 "  MALZEMELER.\"Name\" as PNAME ,MALZEMELER.\"ProductGroup\" AS GOID ,MALZEMELER.\"ProductSubGroup\" AS SGOID ,pg.\"Name\" AS GNAME ,pgs.\"Name\" AS SGNAME" +
 ",pgs.\"WarehouseEntryWillBeConsumable\",pgs.\"ProcessTobeReserved\",pgs.\"ProcessNameTobeReserved\" ,pgs.\"ProcessConsumablesActive\"   ,MALZEMELER.\"UNITSET\" " +
@@ -160,7 +160,7 @@ namespace Mobile_Socket.UretimGiris
             // The variant branch filters either on the given VariantOid or on the variant flagged
             // Default = 1. The trailing "and" must be followed by exactly one of the conditions
             // appended below, or the SQL is malformed.
-            stShet += " 	UNION ALL"+
+            sorgu += " 	UNION ALL"+
 "	"+
 "	select p.\"Oid\",p.\"PrdoductType\" "+
 "	,p.\"ProductGroup\" "+
@@ -208,18 +208,18 @@ namespace Mobile_Socket.UretimGiris
             // An empty VariantOid means "use the default variant", not "no variant filter".
             if (VariantOid != "")
             {
-                stShet += " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
+                sorgu += " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
-                stShet += " v.\"Default\" =1 ";
+                sorgu += " v.\"Default\" =1 ";
             }
-            stShet += "        and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'	";
+            sorgu += "        and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'	";
 
             // Rows are grouped per product and price, so the same product reached through several
             // branches is summed into one HOMEQUANTITY. Rows whose product is NULL, produced by
             // the outer joins, are dropped by the "is not null" filter.
-            stShet += "  ) as MALZEMELER "+
+            sorgu += "  ) as MALZEMELER "+
 "LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" "+
 "LEFT JOIN \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\" "+
 "     left join \"Product\" as p on p.\"Oid\"=MALZEMELER.\"Oid\""+
@@ -236,7 +236,7 @@ namespace Mobile_Socket.UretimGiris
 "     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToString("yyyy-MM-dd") +"' as timestamp)" +
 " group by t.\"POID\" ,t.\"PrdoductType\""; 
 
-            DataTable r = sqlFirebirdDb.TabloCek(stShet,Provider );
+            DataTable r = sqlFirebirdDb.TabloCek(sorgu,Provider );
             if (r!=null)
             {
                  for (int i = 0; i < r.Rows.Count; i++)
