@@ -236,25 +236,25 @@ namespace Mobile_Socket.UretimGiris
 "     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToString("yyyy-MM-dd") +"' as timestamp)" +
 " group by t.\"POID\" ,t.\"PrdoductType\""; 
 
-            DataTable r = sqlFirebirdDb.TabloCek(sorgu,Provider );
-            if (r!=null)
+            DataTable dtMalzeme = sqlFirebirdDb.TabloCek(sorgu,Provider );
+            if (dtMalzeme!=null)
             {
-                 for (int i = 0; i < r.Rows.Count; i++)
+                 for (int i = 0; i < dtMalzeme.Rows.Count; i++)
                  {
-                    if (r.Rows[i]["PrdoductType"].ToString()=="2")
+                    if (dtMalzeme.Rows[i]["PrdoductType"].ToString()=="2")
                     {
                       
                         // A product of type "2" with a positive summed TOTAL is costed from that
                         // total. At zero or below it is treated as a semi-finished item and costed
                         // from its own cutting model instead, so its price comes from its parts
                         // and not from its purchase price.
-                        if(Convert.ToDouble( r.Rows[i]["TOTAL"])>0)
+                        if(Convert.ToDouble( dtMalzeme.Rows[i]["TOTAL"])>0)
                         {
-                            value= value + Convert.ToDouble(r.Rows[i]["TOTAL"]); 
+                            value= value + Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]); 
                         }
                         else
                         {
-                            string cuttinModelDr = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+EscapeSql(r.Rows[i]["POID"].ToString()) +"' and \"IsActive\"=1";
+                            string cuttinModelDr = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+EscapeSql(dtMalzeme.Rows[i]["POID"].ToString()) +"' and \"IsActive\"=1";
                             DataRow cuttinModelDtr=sqlFirebirdDb.Satir(cuttinModelDr, Provider);
                             if (cuttinModelDtr!=null)
                             {
@@ -270,12 +270,12 @@ namespace Mobile_Socket.UretimGiris
                                     // VariantOid and d1 are passed down unchanged, so nested
                                     // models are filtered by the same variant and priced at the
                                     // same rate date.
-                                    value = value + Convert.ToDouble(r.Rows[i]["HOMEQUANTITY"]) * GetCoastProductPriceCuttingModulProductTree(Provider,
+                                    value = value + Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastProductPriceCuttingModulProductTree(Provider,
                                         cuttinModelDtr["CuttingModel"].ToString(),d1,VariantOid);
                                     // Labour for the nested model is added next to its material
                                     // cost. For the top-level model, labour is not added here, so
                                     // the caller must add it if it wants it.
-                                    value = value + Convert.ToDouble(r.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, cuttinModelDtr["CuttingModel"].ToString());
+                                    value = value + Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, cuttinModelDtr["CuttingModel"].ToString());
                                 }
                             }
 
@@ -286,7 +286,7 @@ namespace Mobile_Socket.UretimGiris
                     {
                         // Products that are not of type "2" are always counted at their summed
                         // TOTAL, including zero.
-                        value = value + Convert.ToDouble(r.Rows[i]["TOTAL"]);
+                        value = value + Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]);
                     }
                 }
             }
