@@ -254,8 +254,8 @@ namespace Mobile_Socket.UretimGiris
                         }
                         else
                         {
-                            string cuttinModelDr = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+EscapeSql(dtMalzeme.Rows[i]["POID"].ToString()) +"' and \"IsActive\"=1";
-                            DataRow cuttinModelDtr=sqlFirebirdDb.Satir(cuttinModelDr, Provider);
+                            string cuttingModelQuery = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+EscapeSql(dtMalzeme.Rows[i]["POID"].ToString()) +"' and \"IsActive\"=1";
+                            DataRow cuttinModelDtr=sqlFirebirdDb.Satir(cuttingModelQuery, Provider);
                             if (cuttinModelDtr!=null)
                             {
                                 // This check only tests for a missing column value. A database
