@@ -307,18 +307,18 @@ namespace Mobile_Socket.UretimGiris
              
                 //Personel Aylık Gideri
                 sqlFirebird sqlFirebirdDb = new sqlFirebird();
-                string st1 = "select * from \"Budget\" where \"GCRecord\" is null and \"Active\"=1";
-                DataRow dr1 = sqlFirebirdDb.Satir(st1, Provider);
+                string budgetQuery = "select * from \"Budget\" where \"GCRecord\" is null and \"Active\"=1";
+                DataRow budgetRow = sqlFirebirdDb.Satir(budgetQuery, Provider);
                 double EmployeeMonatGideri = 0;
                 // With no active budget the rate stays 0, so labour cost is 0 whatever the minutes
                 // are.
-                if (dr1 != null)
+                if (budgetRow != null)
                 {
                     // When several budgets are active, only the row that Satir returns is used.
-                    EmployeeMonatGideri =Convert.ToDouble(dr1["EmployeeMinTotal"].ToString());
+                    EmployeeMonatGideri =Convert.ToDouble(budgetRow["EmployeeMinTotal"].ToString());
                 }
 
-                string st = "SELECT  " +
+                string minutesQuery = "SELECT  " +
                     " kpp.\"CuttingModel\"" +
                     "	as MODEL " +
                     "	,SUM(kpp.\"AdamDakika\") AS ADAMDAKIKA"+
@@ -337,7 +337,7 @@ namespace Mobile_Socket.UretimGiris
                 // Process lines are counted only when the line, the model, the process, its
                 // operation and the cutting piece are all undeleted. The LEFT JOINs combined with
                 // "GCRecord is null" also keep lines whose joined row is missing.
-                DataTable dt = sqlFirebirdDb.TabloCek(st, Provider);
+                DataTable dt = sqlFirebirdDb.TabloCek(minutesQuery, Provider);
                 String AdamXDakika = "0";
                 try
                 {
