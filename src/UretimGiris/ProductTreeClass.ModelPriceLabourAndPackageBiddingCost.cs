@@ -352,9 +352,7 @@ namespace Mobile_Socket.UretimGiris
                 {
                 }
 
-                double AdamTotal = (Convert.ToDouble(AdamXDakika) * EmployeeMonatGideri);
-
-                return AdamTotal;
+                return Convert.ToDouble(AdamXDakika) * EmployeeMonatGideri;
             }
             catch (Exception)
             {
