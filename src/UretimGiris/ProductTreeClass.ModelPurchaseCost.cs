@@ -16,7 +16,7 @@ namespace Mobile_Socket.UretimGiris
 
         {
             sqlFirebird fb = new sqlFirebird();
-            double D1 = 0;
+            double toplammaliyet = 0;
             string WQ = "";
             // TOTAL is HOMEQUANTITY * PRICE * Rate summed per product. The currency join is a LEFT
             // JOIN, so a missing rate makes the product null and COALESCE turns the TOTAL into 0.
@@ -259,7 +259,7 @@ namespace Mobile_Socket.UretimGiris
                     {
                         if (Convert.ToDouble(d.Rows[i]["TOTAL"]) > 0)
                         {
-                            D1 += Convert.ToDouble(d.Rows[i]["TOTAL"]);
+                            toplammaliyet += Convert.ToDouble(d.Rows[i]["TOTAL"]);
                         }
                         else
                         {
@@ -274,10 +274,10 @@ namespace Mobile_Socket.UretimGiris
                                     // Recursion keeps the same date and variant, so nested models
                                     // are priced at the same point in time. The depth follows the
                                     // nesting of models in the data.
-                                    D1 += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
+                                    toplammaliyet += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
                                     // Adds the GetCoastAdamxCuttingModulProductTree amount for the
                                     // nested model on top of its material cost.
-                                    D1 += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
+                                    toplammaliyet += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
                                 }
                             }
 
@@ -285,11 +285,11 @@ namespace Mobile_Socket.UretimGiris
                     }
                     else
                     {
-                        D1 += Convert.ToDouble(d.Rows[i]["TOTAL"]);
+                        toplammaliyet += Convert.ToDouble(d.Rows[i]["TOTAL"]);
                     }
                 }
             }
-            return D1;
+            return toplammaliyet;
         }
 
 
@@ -302,7 +302,7 @@ namespace Mobile_Socket.UretimGiris
 
         {
             sqlFirebird fb = new sqlFirebird();
-            double D1 = 0;
+            double toplammaliyet = 0;
             string WQ = "";
             WQ += "select T.\"POID\",T.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"PRICE\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY from ";
             WQ += "( select MALZEMELER.\"Oid\" as POID	 ";
@@ -517,7 +517,7 @@ namespace Mobile_Socket.UretimGiris
                         // by a missing rate, triggers costing from the nested model.
                         if (Convert.ToDouble(d.Rows[i]["TOTAL"]) > 0)
                         {
-                            D1 += Convert.ToDouble(d.Rows[i]["TOTAL"]);
+                            toplammaliyet += Convert.ToDouble(d.Rows[i]["TOTAL"]);
                         }
                         else
                         {
@@ -529,8 +529,8 @@ namespace Mobile_Socket.UretimGiris
                                 {
                                     // Recurses into the discount variant, so nested models are
                                     // priced with the same discount rule.
-                                    D1 += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseDiscountCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
-                                    D1 += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
+                                    toplammaliyet += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseDiscountCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
+                                    toplammaliyet += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
                                 }
                             }
 
@@ -540,13 +540,13 @@ namespace Mobile_Socket.UretimGiris
                     }
                     else
                     {
-                        D1 += Convert.ToDouble(d.Rows[i]["TOTAL"]);
+                        toplammaliyet += Convert.ToDouble(d.Rows[i]["TOTAL"]);
                     }
                 }
 
             }
 
-            return D1;
+            return toplammaliyet;
         }
 
 
