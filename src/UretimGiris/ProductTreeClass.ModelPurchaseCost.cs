@@ -247,25 +247,25 @@ namespace Mobile_Socket.UretimGiris
             WQ += "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp) ";
             // One row per product and type, so the loop below sees each material once.
             WQ += "GROUP BY T.\"POID\",T.\"PrdoductType\"";
-            DataTable d = fb.TabloCek(WQ, Provider);
-            if (d != null)
+            DataTable dtMalzeme = fb.TabloCek(WQ, Provider);
+            if (dtMalzeme != null)
             {
                 // Produced items (type "2") use their invoice-based TOTAL when it is positive.
                 // Otherwise they are costed from their own cutting model. All other types add
                 // TOTAL even when it is 0.
-                for (int i = 0; i < d.Rows.Count; i++)
+                for (int i = 0; i < dtMalzeme.Rows.Count; i++)
                 {
-                    if (d.Rows[i]["PrdoductType"].ToString() == "2")// üretimse
+                    if (dtMalzeme.Rows[i]["PrdoductType"].ToString() == "2")// üretimse
                     {
-                        if (Convert.ToDouble(d.Rows[i]["TOTAL"]) > 0)
+                        if (Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]) > 0)
                         {
-                            toplammaliyet += Convert.ToDouble(d.Rows[i]["TOTAL"]);
+                            toplammaliyet += Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]);
                         }
                         else
                         {
                             // Looks up the produced item's own cutting model, considering only
                             // active products. An inactive or missing product adds nothing.
-                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(d.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dtMalzeme.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             DataRow dr2 = fb.Satir(WQ2, Provider);
                             if (dr2 != null)
                             {
@@ -274,10 +274,10 @@ namespace Mobile_Socket.UretimGiris
                                     // Recursion keeps the same date and variant, so nested models
                                     // are priced at the same point in time. The depth follows the
                                     // nesting of models in the data.
-                                    toplammaliyet += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
+                                    toplammaliyet += Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
                                     // Adds the GetCoastAdamxCuttingModulProductTree amount for the
                                     // nested model on top of its material cost.
-                                    toplammaliyet += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
+                                    toplammaliyet += Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
                                 }
                             }
 
@@ -285,7 +285,7 @@ namespace Mobile_Socket.UretimGiris
                     }
                     else
                     {
-                        toplammaliyet += Convert.ToDouble(d.Rows[i]["TOTAL"]);
+                        toplammaliyet += Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]);
                     }
                 }
             }
@@ -506,22 +506,22 @@ namespace Mobile_Socket.UretimGiris
             // TOTAL is 0.
             WQ += "    left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('" + d1.ToString("yyyy-MM-dd") + "' as timestamp) ";
             WQ += "GROUP BY T.\"POID\",T.\"PrdoductType\"";
-            DataTable d = fb.TabloCek(WQ, Provider);
-            if (d != null)
+            DataTable dtMalzeme = fb.TabloCek(WQ, Provider);
+            if (dtMalzeme != null)
             {
-                for (int i = 0; i < d.Rows.Count; i++)
+                for (int i = 0; i < dtMalzeme.Rows.Count; i++)
                 {
-                    if (d.Rows[i]["PrdoductType"].ToString() == "2")// üretimse
+                    if (dtMalzeme.Rows[i]["PrdoductType"].ToString() == "2")// üretimse
                     {
                         // A positive discounted TOTAL is used as is. Zero, including a zero caused
                         // by a missing rate, triggers costing from the nested model.
-                        if (Convert.ToDouble(d.Rows[i]["TOTAL"]) > 0)
+                        if (Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]) > 0)
                         {
-                            toplammaliyet += Convert.ToDouble(d.Rows[i]["TOTAL"]);
+                            toplammaliyet += Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]);
                         }
                         else
                         {
-                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(d.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dtMalzeme.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             DataRow dr2 = fb.Satir(WQ2, Provider);
                             if (dr2 != null)
                             {
@@ -529,8 +529,8 @@ namespace Mobile_Socket.UretimGiris
                                 {
                                     // Recurses into the discount variant, so nested models are
                                     // priced with the same discount rule.
-                                    toplammaliyet += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseDiscountCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
-                                    toplammaliyet += Convert.ToDouble(d.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
+                                    toplammaliyet += Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastPurchaseDiscountCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString(), d1, VariantOid);
+                                    toplammaliyet += Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, dr2["CuttingModel"].ToString());
                                 }
                             }
 
@@ -540,7 +540,7 @@ namespace Mobile_Socket.UretimGiris
                     }
                     else
                     {
-                        toplammaliyet += Convert.ToDouble(d.Rows[i]["TOTAL"]);
+                        toplammaliyet += Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]);
                     }
                 }
 
