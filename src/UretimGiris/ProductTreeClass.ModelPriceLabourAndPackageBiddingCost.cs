@@ -10,14 +10,14 @@ namespace Mobile_Socket.UretimGiris
 
         public static double GetCoastProductPriceCuttingModulProductTree(string Provider,string ModulOid, DateTime d1, string VariantOid = "")
         {
-            sqlFirebird s = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
 
             double value = 0;
 
             // Consumption is multiplied by the waste ratio SarfOrani. A value of 0 gives factor 1,
             // and otherwise the factor is SarfOrani/100 + 1, so 5 gives 1.05. A NULL SarfOrani is
             // read as 0 and also gives factor 1.
-            string stShet = "select t.\"POID\" ,t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY " +
+            string sorgu = "select t.\"POID\" ,t.\"PrdoductType\", COALESCE(sum(t.\"HOMEQUANTITY\"* t.\"BuyPrice\"*cl.\"Rate\"),0) AS TOTAL, COALESCE(sum(t.\"HOMEQUANTITY\"),0) AS HOMEQUANTITY " +
                  "  from (select MALZEMELER.\"Oid\" as POID ,MALZEMELER.\"PrdoductType\", '' PRODUCTPRICE,0.0 AS PRODUCTTOTAL,'' as AVERAGEPRICE , 0.0 as AVERAGETOTAL,'' as THEBIDDINGPRICE  , '' as THEENDPURCHASEPRICE, 0.0 as LASTPURCHASETOTAL, 0.0 as BIDDINGTOTAL,  " +
 "  MALZEMELER.\"Name\" as PNAME ,MALZEMELER.\"ProductGroup\" AS GOID ,MALZEMELER.\"ProductSubGroup\" AS SGOID ,pg.\"Name\" AS GNAME ,pgs.\"Name\" AS SGNAME" +
 ",pgs.\"WarehouseEntryWillBeConsumable\",pgs.\"ProcessTobeReserved\",pgs.\"ProcessNameTobeReserved\" ,pgs.\"ProcessConsumablesActive\"   ,MALZEMELER.\"UNITSET\" " +
@@ -160,7 +160,7 @@ namespace Mobile_Socket.UretimGiris
             // The variant branch filters either on the given VariantOid or on the variant flagged
             // Default = 1. The trailing "and" must be followed by exactly one of the conditions
             // appended below, or the SQL is malformed.
-            stShet += " 	UNION ALL"+
+            sorgu += " 	UNION ALL"+
 "	"+
 "	select p.\"Oid\",p.\"PrdoductType\" "+
 "	,p.\"ProductGroup\" "+
@@ -208,18 +208,18 @@ namespace Mobile_Socket.UretimGiris
             // An empty VariantOid means "use the default variant", not "no variant filter".
             if (VariantOid != "")
             {
-                stShet += " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
+                sorgu += " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
-                stShet += " v.\"Default\" =1 ";
+                sorgu += " v.\"Default\" =1 ";
             }
-            stShet += "        and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'	";
+            sorgu += "        and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'	";
 
             // Rows are grouped per product and price, so the same product reached through several
             // branches is summed into one HOMEQUANTITY. Rows whose product is NULL, produced by
             // the outer joins, are dropped by the "is not null" filter.
-            stShet += "  ) as MALZEMELER "+
+            sorgu += "  ) as MALZEMELER "+
 "LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" "+
 "LEFT JOIN \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\" "+
 "     left join \"Product\" as p on p.\"Oid\"=MALZEMELER.\"Oid\""+
@@ -236,26 +236,26 @@ namespace Mobile_Socket.UretimGiris
 "     left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToString("yyyy-MM-dd") +"' as timestamp)" +
 " group by t.\"POID\" ,t.\"PrdoductType\""; 
 
-            DataTable r = s.TabloCek(stShet,Provider );
-            if (r!=null)
+            DataTable dtMalzeme = sqlFirebirdDb.TabloCek(sorgu,Provider );
+            if (dtMalzeme!=null)
             {
-                 for (int i = 0; i < r.Rows.Count; i++)
+                 for (int i = 0; i < dtMalzeme.Rows.Count; i++)
                  {
-                    if (r.Rows[i]["PrdoductType"].ToString()=="2")
+                    if (dtMalzeme.Rows[i]["PrdoductType"].ToString()=="2")
                     {
                       
                         // A product of type "2" with a positive summed TOTAL is costed from that
                         // total. At zero or below it is treated as a semi-finished item and costed
                         // from its own cutting model instead, so its price comes from its parts
                         // and not from its purchase price.
-                        if(Convert.ToDouble( r.Rows[i]["TOTAL"])>0)
+                        if(Convert.ToDouble( dtMalzeme.Rows[i]["TOTAL"])>0)
                         {
-                            value= value + Convert.ToDouble(r.Rows[i]["TOTAL"]); 
+                            value= value + Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]); 
                         }
                         else
                         {
-                            string cuttinModelDr = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+EscapeSql(r.Rows[i]["POID"].ToString()) +"' and \"IsActive\"=1";
-                            DataRow cuttinModelDtr=s.Satir(cuttinModelDr, Provider);
+                            string cuttingModelQuery = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+EscapeSql(dtMalzeme.Rows[i]["POID"].ToString()) +"' and \"IsActive\"=1";
+                            DataRow cuttinModelDtr=sqlFirebirdDb.Satir(cuttingModelQuery, Provider);
                             if (cuttinModelDtr!=null)
                             {
                                 // This check only tests for a missing column value. A database
@@ -270,12 +270,12 @@ namespace Mobile_Socket.UretimGiris
                                     // VariantOid and d1 are passed down unchanged, so nested
                                     // models are filtered by the same variant and priced at the
                                     // same rate date.
-                                    value = value + Convert.ToDouble(r.Rows[i]["HOMEQUANTITY"]) * GetCoastProductPriceCuttingModulProductTree(Provider,
+                                    value = value + Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastProductPriceCuttingModulProductTree(Provider,
                                         cuttinModelDtr["CuttingModel"].ToString(),d1,VariantOid);
                                     // Labour for the nested model is added next to its material
                                     // cost. For the top-level model, labour is not added here, so
                                     // the caller must add it if it wants it.
-                                    value = value + Convert.ToDouble(r.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, cuttinModelDtr["CuttingModel"].ToString());
+                                    value = value + Convert.ToDouble(dtMalzeme.Rows[i]["HOMEQUANTITY"]) * GetCoastAdamxCuttingModulProductTree(Provider, cuttinModelDtr["CuttingModel"].ToString());
                                 }
                             }
 
@@ -286,7 +286,7 @@ namespace Mobile_Socket.UretimGiris
                     {
                         // Products that are not of type "2" are always counted at their summed
                         // TOTAL, including zero.
-                        value = value + Convert.ToDouble(r.Rows[i]["TOTAL"]);
+                        value = value + Convert.ToDouble(dtMalzeme.Rows[i]["TOTAL"]);
                     }
                 }
             }
@@ -306,19 +306,19 @@ namespace Mobile_Socket.UretimGiris
             {
              
                 //Personel Aylık Gideri
-                sqlFirebird s = new sqlFirebird();
-                string st1 = "select * from \"Budget\" where \"GCRecord\" is null and \"Active\"=1";
-                DataRow dr1 = s.Satir(st1, Provider);
+                sqlFirebird sqlFirebirdDb = new sqlFirebird();
+                string budgetQuery = "select * from \"Budget\" where \"GCRecord\" is null and \"Active\"=1";
+                DataRow budgetRow = sqlFirebirdDb.Satir(budgetQuery, Provider);
                 double EmployeeMonatGideri = 0;
                 // With no active budget the rate stays 0, so labour cost is 0 whatever the minutes
                 // are.
-                if (dr1 != null)
+                if (budgetRow != null)
                 {
                     // When several budgets are active, only the row that Satir returns is used.
-                    EmployeeMonatGideri =Convert.ToDouble(dr1["EmployeeMinTotal"].ToString());
+                    EmployeeMonatGideri =Convert.ToDouble(budgetRow["EmployeeMinTotal"].ToString());
                 }
 
-                string st = "SELECT  " +
+                string minutesQuery = "SELECT  " +
                     " kpp.\"CuttingModel\"" +
                     "	as MODEL " +
                     "	,SUM(kpp.\"AdamDakika\") AS ADAMDAKIKA"+
@@ -337,7 +337,7 @@ namespace Mobile_Socket.UretimGiris
                 // Process lines are counted only when the line, the model, the process, its
                 // operation and the cutting piece are all undeleted. The LEFT JOINs combined with
                 // "GCRecord is null" also keep lines whose joined row is missing.
-                DataTable dt = s.TabloCek(st, Provider);
+                DataTable dt = sqlFirebirdDb.TabloCek(minutesQuery, Provider);
                 String AdamXDakika = "0";
                 try
                 {
@@ -352,9 +352,7 @@ namespace Mobile_Socket.UretimGiris
                 {
                 }
 
-                double AdamTotal = (Convert.ToDouble(AdamXDakika) * EmployeeMonatGideri);
-
-                return AdamTotal;
+                return Convert.ToDouble(AdamXDakika) * EmployeeMonatGideri;
             }
             catch (Exception)
             {
@@ -371,7 +369,7 @@ namespace Mobile_Socket.UretimGiris
         /// </summary>
         public static double GetCoastBiddingCuttingCuttingPackageProductTree(string Provider, string PaketOids, DateTime d1, string VariantOid = "")
         {
-            sqlFirebird s = new sqlFirebird();
+            sqlFirebird sqlFirebirdDb = new sqlFirebird();
 
             double value = 0;
             //Bu Kesimdeki Stoğ Malzemelerin Fiatını Alıyor.
@@ -655,7 +653,7 @@ namespace Mobile_Socket.UretimGiris
 
 "  left join \"Currency\" as cur on cur.\"Oid\"=t.\"CURRENCY\"" +
 "  left join \"CurrencyLine\" as cl on cl.\"Currency\"=cur.\"Oid\" and cl.\"CurrencyStatu\"=0 and cl.\"Date\"= cast('"+d1.ToString("yyyy-MM-dd") +"' as timestamp)";
-            DataRow dr=s.Satir(PriveSt, Provider);
+            DataRow dr=sqlFirebirdDb.Satir(PriveSt, Provider);
             value = Convert.ToDouble(dr["TOTAL"]);
             return value;
         }
