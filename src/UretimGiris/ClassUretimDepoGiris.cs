@@ -37,11 +37,11 @@ namespace Mobile_Socket.UretimGiris
                     // ProductLine barcode, the else branch resolves the work order from the middle
                     // segment. Otherwise the full label is tried first as a WorkPackage barcode
                     // and then as a WorkOrder barcode.
-                    string Query = "Select \"Oid\" from \"ProductLine\" where \"Barcode\"='" + SqlEscape(GetBarcode(WorkBarcode)) + "' and \"GCRecord\" is null";
+                    string Query = "Select \"Oid\" from \"ProductLine\" where \"Barcode\"='" + EscapeSql(GetBarcode(WorkBarcode)) + "' and \"GCRecord\" is null";
                     DataRow SeriC = sqlFirebirdDb.Satir(Query, GelenConnectionString);
                     if (SeriC == null)
                     {
-                        string workBarcodeControl = "select * from \"WorkPackage\" where \"Barcode\"='" + SqlEscape(WorkBarcode) + "'";
+                        string workBarcodeControl = "select * from \"WorkPackage\" where \"Barcode\"='" + EscapeSql(WorkBarcode) + "'";
                        DataRow Workpack= sqlFirebirdDb.Satir(workBarcodeControl, GelenConnectionString);
                         if (Workpack != null)
                         {
@@ -120,7 +120,7 @@ namespace Mobile_Socket.UretimGiris
                         {
                             // No package matched, so the full scanned text is treated as a work
                             // order barcode.
-                            string QueryWork = "select * from \"WorkOrder\" where \"Barcode\"='" + SqlEscape(WorkBarcode) + "' and \"GCRecord\" is null";
+                            string QueryWork = "select * from \"WorkOrder\" where \"Barcode\"='" + EscapeSql(WorkBarcode) + "' and \"GCRecord\" is null";
                             DataRow WorkOrder = sqlFirebirdDb.Satir(QueryWork, GelenConnectionString);
                             if (WorkOrder != null)
                             {
@@ -173,7 +173,7 @@ namespace Mobile_Socket.UretimGiris
                     {
                         // In this branch the middle segment of a three-part label, for example "B"
                         // from "A-B-C", is the work order barcode.
-                        string QueryWork = "select * from \"WorkOrder\" where \"Barcode\"='" + SqlEscape(GetWorkBarcode(WorkBarcode)) + "' and \"GCRecord\" is null";
+                        string QueryWork = "select * from \"WorkOrder\" where \"Barcode\"='" + EscapeSql(GetWorkBarcode(WorkBarcode)) + "' and \"GCRecord\" is null";
                         DataRow WorkOrder = sqlFirebirdDb.Satir(QueryWork, GelenConnectionString);
                         if (WorkOrder != null)
                         {
@@ -250,7 +250,7 @@ namespace Mobile_Socket.UretimGiris
         {
             try
             {
-                string query = "update \"WorkPackage\" set \"IntputSTore\"=1 where \"Barcode\"='" + SqlEscape(Barcode) + "'";
+                string query = "update \"WorkPackage\" set \"IntputSTore\"=1 where \"Barcode\"='" + EscapeSql(Barcode) + "'";
                 sqlFirebirdDb.Isle(query, GelenConnectionString);
             }
             catch (Exception)
@@ -450,7 +450,7 @@ namespace Mobile_Socket.UretimGiris
 
             }
             string Barcode = pkBarcode;
-            string LineQuery = "select w.\"Oid\" as WORKOID ,\"Currency\" as WORKCURRENCYOID ,w.\"Rate\" as WORKRATE ,w.\"PlaningFormProduct\" as PLANROWOID ,w.\"PlaningForm\" as PLANOID , w.\"Barcode\" as WORKBARCODE , p.\"Barcode\" as PRODUCTBARCODE ,p.\"Oid\" as PRODUCTOID ,p.\"Code\" as PRODUCTCODE ,p.\"Name\" as PRODUCTNAME ,w.\"Variant\" as VARIANTOID ,p.\"CuttingPackage\" ,p.\"CuttingPieces\" ,p.\"CuttingModel\", p.\"PrdoductType\" as PTYPE, p.\"UnitSet\" as UNITSET from \"WorkOrder\" as w LEFT JOIN \"Product\" as p on p.\"Oid\" = w.\"Product\" where w.\"GCRecord\" is null and w.\"Barcode\"='" + SqlEscape(Barcode) + "'";
+            string LineQuery = "select w.\"Oid\" as WORKOID ,\"Currency\" as WORKCURRENCYOID ,w.\"Rate\" as WORKRATE ,w.\"PlaningFormProduct\" as PLANROWOID ,w.\"PlaningForm\" as PLANOID , w.\"Barcode\" as WORKBARCODE , p.\"Barcode\" as PRODUCTBARCODE ,p.\"Oid\" as PRODUCTOID ,p.\"Code\" as PRODUCTCODE ,p.\"Name\" as PRODUCTNAME ,w.\"Variant\" as VARIANTOID ,p.\"CuttingPackage\" ,p.\"CuttingPieces\" ,p.\"CuttingModel\", p.\"PrdoductType\" as PTYPE, p.\"UnitSet\" as UNITSET from \"WorkOrder\" as w LEFT JOIN \"Product\" as p on p.\"Oid\" = w.\"Product\" where w.\"GCRecord\" is null and w.\"Barcode\"='" + EscapeSql(Barcode) + "'";
             DataRow LineWorkData = sqlFirebirdDb.Satir(LineQuery, GelenConnectionString);
 
             if (LineWorkData != null)
@@ -550,7 +550,7 @@ namespace Mobile_Socket.UretimGiris
                             // The order line is attached only if the oid refers to a live
                             // GetOrderLine row. A non-matching value, such as a work barcode
                             // passed in its place, leaves GetOrderLine unset.
-                            DataRow OrderDataOid = sqlFirebirdDb.Satir("select \"Oid\" from \"GetOrderLine\" where \"Oid\"='" + SqlEscape(OrderOid) + "' and \"GCRecord\" is null", GelenConnectionString);
+                            DataRow OrderDataOid = sqlFirebirdDb.Satir("select \"Oid\" from \"GetOrderLine\" where \"Oid\"='" + EscapeSql(OrderOid) + "' and \"GCRecord\" is null", GelenConnectionString);
                             if (OrderDataOid != null)
                             {
                                 if (OrderDataOid["Oid"].ToString() != "")
@@ -990,7 +990,7 @@ namespace Mobile_Socket.UretimGiris
             {
 
 
-                string query = "select  p.\"Oid\", pl.\"Date\", pl.\"FicheNo\", pl.\"Barcode\", p.\"Name\", pl.\"Quantity\",pl.\"Scope2\" from \"ProductLine\" as pl left join \"Product\" as p on p.\"Oid\" = pl.\"Product\" where pl.\"GCRecord\" is null and pl.\"FicheType\" = 19 and pl.\"Doc\" ='" + SqlEscape(partiNo) + "' order by pl.\"Date\"  desc";
+                string query = "select  p.\"Oid\", pl.\"Date\", pl.\"FicheNo\", pl.\"Barcode\", p.\"Name\", pl.\"Quantity\",pl.\"Scope2\" from \"ProductLine\" as pl left join \"Product\" as p on p.\"Oid\" = pl.\"Product\" where pl.\"GCRecord\" is null and pl.\"FicheType\" = 19 and pl.\"Doc\" ='" + EscapeSql(partiNo) + "' order by pl.\"Date\"  desc";
                 DataTable dt = sqlFirebirdDb.TabloCek(query, GelenConnectionString);
 
 
@@ -1014,7 +1014,7 @@ namespace Mobile_Socket.UretimGiris
             bool statu = false;
             try
             {
-                string query = "select  \"IntputSTore\" from \"WorkPackage\" where \"Barcode\"='" + SqlEscape(GelenBarcode) + "'";
+                string query = "select  \"IntputSTore\" from \"WorkPackage\" where \"Barcode\"='" + EscapeSql(GelenBarcode) + "'";
                 DataRow workPackage = sqlFirebirdDb.Satir(query, GelenConnectionString);
                 if (workPackage != null)
                 {
@@ -1073,7 +1073,7 @@ namespace Mobile_Socket.UretimGiris
         /// Doubles single quotes so the value can sit inside a quoted SQL literal, for example O'K
         /// becomes O''K. Null input returns null.
         /// </summary>
-        string SqlEscape(string value)
+        string EscapeSql(string value)
         {
             return value?.Replace("'", "''");
         }

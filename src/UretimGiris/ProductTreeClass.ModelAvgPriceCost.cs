@@ -105,7 +105,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null " +
-                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' " +
+                $" and cp.\"CuttingModel\" = '{EscapeSql(ModulOid)}' " +
                 $" " +
                 $" UNION ALL " +
                 $" " +
@@ -150,7 +150,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null" +
-                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' " +
+                $" and cp.\"CuttingModel\" = '{EscapeSql(ModulOid)}' " +
                 $" " +
                 $" UNION ALL " +
                 $"" +
@@ -203,7 +203,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                 $" LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
                 $"  where cp.\"GCRecord\" is null" +
-                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' ";
+                $" and cp.\"CuttingModel\" = '{EscapeSql(ModulOid)}' ";
 
             // Variant branch: quantities are per package; a row without a matching package
             // counts once.
@@ -255,7 +255,7 @@ namespace Mobile_Socket.UretimGiris
                     {
 
                     // Restricts the branch to the requested variant.
-                    sorgu += $" v.\"Oid\" ='{SqlEscape(VariantOid)}' ";
+                    sorgu += $" v.\"Oid\" ='{EscapeSql(VariantOid)}' ";
                 }
                 else
                 {
@@ -265,7 +265,7 @@ namespace Mobile_Socket.UretimGiris
                 }
                 // The model filter is appended after the variant condition, so both conditions
                 // always apply together.
-                sorgu += $"         and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}'	";
+                sorgu += $"         and cp.\"CuttingModel\" = '{EscapeSql(ModulOid)}'	";
 
 
 
@@ -315,7 +315,7 @@ namespace Mobile_Socket.UretimGiris
                         else
                         {
                             // Only active products are looked up for a cutting model to expand.
-                            sorgu = $"select \"CuttingModel\" from \"Product\" where \"Oid\"='{SqlEscape(dtMalzeme.Rows[i]["POID"].ToString())}' and \"IsActive\"=1" ;
+                            sorgu = $"select \"CuttingModel\" from \"Product\" where \"Oid\"='{EscapeSql(dtMalzeme.Rows[i]["POID"].ToString())}' and \"IsActive\"=1" ;
                             System.Data.DataRow dr = fb.Satir(sorgu, Provider);
                             if (dr!=null)
                             {
@@ -429,7 +429,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null " +
-                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' " +
+                $" and cp.\"CuttingModel\" = '{EscapeSql(ModulOid)}' " +
                 $" " +
                 $" UNION ALL " +
                 $" " +
@@ -474,7 +474,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                 $" LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 $"  where cpt.\"GCRecord\" is null" +
-                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' " +
+                $" and cp.\"CuttingModel\" = '{EscapeSql(ModulOid)}' " +
                 $" " +
                 $" UNION ALL " +
                 $"" +
@@ -527,7 +527,7 @@ namespace Mobile_Socket.UretimGiris
                 $" LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                 $" LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
                 $"  where cp.\"GCRecord\" is null" +
-                $" and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}' ";
+                $" and cp.\"CuttingModel\" = '{EscapeSql(ModulOid)}' ";
 
             // Variant branch: quantities are per package; a row without a matching package
             // counts once.
@@ -578,14 +578,14 @@ namespace Mobile_Socket.UretimGiris
             if (VariantOid!="")
             {
 
-                sorgu += $" v.\"Oid\" ='{SqlEscape(VariantOid)}' ";
+                sorgu += $" v.\"Oid\" ='{EscapeSql(VariantOid)}' ";
             }
             else
             {
                 // With no variant given, only default variants are counted.
                 sorgu += $" v.\"Default\" =1 ";
             }
-            sorgu += $"         and cp.\"CuttingModel\" = '{SqlEscape(ModulOid)}'	";
+            sorgu += $"         and cp.\"CuttingModel\" = '{EscapeSql(ModulOid)}'	";
 
 
 
@@ -629,7 +629,7 @@ namespace Mobile_Socket.UretimGiris
                         }
                         else
                         {
-                            sorgu = $"select \"CuttingModel\" from \"Product\" where \"Oid\"='{SqlEscape(dtMalzeme.Rows[i]["POID"].ToString())}' and \"IsActive\"=1";
+                            sorgu = $"select \"CuttingModel\" from \"Product\" where \"Oid\"='{EscapeSql(dtMalzeme.Rows[i]["POID"].ToString())}' and \"IsActive\"=1";
                             System.Data.DataRow dr = fb.Satir(sorgu, Provider);
                             if (dr!=null)
                             {

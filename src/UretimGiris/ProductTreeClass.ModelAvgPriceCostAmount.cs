@@ -51,14 +51,14 @@ namespace Mobile_Socket.UretimGiris {
  " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
  " where cpt.\"GCRecord\" is null" +
- " and cp.\"CuttingModel\" = '"+ SqlEscape(ModulOid) + "' " +
+ " and cp.\"CuttingModel\" = '"+ EscapeSql(ModulOid) + "' " +
  " UNION ALL" +
  " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
  " RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"" +
  " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
  " where cpt.\"GCRecord\" is null" +
- " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+ " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
  " UNION ALL" +
  " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" " +
  " ,cp.\"UnitSet\" AS UNITSET " +
@@ -71,7 +71,7 @@ namespace Mobile_Socket.UretimGiris {
  " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\"" +
  " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\"" +
  " where cp.\"GCRecord\" is null" +
- " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) +"' ";
+ " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) +"' ";
             // Fourth source: per-variant products, scaled by the package quantity of their cutting
             // package. As in the third branch, a row with no package counts once.
             Sql = Sql + " 	UNION ALL";
@@ -121,13 +121,13 @@ namespace Mobile_Socket.UretimGiris {
             // the other three branches are the same for every variant.
             if (VariantOid != "")
             {
-                Sql = Sql + " v.\"Oid\" ='" + SqlEscape(VariantOid) + "' ";
+                Sql = Sql + " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
                 Sql = Sql + " v.\"Default\" =1 ";
             }
-            Sql = Sql + "         and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'	";
+            Sql = Sql + "         and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'	";
 
             Sql = Sql + " ) as MALZEMELER";
             Sql = Sql + " LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\"";
@@ -175,7 +175,7 @@ namespace Mobile_Socket.UretimGiris {
                         } else { 
                         // Only active products are followed into their cutting model; an inactive
                         // or missing product adds nothing for this row.
-                        string modulesql = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dt.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                        string modulesql = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSql(dt.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                         DataRow row_modul = mySqlFirebird.Satir(modulesql, Provider);
                         if (row_modul != null)
                         {
@@ -257,14 +257,14 @@ namespace Mobile_Socket.UretimGiris {
  " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
  " where cpt.\"GCRecord\" is null" +
- " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+ " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
  " UNION ALL" +
  " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" ,ptd.\"UnitSet\" AS UNITSET ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet\" ) as UNITSETNAME ,ptd.\"UnitSet2\" AS UNITSET2 ,( select \"Code\" from \"UnitSet\" where \"Oid\" = ptd.\"UnitSet2\" ) as UNITSETNAME2 ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"BaseUnitQuantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as ANABIRIMSARFIYAT ,cpt.\"Carpan\" * cpt.\"Quantity\" * ptd.\"Quantity\" * ( case COALESCE(p.\"SarfOrani\", 0) when 0 then 1 when null then 1 else (p.\"SarfOrani\" / 100) + 1 end ) as SARFIYAT from \"CuttingProductTree\" as cpt" +
  " RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\"" +
  " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null" +
  " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\"" +
  " where cpt.\"GCRecord\" is null" +
- " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+ " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
  " UNION ALL" +
  " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" " +
  " ,cp.\"UnitSet\" AS UNITSET " +
@@ -277,7 +277,7 @@ namespace Mobile_Socket.UretimGiris {
  " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\"" +
  " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\"" +
  " where cp.\"GCRecord\" is null" +
- " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+ " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
             Sql = Sql + " 	UNION ALL";
             Sql = Sql + " select p.\"Oid\"";
             Sql = Sql + " ,p.\"PrdoductType\"";
@@ -322,13 +322,13 @@ namespace Mobile_Socket.UretimGiris {
 
             if (VariantOid != "")
             {
-                Sql = Sql + " v.\"Oid\" ='" + SqlEscape(VariantOid) + "' ";
+                Sql = Sql + " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
                 Sql = Sql + " v.\"Default\" =1 ";
             }
-            Sql = Sql + "         and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'	";
+            Sql = Sql + "         and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'	";
 
             Sql = Sql + " ) as MALZEMELER";
             Sql = Sql + " LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\"";
@@ -370,7 +370,7 @@ namespace Mobile_Socket.UretimGiris {
 
                         } else
 {
-                        string modulesql = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dt.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                        string modulesql = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSql(dt.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                         DataRow row_modul = mySqlFirebird.Satir(modulesql, Provider);
                         if (row_modul != null)
                         {

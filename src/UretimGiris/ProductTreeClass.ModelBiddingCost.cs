@@ -7,15 +7,6 @@ namespace Mobile_Socket.UretimGiris
     public static partial class ProductTreeClass
     {
         /// <summary>
-        /// Doubles single quotes so a value can sit inside a quoted SQL literal. A null value stays
-        /// null and concatenates as empty text.
-        /// </summary>
-        private static string SqlEscape(string value)
-        {
-            return value?.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Returns the material cost of one cutting model, using the latest approved purchase bid
         /// price for each part, converted by the currency rate on d1. A part of type 2 with no
         /// price is costed from its own cutting model instead. An empty VariantOid selects the
@@ -114,7 +105,7 @@ namespace Mobile_Socket.UretimGiris
                                          " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                                          " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                                          " where cpt.\"GCRecord\" is null " +
-                                         " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                                         " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
                                          " UNION ALL " +
                                          " select p.\"Oid\",p.\"PrdoductType\" " +
                                          " ,p.\"ProductGroup\" " +
@@ -163,7 +154,7 @@ namespace Mobile_Socket.UretimGiris
                                          "and ptd.\"GCRecord\" is null " +
                                          " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                                          " where cpt.\"GCRecord\" is null " +
-                                         " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                                         " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
                                          " UNION ALL " +
                                          " select p.\"Oid\",p.\"PrdoductType\" " +
                                          ",p.\"ProductGroup\" " +
@@ -210,7 +201,7 @@ namespace Mobile_Socket.UretimGiris
                                          " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                                          " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
                                          " where cp.\"GCRecord\" is null " +
-                                " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                                " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
                                         " ";
 
             // Variant products are multiplied by the package quantity, or by 1 for a variant row
@@ -261,7 +252,7 @@ namespace Mobile_Socket.UretimGiris
             // Default = 1, so a model with no default variant contributes no variant parts.
             if (VariantOid != "")
             {
-                sqlparcacostranking += " v.\"Oid\" ='" + SqlEscape(VariantOid) + "' ";
+                sqlparcacostranking += " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
@@ -271,7 +262,7 @@ namespace Mobile_Socket.UretimGiris
 
             // ModulOid is filtered in every branch of the union. The same model key is escaped by
             // doubling single quotes before it is placed in the literal.
-            sqlparcacostranking += "         and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'\t";
+            sqlparcacostranking += "         and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'\t";
             // Grouping by product and its group fields merges the same product across all four
             // sources, so its quantities add up before pricing.
             sqlparcacostranking += "  ) as MALZEMELER " +
@@ -319,7 +310,7 @@ namespace Mobile_Socket.UretimGiris
                         {
                             // Only an active product supplies a model. An inactive or missing
                             // product adds nothing.
-                            string sqlmodelkontrol = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dtparcacostranking.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            string sqlmodelkontrol = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSql(dtparcacostranking.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             DataRow modelkontrolsatir = nesnesqlFirebird.Satir(sqlmodelkontrol, Provider);
 
                             if (modelkontrolsatir != null)
@@ -449,7 +440,7 @@ namespace Mobile_Socket.UretimGiris
                                          " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                                          " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                                          " where cpt.\"GCRecord\" is null " +
-                                         " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                                         " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
                                          " UNION ALL " +
                                          " select p.\"Oid\",p.\"PrdoductType\" " +
                                          " ,p.\"ProductGroup\" " +
@@ -498,7 +489,7 @@ namespace Mobile_Socket.UretimGiris
                                          "and ptd.\"GCRecord\" is null " +
                                          " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                                          " where cpt.\"GCRecord\" is null " +
-                                         " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                                         " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
                                          " UNION ALL " +
                                          " select p.\"Oid\",p.\"PrdoductType\" " +
                                          ",p.\"ProductGroup\" " +
@@ -545,7 +536,7 @@ namespace Mobile_Socket.UretimGiris
                                          " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                                          " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
                                          " where cp.\"GCRecord\" is null " +
-                                " and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                                " and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
                                         " ";
 
             // This is the variant part branch again, matching the undiscounted query. Keep both in
@@ -594,7 +585,7 @@ namespace Mobile_Socket.UretimGiris
             // As above, an empty VariantOid selects the default variant.
             if (VariantOid != "")
             {
-                sqlparcacostranking += " v.\"Oid\" ='" + SqlEscape(VariantOid) + "' ";
+                sqlparcacostranking += " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
@@ -602,7 +593,7 @@ namespace Mobile_Socket.UretimGiris
             }
 
 
-            sqlparcacostranking += "         and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'\t";
+            sqlparcacostranking += "         and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'\t";
             sqlparcacostranking += "  ) as MALZEMELER " +
                                     "LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" " +
                                     "LEFT JOIN \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\" " +
@@ -647,7 +638,7 @@ namespace Mobile_Socket.UretimGiris
                         }
                         else
                         {
-                            string sqlmodelkontrol = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dtparcacostranking.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            string sqlmodelkontrol = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSql(dtparcacostranking.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             DataRow modelkontrolsatir = nesnesqlFirebird.Satir(sqlmodelkontrol, Provider);
 
                             if (modelkontrolsatir != null)

@@ -93,7 +93,7 @@ namespace Mobile_Socket.UretimGiris
                   "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                   "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                   "where cpt.\"GCRecord\" is null " +
-                  "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+                  "and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
 
             // Every branch of the UNION ALL must return the same columns in the same order as the
             // first select. The outer MALZEMELER query reads them by position.
@@ -138,7 +138,7 @@ namespace Mobile_Socket.UretimGiris
                 "		and ptd.\"GCRecord\" is null" +
                 "    LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 "    where cpt.\"GCRecord\" is null  " +
-                "        and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                "        and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
                 " UNION ALL" +
                 " select p.\"Oid\",p.\"PrdoductType\" " +
                 ",p.\"ProductGroup\" " +
@@ -181,7 +181,7 @@ namespace Mobile_Socket.UretimGiris
                 " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                 " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
                 "    where cp.\"GCRecord\" is null   " +
-                "	    and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+                "	    and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
             // The variant branch multiplies by the package's PackageQuantity. When a row has no
             // package, it counts once, as in the direct-product branch.
             queryText += " 	UNION ALL" +
@@ -230,7 +230,7 @@ namespace Mobile_Socket.UretimGiris
             // escapes to null, so the filter becomes v."Oid" = ''.
             if (VariantOid != "")
             {
-                queryText += " v.\"Oid\" ='" + SqlEscape(VariantOid) + "' ";
+                queryText += " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
@@ -241,7 +241,7 @@ namespace Mobile_Socket.UretimGiris
 
             // This model filter must follow the variant condition because the WHERE clause above
             // ends with "and". Reordering these appends breaks the SQL.
-            queryText += "         and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'	";
+            queryText += "         and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'	";
             // Grouping by product collapses rows from all branches, so a component used in several
             // places is priced once against its summed quantity. Rows with no product, which the
             // right and left joins can produce, are dropped here.
@@ -288,7 +288,7 @@ namespace Mobile_Socket.UretimGiris
                         {
                             // Only an active product's cutting model is followed. An inactive or
                             // missing product adds nothing for this component.
-                            var subModelQuery = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+ SqlEscape(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            var subModelQuery = "select \"CuttingModel\" from \"Product\" where \"Oid\"='"+ EscapeSql(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             var subModelRow = sqlFirebirdDb.Satir(subModelQuery, Provider);
                             if (subModelRow != null)
                             {
@@ -406,7 +406,7 @@ namespace Mobile_Socket.UretimGiris
                   "LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                   "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                   "where cpt.\"GCRecord\" is null " +
-                  "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+                  "and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
 
             queryText += " UNION ALL" +
                 " select p.\"Oid\",p.\"PrdoductType\" " +
@@ -449,7 +449,7 @@ namespace Mobile_Socket.UretimGiris
                 "		and ptd.\"GCRecord\" is null" +
                 "    LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
                 "    where cpt.\"GCRecord\" is null  " +
-                "        and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                "        and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
                 " UNION ALL" +
                 " select p.\"Oid\",p.\"PrdoductType\" " +
                 ",p.\"ProductGroup\" " +
@@ -492,7 +492,7 @@ namespace Mobile_Socket.UretimGiris
                 " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                 " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
                 "    where cp.\"GCRecord\" is null   " +
-                "	    and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+                "	    and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
             queryText += " 	UNION ALL" +
                 "	select p.\"Oid\" " +
                 "	,p.\"PrdoductType\"" +
@@ -539,7 +539,7 @@ namespace Mobile_Socket.UretimGiris
             // the undiscounted method.
             if (VariantOid != "")
             {
-                queryText += " v.\"Oid\" ='" + SqlEscape(VariantOid) + "' ";
+                queryText += " v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
@@ -548,7 +548,7 @@ namespace Mobile_Socket.UretimGiris
 
             // The WHERE clause built above ends with "and", so this condition has to be appended
             // directly after the variant condition.
-            queryText += "         and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'	";
+            queryText += "         and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'	";
             queryText += "  ) as MALZEMELER " +
                 " LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" " +
                 " LEFT JOIN \"ProductSubGroup\" as pgs on pgs.\"Oid\" = MALZEMELER.\"ProductSubGroup\" " +
@@ -586,7 +586,7 @@ namespace Mobile_Socket.UretimGiris
                         }
                         else
                         {
-                            var subModelQuery = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            var subModelQuery = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSql(tbl.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             var subModelRow = sqlFirebirdDb.Satir(subModelQuery, Provider);
                             if (subModelRow != null)
                             {

@@ -42,7 +42,7 @@ namespace Mobile_Socket.UretimGiris
                                             " RIGHT JOIN \"CuttingPackage\" as cp on cp.\"Oid\" = cpt.\"CuttingPackage\" " +
                                             " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                                             " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
-                                            " where cpt.\"GCRecord\" is null and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                                            " where cpt.\"GCRecord\" is null and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
 
                                             "  UNION ALL " +
 
@@ -56,7 +56,7 @@ namespace Mobile_Socket.UretimGiris
                                             " RIGHT JOIN \"CuttingPieces\" as cp on cp.\"Oid\" = cpt.\"CuttingPieces\" " +
                                             " LEFT JOIN \"ProductTreeDetail\" as ptd on ptd.\"ProductTree\" = cpt.\"ProductTree\" and ptd.\"GCRecord\" is null " +
                                             " LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" " +
-                                            " where cpt.\"GCRecord\" is null and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' " +
+                                            " where cpt.\"GCRecord\" is null and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' " +
                                             "  UNION ALL " +
                                             " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\" ,p.\"Name\" " +
                                             "  ,cp.\"UnitSet\" AS UNITSET " +
@@ -69,7 +69,7 @@ namespace Mobile_Socket.UretimGiris
                                             " LEFT JOIN \"Product\" as p on p.\"Oid\" = cp.\"Product\" " +
                                             " LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" " +
                                             " LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" " +
-                                            " where cp.\"GCRecord\" is null and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+                                            " where cp.\"GCRecord\" is null and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
 
 
             // Variant products count once per package. Their quantity is multiplied by the
@@ -119,12 +119,12 @@ namespace Mobile_Socket.UretimGiris
             // that exact variant.
             if (VariantOid != "")
             {
-                ssSQL +=" v.\"Oid\" ='" + SqlEscape(VariantOid) + "' ";
+                ssSQL +=" v.\"Oid\" ='" + EscapeSql(VariantOid) + "' ";
             }else
             {
                 ssSQL += " v.\"Default\" =1 ";
             }
-            ssSQL += "        and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'\t";
+            ssSQL += "        and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'\t";
 
 
 
@@ -167,7 +167,7 @@ namespace Mobile_Socket.UretimGiris
                         {
                             // Only an active product can point to a sub-model. An inactive or
                             // unknown product adds nothing.
-                            string ssSQL2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dt.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            string ssSQL2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSql(dt.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             System.Data.DataRow dr2 = sqlFirebirdDb.Satir(ssSQL2, Provider);
                             if (dr2 != null)
                             {
@@ -213,7 +213,7 @@ namespace Mobile_Socket.UretimGiris
             {
                 string ssSQL = "select first 1 \"Currency\",(  (COALESCE(iif(\"Quantity\"=0,1,\"Quantity\") ,1) /  COALESCE(iif(\"BaseUnitQuantity\"=0,1,\"BaseUnitQuantity\") ,1)) * COALESCE(iif(\"Price\"=0,0,\"Price\") ,0)  )  as LASTPRICE" +
                                     ",((COALESCE(iif(\"Quantity\" = 0, 1, \"Quantity\"), 1) / COALESCE(iif(\"BaseUnitQuantity\" = 0, 1, \"BaseUnitQuantity\"), 1)) * COALESCE(iif(\"Price\" = 0, 0, \"Price\"), 0)) * \"Rate\" as PRICE " +
-                                   "   from \"InvoiceLine\" where \"GCRecord\" is null and \"FicheType\"=16 and \"Product\"='" + SqlEscape(StokOid)
+                                   "   from \"InvoiceLine\" where \"GCRecord\" is null and \"FicheType\"=16 and \"Product\"='" + EscapeSql(StokOid)
                                      + "' and \"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by \"Date\" desc  ";
 
                 System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
@@ -240,7 +240,7 @@ namespace Mobile_Socket.UretimGiris
             try
             {
                 string ssSQL = "select AVG( ((COALESCE(iif(\"Quantity\" = 0, 1, \"Quantity\"), 1) / COALESCE(iif(\"BaseUnitQuantity\" = 0, 1, \"BaseUnitQuantity\"), 1)) * COALESCE(iif(\"Price\" = 0, 0, \"Price\"), 0)) * \"Rate\" ) as PRICE " +
-                                   " from \"InvoiceLine\" where \"GCRecord\" is null and \"FicheType\"=16 and \"Product\"='" + SqlEscape(StokOid)
+                                   " from \"InvoiceLine\" where \"GCRecord\" is null and \"FicheType\"=16 and \"Product\"='" + EscapeSql(StokOid)
                                    + "' and \"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
                 System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -273,7 +273,7 @@ namespace Mobile_Socket.UretimGiris
                 string ssSQL = "select first 1 bl.\"Currency\",  (  (COALESCE(iif(bl.\"Quantity\"=0,1,bl.\"Quantity\") ,1) /  COALESCE(iif(bl.\"BaseUnitQuantity\"=0,1,bl.\"BaseUnitQuantity\") ,1)) * COALESCE(iif(bl.\"Price\"=0,0,bl.\"Price\") ,0)  )  as LASTPRICE" +
                     ",  (  (COALESCE(iif(bl.\"Quantity\"=0,1,bl.\"Quantity\") ,1) /  COALESCE(iif(bl.\"BaseUnitQuantity\"=0,1,bl.\"BaseUnitQuantity\") ,1)) * COALESCE(iif(bl.\"Price\"=0,0,bl.\"Price\") ,0)  ) * b.\"Rate\"  as PRICE " +
                                     " from \"BiddingLine\" as bl left join \"Bidding\" as b on bl.\"Bidding\" = b.\"Oid\" where bl.\"GCRecord\" is null and b.\"BiddingStatus\"=2 and b.\"BiddingType\"= 0 " +
-                                    " and bl.\"Product\"='" + SqlEscape(StokOid) + "' and b.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by b.\"Date\" desc";
+                                    " and bl.\"Product\"='" + EscapeSql(StokOid) + "' and b.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by b.\"Date\" desc";
 
                 System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -304,7 +304,7 @@ namespace Mobile_Socket.UretimGiris
             try
             {
                 string ssSQL = "SELECT \"BuyPrice\", \"BuyPriceCurrency\" FROM \"Product\"  " +
-                                    " where \"GCRecord\" is null and \"Oid\"='" + SqlEscape(StokOid) + "'";
+                                    " where \"GCRecord\" is null and \"Oid\"='" + EscapeSql(StokOid) + "'";
 
                 System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -358,7 +358,7 @@ namespace Mobile_Socket.UretimGiris
                 string ssSQL = "select first 1 bl.\"Currency\" " +
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif((bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100)) = 0, 0, (bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100))), 0)) as LASTPRICE " +
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif((bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100)) = 0, 0, (bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100))), 0)) * bl.\"Rate\" as PRICE " +
-                       " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + SqlEscape(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by bl.\"Date\" desc";
+                       " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + EscapeSql(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "' order by bl.\"Date\" desc";
 
                 System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -388,7 +388,7 @@ namespace Mobile_Socket.UretimGiris
             try
             {
                 string ssSQL = "select ((COALESCE(AVG(((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif((bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100)) = 0, 0, (bl.\"Price\" - (bl.\"Price\" * bl.\"Discount\" / 100))), 0)) * bl.\"Rate\"), 0))) as PRICE " +
-                       " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + SqlEscape(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                       " from \"InvoiceLine\" as bl where bl.\"GCRecord\" is null and bl.\"FicheType\" = 16 and bl.\"Product\" = '" + EscapeSql(StokOid) + "' and bl.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "'";
 
                 System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)
@@ -421,7 +421,7 @@ namespace Mobile_Socket.UretimGiris
                 string ssSQL = "select first 1 bl.\"Currency\" " +
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif(bl.\"Price\" = 0, 0, bl.\"Price\" - bl.\"Price\" * (COALESCE(bl.\"DisCount\",0) +COALESCE(c.\"Discount\",0)) / 100 ), 0)) as LASTPRICE " +
                        ",((COALESCE(iif(bl.\"Quantity\" = 0, 1, bl.\"Quantity\"), 1) / COALESCE(iif(bl.\"BaseUnitQuantity\" = 0, 1, bl.\"BaseUnitQuantity\"), 1)) * COALESCE(iif(bl.\"Price\" = 0, 0, bl.\"Price\" - bl.\"Price\" * (COALESCE(bl.\"DisCount\",0) +COALESCE(c.\"Discount\",0)) / 100 ), 0)) * b.\"Rate\" as PRICE " +
-                       " from \"BiddingLine\" as bl LEFT JOIN \"Bidding\" as b on bl.\"Bidding\" = b.\"Oid\" left join \"Customer\" as c on c.\"Oid\"=b.\"Customer\"  where bl.\"GCRecord\" is null and b.\"BiddingStatus\" = 2 and b.\"BiddingType\" = 0 and bl.\"Product\" = '" + SqlEscape(StokOid) + "' and b.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "'order by b.\"Date\" desc";
+                       " from \"BiddingLine\" as bl LEFT JOIN \"Bidding\" as b on bl.\"Bidding\" = b.\"Oid\" left join \"Customer\" as c on c.\"Oid\"=b.\"Customer\"  where bl.\"GCRecord\" is null and b.\"BiddingStatus\" = 2 and b.\"BiddingType\" = 0 and bl.\"Product\" = '" + EscapeSql(StokOid) + "' and b.\"Date\" < '" + valDate.ToString("yyyy-MM-dd HH:mm:ss") + "'order by b.\"Date\" desc";
 
                 System.Data.DataRow dr = sqlFirebirdDb.Satir(ssSQL, Provider);
                 if (dr != null)

@@ -108,7 +108,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "LEFT JOIN \"Product\" as p ";
             WQ += "on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
             // Second branch: the same tree-detail calculation, reached through the cutting pieces
             // of the model. As there, detail rows with a GCRecord are excluded in the join.
             WQ += " UNION ALL ";
@@ -137,7 +137,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "and ptd.\"GCRecord\" is null ";
             WQ += "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
             // Third branch: products linked directly to the model. A missing package quantity or
             // piece quantity counts as 1, so a product attached to neither still contributes cp's
             // own quantity. For example, package 2 * base 3 * piece quantity unset * factor 1
@@ -162,7 +162,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" ";
             WQ += "LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" ";
             WQ += "where cp.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
             // Fourth branch: variant-specific products, multiplied by the package quantity of
             // their package.
             WQ += " UNION ALL	";
@@ -210,13 +210,13 @@ namespace Mobile_Socket.UretimGiris
             // only rows whose variant is flagged Default = 1 are used.
             if (VariantOid != "")
             {
-                WQ += " v.\"Oid\" =" + "'" + SqlEscape(VariantOid) + "' ";
+                WQ += " v.\"Oid\" =" + "'" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
                 WQ += " v.\"Default\" =1 ";
             }
-            WQ += "        and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'";
+            WQ += "        and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'";
             WQ += "";
             WQ += " ) as MALZEMELER ";
             WQ += "LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" ";
@@ -265,7 +265,7 @@ namespace Mobile_Socket.UretimGiris
                         {
                             // Looks up the produced item's own cutting model, considering only
                             // active products. An inactive or missing product adds nothing.
-                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dtMalzeme.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSql(dtMalzeme.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             DataRow dr2 = fb.Satir(WQ2, Provider);
                             if (dr2 != null)
                             {
@@ -382,7 +382,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "LEFT JOIN \"Product\" as p ";
             WQ += "on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
             WQ += " UNION ALL ";
             WQ += " select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\"  ,p.\"Name\" ";
             WQ += ",ptd.\"UnitSet\" AS UNITSET ";
@@ -409,7 +409,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "and ptd.\"GCRecord\" is null ";
             WQ += "LEFT JOIN \"Product\" as p on p.\"Oid\" = ptd.\"Product\" ";
             WQ += "where cpt.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
             WQ += "UNION ALL ";
             WQ += "select p.\"Oid\",p.\"PrdoductType\" ,p.\"ProductGroup\" ,p.\"ProductSubGroup\"  ,p.\"Name\"  ";
             WQ += " ,cp.\"UnitSet\" AS UNITSET ";
@@ -430,7 +430,7 @@ namespace Mobile_Socket.UretimGiris
             WQ += "LEFT JOIN \"CuttingPieces\" as c on c.\"Oid\" = cp.\"CuttingPieces\" ";
             WQ += "LEFT JOIN \"CuttingPackage\" as cpt on cpt.\"Oid\" = cp.\"CuttingPackage\" ";
             WQ += "where cp.\"GCRecord\" is null ";
-            WQ += "and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "' ";
+            WQ += "and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "' ";
             WQ += " UNION ALL	";
             WQ += "select p.\"Oid\",p.\"PrdoductType\" "     ;
             WQ += "	,p.\"ProductGroup\" ";
@@ -475,13 +475,13 @@ namespace Mobile_Socket.UretimGiris
             // default variant when it is empty.
             if (VariantOid != "")
             {
-                WQ += " v.\"Oid\" =" + "'" + SqlEscape(VariantOid) + "' ";
+                WQ += " v.\"Oid\" =" + "'" + EscapeSql(VariantOid) + "' ";
             }
             else
             {
                 WQ += " v.\"Default\" =1 ";
             }
-            WQ += "        and cp.\"CuttingModel\" = '" + SqlEscape(ModulOid) + "'";
+            WQ += "        and cp.\"CuttingModel\" = '" + EscapeSql(ModulOid) + "'";
             WQ += "";
             WQ += " ) as MALZEMELER ";
             WQ += "LEFT JOIN \"ProductGroup\" as pg on pg.\"Oid\" = MALZEMELER.\"ProductGroup\" ";
@@ -521,7 +521,7 @@ namespace Mobile_Socket.UretimGiris
                         }
                         else
                         {
-                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + SqlEscape(dtMalzeme.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
+                            string WQ2 = "select \"CuttingModel\" from \"Product\" where \"Oid\"='" + EscapeSql(dtMalzeme.Rows[i]["POID"].ToString()) + "' and \"IsActive\"=1";
                             DataRow dr2 = fb.Satir(WQ2, Provider);
                             if (dr2 != null)
                             {

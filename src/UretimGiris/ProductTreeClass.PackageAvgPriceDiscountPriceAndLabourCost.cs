@@ -25,7 +25,7 @@ namespace Mobile_Socket.UretimGiris
             double total = 0;
             // The package Oid is escaped once here and reused in all five branches and in the
             // variant filter below.
-            string safePaketOids = SqlEscape(PaketOids);
+            string safePaketOids = EscapeSql(PaketOids);
 
             string sQuery = " select COALESCE(sum(t.\"ANABIRIMSARFIYAT\"* t.\"PRICE\"),0) AS TOTAL from (  select MALZEMELER.\"Oid\" as POID" +
                  "     ,'' PRODUCTPRICE \t" +
@@ -278,7 +278,7 @@ namespace Mobile_Socket.UretimGiris
             {
                 // An explicit variant replaces the default-variant filter. Only rows whose cutting
                 // variant matches this Oid are included.
-                sQuery += " v.\"Oid\" = '" + SqlEscape(VariantOid) + "'";
+                sQuery += " v.\"Oid\" = '" + EscapeSql(VariantOid) + "'";
             }
             // The leading tab keeps this "and" separate from the variant condition. The final
             // filter drops rows where the joins found no product, which the RIGHT and LEFT joins
@@ -308,7 +308,7 @@ namespace Mobile_Socket.UretimGiris
             // d2 is not referenced by this query. Only d1 is used, to choose the currency rate.
             DateTime d2 = d1.AddYears(-1);
             double total = 0;
-            string safePaketOids = SqlEscape(PaketOids);
+            string safePaketOids = EscapeSql(PaketOids);
             // Each row contributes ANABIRIMSARFIYAT × BuyPrice × Rate. For example, 3 units at
             // BuyPrice 4 with Rate 30 contribute 360. BuyPrice and BuyPriceCurrency come from the
             // Product joined back onto MALZEMELER by Oid. Any change to the five branches should
@@ -552,7 +552,7 @@ namespace Mobile_Socket.UretimGiris
             else
             {
                 // Restricts the variant branch to the given variant Oid.
-                sQuery += " v.\"Oid\" = '" + SqlEscape(VariantOid) + "'";
+                sQuery += " v.\"Oid\" = '" + EscapeSql(VariantOid) + "'";
             }
             // The currency line must have CurrencyStatu 0 and a Date equal to d1 exactly. If a
             // product's currency has no such line, Rate is null, that product's term is null, and
@@ -593,7 +593,7 @@ namespace Mobile_Socket.UretimGiris
                 {
                     MaliyetOrani = Convert.ToDouble(rAktif["EmployeeMinTotal"].ToString());
                 }
-                string safePaketOid = SqlEscape(PaketOid);
+                string safePaketOid = EscapeSql(PaketOid);
 
                 // The first part covers processes recorded directly on the package. It produces
                 // one row per Process, with ProsesSuresi and AdamDakika summed. The subqueries add

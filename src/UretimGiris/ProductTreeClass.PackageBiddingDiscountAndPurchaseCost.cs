@@ -9,8 +9,8 @@ namespace Mobile_Socket.UretimGiris
         {
             sqlFirebird fb = new sqlFirebird();
 
-            PaketOids = SqlEscape(PaketOids);
-            VariantOid = SqlEscape(VariantOid);
+            PaketOids = EscapeSql(PaketOids);
+            VariantOid = EscapeSql(VariantOid);
 
             string sSQL = @" select COALESCE(sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate""),0) AS TOTAL from (" ;
 
@@ -279,8 +279,8 @@ left join ""Currency"" as cur on cur.""Oid""=t.""CURRENCY""
         {
             sqlFirebird fb = new sqlFirebird();
 
-            PaketOids = SqlEscape(PaketOids);
-            VariantOid = SqlEscape(VariantOid);
+            PaketOids = EscapeSql(PaketOids);
+            VariantOid = EscapeSql(VariantOid);
 
             string sSQL = @" select COALESCE(sum(t.""ANABIRIMSARFIYAT""* t.""PRICE""*cl.""Rate""),0) AS TOTAL from (";
 
