@@ -1041,33 +1041,33 @@ namespace Mobile_Socket.UretimGiris
         /// Returns the first segment of a three-part label, so "A-B-C" gives "A". Any other number
         /// of parts, for example "A-B" or "A-B-C-D", returns the input unchanged.
         /// </summary>
-        string GetBarcode(string ver)
+        string GetBarcode(string label)
         {
 
-            string val = ver;
-            string[] segments = val.Split('-');
+            string barcode = label;
+            string[] parts = barcode.Split('-');
 
-            if (segments.Count() == 3)
+            if (parts.Count() == 3)
             {
-                val = segments[0];
+                barcode = parts[0];
             }
-            return val;
+            return barcode;
         }
         /// <summary>
         /// Returns the middle segment of a three-part label, so "A-B-C" gives "B". Any other shape
         /// returns the input unchanged.
         /// </summary>
-        string GetWorkBarcode(string ver)
+        string GetWorkBarcode(string label)
         {
 
-            string val = ver;
-            string[] segments = val.Split('-');
+            string workBarcode = label;
+            string[] parts = workBarcode.Split('-');
 
-            if (segments.Count() == 3)
+            if (parts.Count() == 3)
             {
-                val = segments[1];
+                workBarcode = parts[1];
             }
-            return val;
+            return workBarcode;
         }
         /// <summary>
         /// Doubles single quotes so the value can sit inside a quoted SQL literal, for example O'K
