@@ -332,11 +332,11 @@ namespace Mobile_Socket.UretimGiris
         {
             SetDayTableCurrencyLine(Provider, valDate);
             double DReturn = 0;
-            for (int i = 0; i < GetDayTableCurrencyLine.Rows.Count; i++)
+            for (int i = 0; i < DayTableCurrencyLine.Rows.Count; i++)
             {
-                if (GetDayTableCurrencyLine.Rows[i]["Currency"].ToString() == Currency && Convert.ToInt32(GetDayTableCurrencyLine.Rows[i]["CurrencyStatu"]) == CurrencyStatu)
+                if (DayTableCurrencyLine.Rows[i]["Currency"].ToString() == Currency && Convert.ToInt32(DayTableCurrencyLine.Rows[i]["CurrencyStatu"]) == CurrencyStatu)
                 {
-                    DReturn = Convert.ToDouble(GetDayTableCurrencyLine.Rows[i]["Rate"]);
+                    DReturn = Convert.ToDouble(DayTableCurrencyLine.Rows[i]["Rate"]);
                     break;
                 }
             }
@@ -442,17 +442,17 @@ namespace Mobile_Socket.UretimGiris
 
         }
         /// <summary>
-        /// Replaces the shared GetDayTableCurrencyLine with every CurrencyLine row of valDate's
+        /// Replaces the shared DayTableCurrencyLine with every CurrencyLine row of valDate's
         /// day. Day, month and year are compared separately, so rows at any time of that day match.
         /// </summary>
         private static void SetDayTableCurrencyLine(string Provider, DateTime valDate)
         {
             sqlFirebird sqlFirebirdDb = new sqlFirebird();
-            GetDayTableCurrencyLine = new System.Data.DataTable();
-            GetDayTableCurrencyLine.Columns.Add("Currency", typeof(string));
-            GetDayTableCurrencyLine.Columns.Add("Rate", typeof(System.Double));
-            GetDayTableCurrencyLine.Columns.Add("CurrencyStatu", typeof(int));
-            GetDayTableCurrencyLine.Columns.Add("Date", typeof(System.DateTime));
+            DayTableCurrencyLine = new System.Data.DataTable();
+            DayTableCurrencyLine.Columns.Add("Currency", typeof(string));
+            DayTableCurrencyLine.Columns.Add("Rate", typeof(System.Double));
+            DayTableCurrencyLine.Columns.Add("CurrencyStatu", typeof(int));
+            DayTableCurrencyLine.Columns.Add("Date", typeof(System.DateTime));
 
             string ssSQL = "SELECT " +
                      "     \"Currency\" " +
@@ -466,12 +466,12 @@ namespace Mobile_Socket.UretimGiris
             // conversion of the stored value.
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                System.Data.DataRow dr = GetDayTableCurrencyLine.NewRow();
+                System.Data.DataRow dr = DayTableCurrencyLine.NewRow();
                 dr["Currency"] = dt.Rows[i]["Currency"];
                 dr["Rate"] = Convert.ToDouble(dt.Rows[i]["Rate"]);
                 dr["CurrencyStatu"] = dt.Rows[i]["CurrencyStatu"];
                 dr["Date"] = Convert.ToDateTime(dt.Rows[i]["Date"]);
-                GetDayTableCurrencyLine.Rows.Add(dr);
+                DayTableCurrencyLine.Rows.Add(dr);
             }
         }
     }

@@ -11,7 +11,7 @@ namespace Mobile_Socket.UretimGiris
     /// </summary>
     public static partial class ProductTreeClass
     {
-        static DataTable GetDayTableCurrencyLine;
+        static DataTable DayTableCurrencyLine;
 
         /// <summary>
         /// Doubles single quotes so a value can sit inside a quoted SQL literal. Null passes
