@@ -112,18 +112,18 @@ namespace Mobile_Socket.UretimGiris
 
 
 
-            DataTable dtABC = new DataTable();
-            dtABC.Columns.Add("OPCODE", typeof(string));
-            dtABC.Columns.Add("OPNAME", typeof(string));
+            DataTable processTable = new DataTable();
+            processTable.Columns.Add("OPCODE", typeof(string));
+            processTable.Columns.Add("OPNAME", typeof(string));
 
-            dtABC.Columns.Add("PCODE", typeof(string));
-            dtABC.Columns.Add("PNAME", typeof(string));
+            processTable.Columns.Add("PCODE", typeof(string));
+            processTable.Columns.Add("PNAME", typeof(string));
 
-            dtABC.Columns.Add("ISLEM", typeof(TimeSpan));
-            dtABC.Columns.Add("ISLEMSURESI", typeof(double));
-            dtABC.Columns.Add("ADAMDAKIKA", typeof(double));
-            dtABC.Columns.Add("CALISANSAYISI", typeof(double));
-            dtABC.Columns.Add("MAKINAADET", typeof(double));
+            processTable.Columns.Add("ISLEM", typeof(TimeSpan));
+            processTable.Columns.Add("ISLEMSURESI", typeof(double));
+            processTable.Columns.Add("ADAMDAKIKA", typeof(double));
+            processTable.Columns.Add("CALISANSAYISI", typeof(double));
+            processTable.Columns.Add("MAKINAADET", typeof(double));
 
             DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             for (int i = 0; i < tbl.Rows.Count; i++)
@@ -132,34 +132,34 @@ namespace Mobile_Socket.UretimGiris
                 // fewer rows than the query returned.
                 try
                 {
-                    DataRow drABC = dtABC.NewRow();
-                    drABC["OPCODE"] = tbl.Rows[i]["OPCODE"].ToString();
-                    drABC["OPNAME"] = tbl.Rows[i]["OPNAME"].ToString();
-                    drABC["PCODE"] = tbl.Rows[i]["PCODE"].ToString();
-                    drABC["PNAME"] = tbl.Rows[i]["PNAME"].ToString();
+                    DataRow processRow = processTable.NewRow();
+                    processRow["OPCODE"] = tbl.Rows[i]["OPCODE"].ToString();
+                    processRow["OPNAME"] = tbl.Rows[i]["OPNAME"].ToString();
+                    processRow["PCODE"] = tbl.Rows[i]["PCODE"].ToString();
+                    processRow["PNAME"] = tbl.Rows[i]["PNAME"].ToString();
                     // ISLEM is the summed ProsesSuresi in minutes. ISLEMSURESI keeps the raw
                     // number and ISLEM holds it as a TimeSpan string. For example, 90 becomes
                     // "01:30:00".
                     double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
-                    drABC["ISLEMSURESI"] = Islemsuresi;
-                    drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                    drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
-                    drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
+                    processRow["ISLEMSURESI"] = Islemsuresi;
+                    processRow["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
+                    processRow["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                    processRow["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
                     TimeSpan time1 = TimeSpan.FromMinutes(Islemsuresi);
-                    drABC["ISLEM"] = time1.ToString();
+                    processRow["ISLEM"] = time1.ToString();
 
 
 
-                    dtABC.Rows.Add(drABC);
+                    processTable.Rows.Add(processRow);
                 }
                 catch (Exception)
                 {
 
                 }
             }
-            return dtABC;
+            return processTable;
         }
 
         /// <summary>
@@ -193,49 +193,49 @@ SELECT
 
 
 
-            DataTable dtABC = new DataTable();
-            dtABC.Columns.Add("OPCODE", typeof(string));
-            dtABC.Columns.Add("OPNAME", typeof(string));
+            DataTable processTable = new DataTable();
+            processTable.Columns.Add("OPCODE", typeof(string));
+            processTable.Columns.Add("OPNAME", typeof(string));
 
-            dtABC.Columns.Add("PCODE", typeof(string));
-            dtABC.Columns.Add("PNAME", typeof(string));
+            processTable.Columns.Add("PCODE", typeof(string));
+            processTable.Columns.Add("PNAME", typeof(string));
 
-            dtABC.Columns.Add("ISLEM", typeof(TimeSpan));
-            dtABC.Columns.Add("ISLEMSURESI", typeof(double));
-            dtABC.Columns.Add("ADAMDAKIKA", typeof(double));
-            dtABC.Columns.Add("CALISANSAYISI", typeof(double));
-            dtABC.Columns.Add("MAKINAADET", typeof(double));
+            processTable.Columns.Add("ISLEM", typeof(TimeSpan));
+            processTable.Columns.Add("ISLEMSURESI", typeof(double));
+            processTable.Columns.Add("ADAMDAKIKA", typeof(double));
+            processTable.Columns.Add("CALISANSAYISI", typeof(double));
+            processTable.Columns.Add("MAKINAADET", typeof(double));
 
             DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
                 try
                 {
-                    DataRow drABC = dtABC.NewRow();
-                    drABC["OPCODE"] = tbl.Rows[i]["OPCODE"].ToString();
-                    drABC["OPNAME"] = tbl.Rows[i]["OPNAME"].ToString();
-                    drABC["PCODE"] = tbl.Rows[i]["PCODE"].ToString();
-                    drABC["PNAME"] = tbl.Rows[i]["PNAME"].ToString();
+                    DataRow processRow = processTable.NewRow();
+                    processRow["OPCODE"] = tbl.Rows[i]["OPCODE"].ToString();
+                    processRow["OPNAME"] = tbl.Rows[i]["OPNAME"].ToString();
+                    processRow["PCODE"] = tbl.Rows[i]["PCODE"].ToString();
+                    processRow["PNAME"] = tbl.Rows[i]["PNAME"].ToString();
                     double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
-                    drABC["ISLEMSURESI"] = Islemsuresi;
-                    drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                    drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
-                    drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
+                    processRow["ISLEMSURESI"] = Islemsuresi;
+                    processRow["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
+                    processRow["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                    processRow["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
                     TimeSpan time1 = TimeSpan.FromMinutes(Islemsuresi);
-                    drABC["ISLEM"] = time1.ToString();
+                    processRow["ISLEM"] = time1.ToString();
 
 
 
-                    dtABC.Rows.Add(drABC);
+                    processTable.Rows.Add(processRow);
                 }
                 catch (Exception)
                 {
 
                 }
             }
-            return dtABC;
+            return processTable;
         }
 
         /// <summary>
@@ -263,49 +263,49 @@ GROUP BY p.""Oid"",p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""Nam
 
 
 
-            DataTable dtABC = new DataTable();
-            dtABC.Columns.Add("OPCODE", typeof(string));
-            dtABC.Columns.Add("OPNAME", typeof(string));
+            DataTable processTable = new DataTable();
+            processTable.Columns.Add("OPCODE", typeof(string));
+            processTable.Columns.Add("OPNAME", typeof(string));
 
-            dtABC.Columns.Add("PCODE", typeof(string));
-            dtABC.Columns.Add("PNAME", typeof(string));
+            processTable.Columns.Add("PCODE", typeof(string));
+            processTable.Columns.Add("PNAME", typeof(string));
 
-            dtABC.Columns.Add("ISLEM", typeof(TimeSpan));
-            dtABC.Columns.Add("ISLEMSURESI", typeof(double));
-            dtABC.Columns.Add("ADAMDAKIKA", typeof(double));
-            dtABC.Columns.Add("CALISANSAYISI", typeof(double));
-            dtABC.Columns.Add("MAKINAADET", typeof(double));
+            processTable.Columns.Add("ISLEM", typeof(TimeSpan));
+            processTable.Columns.Add("ISLEMSURESI", typeof(double));
+            processTable.Columns.Add("ADAMDAKIKA", typeof(double));
+            processTable.Columns.Add("CALISANSAYISI", typeof(double));
+            processTable.Columns.Add("MAKINAADET", typeof(double));
 
             DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
                 try
                 {
-                    DataRow drABC = dtABC.NewRow();
-                    drABC["OPCODE"] = tbl.Rows[i]["OPCODE"].ToString();
-                    drABC["OPNAME"] = tbl.Rows[i]["OPNAME"].ToString();
-                    drABC["PCODE"] = tbl.Rows[i]["PCODE"].ToString();
-                    drABC["PNAME"] = tbl.Rows[i]["PNAME"].ToString();
+                    DataRow processRow = processTable.NewRow();
+                    processRow["OPCODE"] = tbl.Rows[i]["OPCODE"].ToString();
+                    processRow["OPNAME"] = tbl.Rows[i]["OPNAME"].ToString();
+                    processRow["PCODE"] = tbl.Rows[i]["PCODE"].ToString();
+                    processRow["PNAME"] = tbl.Rows[i]["PNAME"].ToString();
                     double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
-                    drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                    drABC["ISLEMSURESI"] = Islemsuresi;
-                    drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
-                    drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
+                    processRow["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
+                    processRow["ISLEMSURESI"] = Islemsuresi;
+                    processRow["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                    processRow["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
                     TimeSpan time1 = TimeSpan.FromMinutes(Islemsuresi);
-                    drABC["ISLEM"] = time1.ToString();
+                    processRow["ISLEM"] = time1.ToString();
 
 
 
-                    dtABC.Rows.Add(drABC);
+                    processTable.Rows.Add(processRow);
                 }
                 catch (Exception)
                 {
 
                 }
             }
-            return dtABC;
+            return processTable;
         }
 
         /// <summary>
@@ -331,44 +331,44 @@ and kpp.""GCRecord"" is null
 GROUP BY  p.""Oid"", p.""UserCount"",op.""Code"", op.""Name"", p.""Code"", p.""Name""";
 
 
-            DataTable dtABC = new DataTable();
-            dtABC.Columns.Add("OPCODE", typeof(string));
-            dtABC.Columns.Add("OPNAME", typeof(string));
+            DataTable processTable = new DataTable();
+            processTable.Columns.Add("OPCODE", typeof(string));
+            processTable.Columns.Add("OPNAME", typeof(string));
 
-            dtABC.Columns.Add("PCODE", typeof(string));
-            dtABC.Columns.Add("PNAME", typeof(string));
+            processTable.Columns.Add("PCODE", typeof(string));
+            processTable.Columns.Add("PNAME", typeof(string));
 
-            dtABC.Columns.Add("ISLEM", typeof(TimeSpan));
-            dtABC.Columns.Add("ISLEMSURESI", typeof(double));
-            dtABC.Columns.Add("ADAMDAKIKA", typeof(double));
-            dtABC.Columns.Add("CALISANSAYISI", typeof(double));
-            dtABC.Columns.Add("MAKINAADET", typeof(double));
+            processTable.Columns.Add("ISLEM", typeof(TimeSpan));
+            processTable.Columns.Add("ISLEMSURESI", typeof(double));
+            processTable.Columns.Add("ADAMDAKIKA", typeof(double));
+            processTable.Columns.Add("CALISANSAYISI", typeof(double));
+            processTable.Columns.Add("MAKINAADET", typeof(double));
 
             DataTable tbl = sqlFirebirdDb.TabloCek(SQLStr, Provider);
             // There is no try/catch here, so a single bad value throws out of the method instead
             // of skipping the row.
             for (int i = 0; i < tbl.Rows.Count; i++)
             {
-                DataRow drABC = dtABC.NewRow();
-                drABC["OPCODE"] = tbl.Rows[i]["OPCODE"].ToString();
-                drABC["OPNAME"] = tbl.Rows[i]["OPNAME"].ToString();
-                drABC["PCODE"] = tbl.Rows[i]["PCODE"].ToString();
-                drABC["PNAME"] = tbl.Rows[i]["PNAME"].ToString();
+                DataRow processRow = processTable.NewRow();
+                processRow["OPCODE"] = tbl.Rows[i]["OPCODE"].ToString();
+                processRow["OPNAME"] = tbl.Rows[i]["OPNAME"].ToString();
+                processRow["PCODE"] = tbl.Rows[i]["PCODE"].ToString();
+                processRow["PNAME"] = tbl.Rows[i]["PNAME"].ToString();
                 double Islemsuresi = Convert.ToDouble(tbl.Rows[i]["ISLEM"].ToString());
-                drABC["ISLEMSURESI"] = Islemsuresi;
-                drABC["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
-                drABC["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
-                drABC["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
+                processRow["ISLEMSURESI"] = Islemsuresi;
+                processRow["ADAMDAKIKA"] = Convert.ToDouble(tbl.Rows[i]["ADAMDAKIKA"].ToString());
+                processRow["CALISANSAYISI"] = tbl.Rows[i]["CALISANSAYISI"] is DBNull ? 0 : Convert.ToDouble(tbl.Rows[i]["CALISANSAYISI"].ToString());
+                processRow["MAKINAADET"] = Convert.ToDouble(tbl.Rows[i]["MAKINAADET"].ToString());
 
 
                 TimeSpan time1 = TimeSpan.FromMinutes(Islemsuresi);
-                drABC["ISLEM"] = time1.ToString();
+                processRow["ISLEM"] = time1.ToString();
 
 
 
-                dtABC.Rows.Add(drABC);
+                processTable.Rows.Add(processRow);
             }
-            return dtABC;
+            return processTable;
         }
 
 
